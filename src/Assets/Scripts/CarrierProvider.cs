@@ -1,0 +1,30 @@
+using UnityEngine;
+
+
+public class CarrierProvider{
+
+	public static string GetCarrierProviderName(){
+
+		if (Application.platform == RuntimePlatform.Android) {
+
+			Debug.Log("Platform Android");
+			AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+
+			AndroidJavaClass jc1 = new AndroidJavaClass("com.ixdanix.carrierprovider.CarrierProvider");
+			AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+
+			return jc1.CallStatic<string>("getCarrierName",activity);
+		}
+		else if(Application.platform == RuntimePlatform.IPhonePlayer){
+			 
+			string mnc = "";
+
+			return mnc;
+
+		}else
+		{
+			return "No Carrier";
+		}
+	
+	}
+}
