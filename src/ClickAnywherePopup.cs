@@ -18,7 +18,7 @@ public class ClickAnywherePopup : PopupUI
 
     public void OnOKClick()
     {
-        SFS sfs = Config.GetCurrentSFS();
+        SFSConfig sfs = Config.GetCurrentSFS();
         Singleton<SmartFox>.Instance.client.SendXtMessage(sfs.xtName, "next", null, "json");
 
         Close();

@@ -362,26 +362,26 @@ public class GameModel {
 
     public void sendBidding(System.Collections.ICollection response)
 	{
-		Singleton<SmartFoxClientAPI.SmartFox>.Instance.client.SendXtMessage(Config.GetCurrentSFS().xtName, "bid", response, "json");
+		Singleton<SmartFox>.Instance.client.SendXtMessage(Config.GetCurrentSFS().xtName, "bid", response, "json");
 	}
 	
 	public void sendApprove(bool approve)
 	{
 		System.Collections.Hashtable response = new System.Collections.Hashtable();
 		response.Add("approve", approve);
-		Singleton<SmartFoxClientAPI.SmartFox>.Instance.client.SendXtMessage(Config.GetCurrentSFS().xtName, "approve", response, "json");
+		Singleton<SmartFox>.Instance.client.SendXtMessage(Config.GetCurrentSFS().xtName, "approve", response, "json");
 	}
 	
 	public void sendBackToGame()
 	{
-		Singleton<SmartFoxClientAPI.SmartFox>.Instance.client.SendXtMessage(Config.GetCurrentSFS().xtName, "back", null, "json");
+		Singleton<SmartFox>.Instance.client.SendXtMessage(Config.GetCurrentSFS().xtName, "back", null, "json");
 	}
 	
 	public void sendSawa(List<Card> sawaCards)
 	{
 		System.Collections.Hashtable response = new System.Collections.Hashtable();
 		response.Add("cards", Card.cardsToStringRepresentation(sawaCards, true));
-		Singleton<SmartFoxClientAPI.SmartFox>.Instance.client.SendXtMessage(Config.GetCurrentSFS().xtName, "sawa", response, "json");
+		Singleton<SmartFox>.Instance.client.SendXtMessage(Config.GetCurrentSFS().xtName, "sawa", response, "json");
 	}
 	
 	public void sendMoving(Card card, KGame game)
@@ -410,22 +410,22 @@ public class GameModel {
 			response.Add("projects", projectsList);
 			ProjectButtons.Instance.UpdateProjectsButton(false);
 		}
-		Singleton<SmartFoxClientAPI.SmartFox>.Instance.client.SendXtMessage(Config.GetCurrentSFS().xtName, "move", response, "json");
+		Singleton<SmartFox>.Instance.client.SendXtMessage(Config.GetCurrentSFS().xtName, "move", response, "json");
 	}
 
 	public void sendCatch(System.Collections.ICollection response)
 	{
-		Singleton<SmartFoxClientAPI.SmartFox>.Instance.client.SendXtMessage(Config.GetCurrentSFS().xtName, "catch", response, "json");
+		Singleton<SmartFox>.Instance.client.SendXtMessage(Config.GetCurrentSFS().xtName, "catch", response, "json");
     }
 
     public void sendCatchDetails(System.Collections.ICollection response)
     {
-		Singleton<SmartFoxClientAPI.SmartFox>.Instance.client.SendXtMessage(Config.GetCurrentSFS().xtName, "catch_details", response, "json");
+		Singleton<SmartFox>.Instance.client.SendXtMessage(Config.GetCurrentSFS().xtName, "catch_details", response, "json");
 	}
 
 	public void sendCatchClose()
 	{
-		Singleton<SmartFoxClientAPI.SmartFox>.Instance.client.SendXtMessage(Config.GetCurrentSFS().xtName, "catch_close", null, "json");
+		Singleton<SmartFox>.Instance.client.SendXtMessage(Config.GetCurrentSFS().xtName, "catch_close", null, "json");
     }
 
     public int getNextPlayerIndex(int playerIndex, int offset = 1)

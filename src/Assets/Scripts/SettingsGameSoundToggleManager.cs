@@ -17,15 +17,15 @@ public class SettingsGameSoundToggleManager : MonoBehaviour
     {
         firstTime = true;
 
-        Turki.GetComponent<SettingsVoiceActorEntity>().name = KConstant.VOICE_ACTOR_ID_TURKI;
-        Maan.GetComponent<SettingsVoiceActorEntity>().name = KConstant.VOICE_ACTOR_ID_MAAN;
-        Majeed.GetComponent<SettingsVoiceActorEntity>().name = KConstant.VOICE_ACTOR_ID_MAJEED;
+        Turki.GetComponent<SettingsVoiceActorEntity>().name = KConstants.VOICE_ACTOR_ID_TURKI;
+        Maan.GetComponent<SettingsVoiceActorEntity>().name = KConstants.VOICE_ACTOR_ID_MAAN;
+        Majeed.GetComponent<SettingsVoiceActorEntity>().name = KConstants.VOICE_ACTOR_ID_MAJEED;
 
-        if (Config.GetVoiceActor() == KConstant.VOICE_ACTOR_ID_TURKI)
+        if (Config.GetVoiceActor() == KConstants.VOICE_ACTOR_ID_TURKI)
             setDefaultVoiceActor(Turki);
-        else if (Config.GetVoiceActor() == KConstant.VOICE_ACTOR_ID_MAAN)
+        else if (Config.GetVoiceActor() == KConstants.VOICE_ACTOR_ID_MAAN)
             setDefaultVoiceActor(Maan);
-        else if (Config.GetVoiceActor() == KConstant.VOICE_ACTOR_ID_MAJEED)
+        else if (Config.GetVoiceActor() == KConstants.VOICE_ACTOR_ID_MAJEED)
             setDefaultVoiceActor(Majeed);
     }
 

@@ -9,7 +9,8 @@ public enum CATEGORY_TYPE
     PREMIUM_CARDS,
     ROOMS,
     ACES,
-    TROPHIES
+    TROPHIES,
+    GIFTS
 }
 
 public static class CATEGORY_TYPEMethods
@@ -20,6 +21,14 @@ public static class CATEGORY_TYPEMethods
                 return 0;
             case CATEGORY_TYPE.CARDS:
                 return 1;
+            case CATEGORY_TYPE.ROOMS:
+                return 3;
+            case CATEGORY_TYPE.ACES:
+                return 4;
+            case CATEGORY_TYPE.TROPHIES:
+                return 5;
+            case CATEGORY_TYPE.GIFTS:
+                return 6;
             default:
                 return 2;
         }
@@ -31,6 +40,14 @@ public static class CATEGORY_TYPEMethods
                 return CATEGORY_TYPE.GOLDEN_CARDS;
             case 1:
                 return CATEGORY_TYPE.CARDS;
+            case 3:
+                return CATEGORY_TYPE.ROOMS;
+            case 4:
+                return CATEGORY_TYPE.ACES;
+            case 5:
+                return CATEGORY_TYPE.TROPHIES;
+            case 6:
+                return CATEGORY_TYPE.GIFTS;
             default:
                 return CATEGORY_TYPE.PREMIUM_CARDS;
         }

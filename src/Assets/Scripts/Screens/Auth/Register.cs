@@ -105,6 +105,6 @@ public class Register : MonoBehaviour
 
 	void FixedUpdate()
 	{
-		Singleton<SmartFoxClientAPI.SmartFox>.Instance.client.ProcessEventQueue();
+		Singleton<SmartFox>.Instance.client.ProcessEventQueue();
 	}
 }

@@ -46,7 +46,7 @@ public class Menu : MonoBehaviour
     {
         try
         {
-            joinedLobby = !Singleton<SmartFoxClientAPI.SmartFox>.Instance.client.GetActiveRoom().IsGame();
+            joinedLobby = !Singleton<SmartFox>.Instance.client.GetActiveRoom().IsGame();
         }
         catch (Exception)
         {
@@ -108,9 +108,9 @@ public class Menu : MonoBehaviour
 
     void OnApplicationQuit()
 	{
-		if (Singleton<SmartFoxClientAPI.SmartFox>.Instance.client.IsConnected())
+		if (Singleton<SmartFox>.Instance.client.IsConnected())
 		{
-			Singleton<SmartFoxClientAPI.SmartFox>.Instance.client.Disconnect();
+			Singleton<SmartFox>.Instance.client.Disconnect();
 		}
 	}
 

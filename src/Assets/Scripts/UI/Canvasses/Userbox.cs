@@ -272,7 +272,7 @@ public class Userbox : MonoBehaviour {
 
 	public void SetSuit (SUIT suite, string gameMode)
 	{
-		if (suite == SUIT.NOSUIT && String.IsNullOrEmpty (gameMode)) {
+		if (suite == SUIT.NONE && String.IsNullOrEmpty (gameMode)) {
 			betText.transform.parent.DOLocalMoveY (0, 0.3f, false).OnComplete (() => {
 				betText.gameObject.SetActive (false);
 				betText.transform.parent.gameObject.SetActive (false);
@@ -290,7 +290,7 @@ public class Userbox : MonoBehaviour {
 				}
 			}
 
-			if (suite == SUIT.NOSUIT) {
+			if (suite == SUIT.NONE) {
 				betImage.gameObject.SetActive (false);
 				return;
 			}

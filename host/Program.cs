@@ -1,0 +1,29 @@
+// The host: plays Unity's part. Starts the stand-in game server, registers the scene builders, loads the first scene and
+// runs the frame loop, reading one command a line from standard input.
+using System;
+using System.IO;
+using UnityEngine;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        string data = null, prefs = Path.Combine(AppContext.BaseDirectory, "run");
+        int port = 8399;
+        for (int i = 0; i + 1 < args.Length; i += 2)
+        {
+            if (args[i] == "--data") data = args[i + 1];
+            else if (args[i] == "--prefs") prefs = args[i + 1];
+            else if (args[i] == "--port") port = int.Parse(args[i + 1]);
+        }
+        var session = Session.Start(prefs, port, data);
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            if (line.Trim() == "quit") break;
+            if (line.Trim().Length > 0) session.Execute(line, Console.Out);
+        }
+        session.Quit();
+        return 0;
+    }
+}

@@ -1,0 +1,70 @@
+// The scenes: each builder creates a scene's root objects with their scripts, as the scene file would. The engine fills every
+// empty serialized field with a child named after it; a builder sets only what that cannot know.
+using System;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+
+public static partial class Scenes
+{
+    public static void Register()
+    {
+        Engine.RegisterScene("-1 Intilaizer", () => Root("Initializer", typeof(ToScene00)));
+        Engine.RegisterScene("00 Fetch Servers", FetchServers);
+    }
+
+    // ---- helpers ----
+    static GameObject Root(string name, params Type[] components) => new GameObject(name, components);
+
+    static GameObject Child(GameObject parent, string name, params Type[] components)
+    {
+        var go = new GameObject(name, components);
+        go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    static T Add<T>(GameObject parent, string name = null) where T : Component => Child(parent, name ?? typeof(T).Name, typeof(T)).GetComponent<T>();
+
+    /// <summary>A popup as Unity scenes hold them: its own objects inside its content, content and blocker hidden until shown.</summary>
+    static T Popup<T>(GameObject parent, string name = null) where T : PopupUI
+    {
+        T popup = Add<T>(parent, name);
+        Engine.Fill(popup);
+        foreach (Transform child in popup.transform)
+            if (child != popup.content && child != popup.blocker) child.SetParent(popup.content, false);
+        popup.content.gameObject.SetActive(false);
+        if (popup.blocker != null) popup.blocker.gameObject.SetActive(false);
+        return popup;
+    }
+
+    static TextMeshProUGUI Label(GameObject parent, string name, string text)
+    {
+        TextMeshProUGUI label = Add<TextMeshProUGUI>(parent, name);
+        label.text = text;
+        return label;
+    }
+
+    // ---- 00 Fetch Servers ----
+    static void FetchServers()
+    {
+        GameObject canvas = Root("Canvas");
+        ServerFetcher fetcher = Root("ServerFetcher", typeof(ServerFetcher)).GetComponent<ServerFetcher>();
+        Engine.Fill(fetcher);
+        fetcher.canvas = canvas;
+        Label(fetcher.loading, "Text", "Loading...");
+        fetcher.logoObject.transform.SetParent(canvas.transform, false);
+        fetcher.infoObject.transform.SetParent(canvas.transform, false);
+        fetcher.errorMessage.transform.SetParent(fetcher.errorContainer.transform, false);
+        fetcher.tryAgainButton.transform.SetParent(fetcher.errorContainer.transform, false);
+        Label(fetcher.tryAgainButton.gameObject, "Text", "Try again");
+        fetcher.errorContainer.SetActive(false);
+        fetcher.statusMessage.gameObject.SetActive(false);
+        fetcher.tryAgainButton.gameObject.SetActive(false);
+        LogoScript logo = fetcher.logoObject.AddComponent<LogoScript>();
+        logo.mPopup = Popup<MessagePopupUGUI>(canvas, "MessagePopup");
+        fetcher.logoObject.AddComponent<Button>().onClick.AddListener(logo.EE_GoLive_Activate);
+        Popup<NewVersionPopup>(canvas);
+        Popup<DownPopup>(canvas);
+    }
+}

@@ -1,0 +1,12 @@
+// The card ranks, in RANKMethods' order.
+public enum RANK
+{
+	SEVEN,
+	EIGHT,
+	NINE,
+	TEN,
+	JACK,
+	QUEEN,
+	KING,
+	ACE
+}

@@ -1,0 +1,7 @@
+// How the user's last game ended (PlayerPrefs "_LastGameCondition", written by EndGamePopup, read by Rater).
+public enum GameResult
+{
+	Lose,
+	Win,
+	Tie
+}

@@ -1,0 +1,297 @@
+// Stand-in for the LitJson library's JsonData and JsonType: an ordered JSON tree, written through System.Text.Json.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace LitJson
+{
+	public enum JsonType
+	{
+		None,
+		Object,
+		Array,
+		String,
+		Int,
+		Long,
+		Double,
+		Boolean
+	}
+
+	public class JsonData : IEnumerable
+	{
+		private JsonType type;
+		private object value;
+		private OrderedDictionary<string, JsonData> inst_object;
+		private List<JsonData> inst_array;
+
+		public JsonData()
+		{
+		}
+
+		public JsonData(bool boolean)
+		{
+			type = JsonType.Boolean;
+			value = boolean;
+		}
+
+		public JsonData(int number)
+		{
+			type = JsonType.Int;
+			value = number;
+		}
+
+		public JsonData(long number)
+		{
+			type = JsonType.Long;
+			value = number;
+		}
+
+		public JsonData(double number)
+		{
+			type = JsonType.Double;
+			value = number;
+		}
+
+		public JsonData(string str)
+		{
+			type = JsonType.String;
+			value = str;
+		}
+
+		public bool IsObject { get { return type == JsonType.Object; } }
+		public bool IsArray { get { return type == JsonType.Array; } }
+		public bool IsString { get { return type == JsonType.String; } }
+		public bool IsInt { get { return type == JsonType.Int; } }
+		public bool IsLong { get { return type == JsonType.Long; } }
+		public bool IsDouble { get { return type == JsonType.Double; } }
+		public bool IsBoolean { get { return type == JsonType.Boolean; } }
+
+		public JsonType GetJsonType()
+		{
+			return type;
+		}
+
+		public void SetJsonType(JsonType newType)
+		{
+			if (type == newType)
+				return;
+			type = newType;
+			inst_object = newType == JsonType.Object ? new OrderedDictionary<string, JsonData>() : null;
+			inst_array = newType == JsonType.Array ? new List<JsonData>() : null;
+			switch (newType)
+			{
+				case JsonType.Int: value = 0; break;
+				case JsonType.Long: value = 0L; break;
+				case JsonType.Double: value = 0.0; break;
+				case JsonType.Boolean: value = false; break;
+				default: value = null; break;
+			}
+		}
+
+		public int Count
+		{
+			get
+			{
+				if (type == JsonType.Object)
+					return inst_object.Count;
+				if (type == JsonType.Array)
+					return inst_array.Count;
+				throw new InvalidOperationException("Instance of JsonData is not a collection");
+			}
+		}
+
+		public ICollection<string> Keys
+		{
+			get { return EnsureObject().Keys; }
+		}
+
+		// A missing key throws KeyNotFoundException, as LitJson's dictionary does.
+		public JsonData this[string prop_name]
+		{
+			get { return EnsureObject()[prop_name]; }
+			set { EnsureObject()[prop_name] = value; }
+		}
+
+		// On an object, the index-th member value in insertion order.
+		public JsonData this[int index]
+		{
+			get
+			{
+				if (type == JsonType.Object)
+					return inst_object.GetAt(index).Value;
+				return EnsureArray()[index];
+			}
+			set
+			{
+				if (type == JsonType.Object)
+					inst_object.SetAt(index, value);
+				else
+					EnsureArray()[index] = value;
+			}
+		}
+
+		public int Add(object item)
+		{
+			List<JsonData> list = EnsureArray();
+			list.Add(ToJsonData(item));
+			return list.Count - 1;
+		}
+
+		public string ToJson()
+		{
+			return JsonMapper.ToJson(this);
+		}
+
+		public override string ToString()
+		{
+			switch (type)
+			{
+				case JsonType.Object: return "JsonData object";
+				case JsonType.Array: return "JsonData array";
+				case JsonType.None: return "Uninitialized JsonData";
+				case JsonType.String: return (string)value;
+				default: return value.ToString();
+			}
+		}
+
+		// Element values: a string element comes out as the string itself, so `foreach (string s in data)` works.
+		IEnumerator IEnumerable.GetEnumerator()
+		{
+			IEnumerable<JsonData> items;
+			if (type == JsonType.Object)
+				items = inst_object.Values;
+			else if (type == JsonType.Array)
+				items = inst_array;
+			else
+				throw new InvalidOperationException("Instance of JsonData is not a collection");
+			foreach (JsonData item in items)
+			{
+				if (item != null && item.type == JsonType.String)
+					yield return (string)item.value;
+				else
+					yield return item;
+			}
+		}
+
+		internal IEnumerable<KeyValuePair<string, JsonData>> Members
+		{
+			get { return inst_object; }
+		}
+
+		internal IEnumerable<JsonData> Elements
+		{
+			get { return inst_array; }
+		}
+
+		internal object Value
+		{
+			get { return value; }
+		}
+
+		private OrderedDictionary<string, JsonData> EnsureObject()
+		{
+			if (type == JsonType.None)
+				SetJsonType(JsonType.Object);
+			if (type != JsonType.Object)
+				throw new InvalidOperationException("Instance of JsonData is not a dictionary");
+			return inst_object;
+		}
+
+		private List<JsonData> EnsureArray()
+		{
+			if (type == JsonType.None)
+				SetJsonType(JsonType.Array);
+			if (type != JsonType.Array)
+				throw new InvalidOperationException("Instance of JsonData is not a list");
+			return inst_array;
+		}
+
+		private static JsonData ToJsonData(object obj)
+		{
+			if (obj == null)
+				return null;
+			if (obj is JsonData)
+				return (JsonData)obj;
+			if (obj is string)
+				return new JsonData((string)obj);
+			if (obj is bool)
+				return new JsonData((bool)obj);
+			if (obj is int)
+				return new JsonData((int)obj);
+			if (obj is long)
+				return new JsonData((long)obj);
+			if (obj is double)
+				return new JsonData((double)obj);
+			// Collections and other numbers: through their JSON text.
+			return JsonMapper.ToObject(JsonMapper.ToJson(obj));
+		}
+
+		public static implicit operator JsonData(bool data)
+		{
+			return new JsonData(data);
+		}
+
+		public static implicit operator JsonData(int data)
+		{
+			return new JsonData(data);
+		}
+
+		public static implicit operator JsonData(long data)
+		{
+			return new JsonData(data);
+		}
+
+		public static implicit operator JsonData(double data)
+		{
+			return new JsonData(data);
+		}
+
+		public static implicit operator JsonData(string data)
+		{
+			return new JsonData(data);
+		}
+
+		public static explicit operator bool(JsonData data)
+		{
+			if (data.type != JsonType.Boolean)
+				throw new InvalidCastException("Instance of JsonData doesn't hold a boolean");
+			return (bool)data.value;
+		}
+
+		public static explicit operator int(JsonData data)
+		{
+			if (data.type == JsonType.Int)
+				return (int)data.value;
+			if (data.type == JsonType.Long)
+				return (int)(long)data.value;
+			throw new InvalidCastException("Instance of JsonData doesn't hold an int");
+		}
+
+		public static explicit operator long(JsonData data)
+		{
+			if (data.type == JsonType.Int)
+				return (int)data.value;
+			if (data.type == JsonType.Long)
+				return (long)data.value;
+			throw new InvalidCastException("Instance of JsonData doesn't hold a long");
+		}
+
+		public static explicit operator double(JsonData data)
+		{
+			if (data.type == JsonType.Double)
+				return (double)data.value;
+			if (data.type == JsonType.Int)
+				return (int)data.value;
+			if (data.type == JsonType.Long)
+				return (long)data.value;
+			throw new InvalidCastException("Instance of JsonData doesn't hold a double");
+		}
+
+		public static explicit operator string(JsonData data)
+		{
+			if (data.type != JsonType.String)
+				throw new InvalidCastException("Instance of JsonData doesn't hold a string");
+			return (string)data.value;
+		}
+	}
+}

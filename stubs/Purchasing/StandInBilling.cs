@@ -1,0 +1,166 @@
+// Stand-in for the phone's store behind Unity IAP: products get their prices from a small table, purchases answer unpaid unless a test sets PayNextPurchase, and paid ones carry a receipt that WasIssued recognises.
+using System;
+using System.Collections.Generic;
+using System.Text.Json;
+
+namespace UnityEngine.Purchasing
+{
+    public static class StandInBilling
+    {
+        // Set only by a test's own call: the next purchase is paid (used once).
+        public static bool PayNextPurchase;
+
+        // The ids of the products whose purchases the game confirmed, in order.
+        public static readonly List<string> Confirmed = new List<string>();
+
+        private const string Currency = "SAR";
+        private static readonly Dictionary<string, decimal> prices = new Dictionary<string, decimal> {
+            { "com.kammelna.600gold", 19.99m },
+            { "com.kammelna.1600gold", 49.99m },
+            { "com.kammelna.4500gold", 99.99m },
+            { "com.kammelna.12000gold", 199.99m },
+            { "com.norsatra.kammelna.week", 9.99m },
+            { "com.norsatra.kammelna.month", 29.99m },
+            { "com.norsatra.kammelna.year", 249.99m },
+        };
+
+        private static readonly HashSet<string> issued = new HashSet<string>();
+        private static int transactions;
+
+        // True for a receipt, its payload or its transaction id, when this stand-in issued it for a paid purchase.
+        public static bool WasIssued(string receiptOrPayloadOrTransactionId)
+        {
+            lock (issued)
+                return receiptOrPayloadOrTransactionId != null && issued.Contains(receiptOrPayloadOrTransactionId);
+        }
+
+        internal static void Initialize(IStoreListener listener, List<ProductDefinition> definitions)
+        {
+            if (definitions.Count == 0)
+            {
+                Engine.Log("[IAP] initialize failed: no products");
+                listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
+                return;
+            }
+            List<Product> products = definitions.ConvertAll(d => {
+                decimal price;
+                bool sold = prices.TryGetValue(d.id, out price);
+                string priceString = sold ? Currency + " " + price.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) : string.Empty;
+                return new Product(d, new ProductMetadata(priceString, d.id, d.id, sold ? Currency : string.Empty, price), sold);
+            });
+            Engine.Log("[IAP] initialized with " + products.Count + " products");
+            listener.OnInitialized(new Controller(listener, products), new Extensions());
+        }
+
+        private static void Purchase(IStoreListener listener, Product product, bool pay)
+        {
+            string id = product.definition.id;
+            if (!product.availableToPurchase)
+            {
+                Engine.Log("[IAP] purchase " + id + ": product unavailable");
+                listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable);
+                return;
+            }
+            if (!pay)
+            {
+                Engine.Log("[IAP] purchase " + id + ": declined (unpaid)");
+                listener.OnPurchaseFailed(product, PurchaseFailureReason.PaymentDeclined);
+                return;
+            }
+            string transactionId = "StandIn." + (++transactions) + "." + Guid.NewGuid().ToString("N").Substring(0, 8);
+            string payload = "StandIn-" + Guid.NewGuid().ToString("N");
+            string receipt = JsonSerializer.Serialize(new Dictionary<string, string> {
+                { "Store", "StandIn" }, { "TransactionID", transactionId }, { "Payload", payload }
+            });
+            lock (issued)
+            {
+                issued.Add(transactionId);
+                issued.Add(payload);
+                issued.Add(receipt);
+            }
+            product.transactionID = transactionId;
+            product.receipt = receipt;
+            Engine.Log("[IAP] purchase " + id + ": paid, transaction " + transactionId);
+            if (listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Complete)
+                Confirm(product);
+        }
+
+        private static void Confirm(Product product)
+        {
+            Confirmed.Add(product.definition.id);
+            Engine.Log("[IAP] purchase " + product.definition.id + " confirmed (" + product.transactionID + ")");
+        }
+
+        private class Controller : IStoreController
+        {
+            private IStoreListener listener;
+
+            public Controller(IStoreListener listener, List<Product> products)
+            {
+                this.listener = listener;
+                this.products = new ProductCollection(products);
+            }
+
+            public ProductCollection products { get; private set; }
+
+            public void InitiatePurchase(Product product)
+            {
+                bool pay = PayNextPurchase;
+                PayNextPurchase = false;
+                NextFrame(() => Purchase(Listener(), product, pay));
+            }
+
+            // After a fresh start of the engine (a new test) the game still holds this controller in a static field
+            // while the listener that initialized it is destroyed: answer the live listener of the same type.
+            private IStoreListener Listener()
+            {
+                if (listener is Object owner && owner == null)
+                    foreach (MonoBehaviour live in Object.FindObjectsOfType<MonoBehaviour>())
+                        if (live.GetType() == listener.GetType())
+                            listener = (IStoreListener)live;
+                return listener;
+            }
+
+            public void ConfirmPendingPurchase(Product product)
+            {
+                Confirm(product);
+            }
+        }
+
+        private class Extensions : IExtensionProvider, IAppleExtensions
+        {
+            public T GetExtension<T>() where T : IStoreExtension
+            {
+                return this is T ? (T)(object)this : default(T);
+            }
+
+            public void RestoreTransactions(Action<bool> callback)
+            {
+                Engine.Log("[IAP] restore: nothing to restore");
+                NextFrame(() => callback(true));
+            }
+        }
+
+        // Answers wait for the next frame, as the store's do; the host keeps running frames meanwhile.
+        private static readonly List<Action> queued = new List<Action>();
+        private static readonly Func<bool> pending = () => queued.Count > 0;
+
+        internal static void NextFrame(Action answer)
+        {
+            if (!Engine.Pending.Contains(pending))
+                Engine.Pending.Add(pending);
+            if (queued.Count == 0)
+                Engine.FrameTick += Answer;
+            queued.Add(answer);
+        }
+
+        private static void Answer()
+        {
+            Engine.FrameTick -= Answer;
+            Action[] answers = queued.ToArray();
+            queued.Clear();
+            foreach (Action answer in answers)
+                answer();
+        }
+    }
+}
