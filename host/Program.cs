@@ -10,13 +10,15 @@ public static class Program
     {
         string data = null, prefs = Path.Combine(AppContext.BaseDirectory, "run");
         int port = 8399;
-        for (int i = 0; i + 1 < args.Length; i += 2)
+        bool offline = false;
+        for (int i = 0; i < args.Length; i += 2)
         {
-            if (args[i] == "--data") data = args[i + 1];
+            if (args[i] == "--offline") { offline = true; i--; }
+            else if (args[i] == "--data") data = args[i + 1];
             else if (args[i] == "--prefs") prefs = args[i + 1];
             else if (args[i] == "--port") port = int.Parse(args[i + 1]);
         }
-        var session = Session.Start(prefs, port, data);
+        var session = Session.Start(prefs, port, data, !offline);
         string line;
         while ((line = Console.ReadLine()) != null)
         {

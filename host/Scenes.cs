@@ -10,8 +10,23 @@ public static partial class Scenes
 {
     public static void Register()
     {
-        Engine.RegisterScene("-1 Intilaizer", () => Root("Initializer", typeof(ToScene00)));
+        Engine.RegisterScene("-1 Intilaizer", Initializer);
         Engine.RegisterScene("00 Fetch Servers", FetchServers);
+        Engine.RegisterScene("02 Login", Login);
+        Engine.RegisterScene("04 Menu", Menu);
+        Engine.RegisterScene("05 Game", Game);
+    }
+
+    // Hooks that the other scene files fill in.
+    static partial void InitializerLogging(GameObject root);
+    static partial void InitializerServices(GameObject root);
+
+    // ---- -1 Intilaizer: the first scene, with the objects that live through every scene ----
+    static void Initializer()
+    {
+        GameObject root = Root("Initializer", typeof(ToScene00));
+        InitializerLogging(root);
+        InitializerServices(root);
     }
 
     // ---- helpers ----
