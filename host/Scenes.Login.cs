@@ -11,7 +11,32 @@ public static partial class Scenes
     {
         GameObject canvas = Root("Canvas");
         Login login = Add<Login>(canvas);
+        login.loadingText = Add<TextMeshProUGUI>(login.gameObject, "loadingText").gameObject;
+        login.serverDropDownMenu = ServerList(login.gameObject);
         Engine.Fill(login);
+        login.errorLabel.transform.SetParent(login.errorContainer.transform, false);
+        login.errorContainer.SetActive(false);
+        Label(login.loginButton.gameObject, "Text", "Login");
+        Label(login.registerButton.gameObject, "Text", "Register");
+        Label(login.forgotPasswordButton.gameObject, "Text", "Forgot password?");
+        login.loginButton.onClick.AddListener(login.OnLoginClick);
+        login.registerButton.onClick.AddListener(login.OnRegisterClick);
+        login.forgotPasswordButton.onClick.AddListener(login.OnforgotPasswordButtonClick);
+        Popup<NewVersionPopup>(canvas);
+        Popup<DownPopup>(canvas);
         LoginTutorial(canvas);
+    }
+
+    // The server dropdown: a button showing the current server that opens the list; one item per server from the prefab.
+    static ServerDropdownMenu ServerList(GameObject parent)
+    {
+        ServerDropdownMenu menu = Add<ServerDropdownMenu>(parent, "serverDropDownMenu");
+        GameObject item = Child(parent, "Server", typeof(Button), typeof(Image));
+        Label(item, "Server Name", "");
+        menu.MenuItemPrefab = Engine.MakePrefab(item);
+        Engine.Fill(menu);
+        menu.gameObject.AddComponent<Button>().onClick.AddListener(menu.ToggleMenu);
+        menu.ServersList.gameObject.SetActive(false);
+        return menu;
     }
 }

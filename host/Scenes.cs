@@ -13,8 +13,10 @@ public static partial class Scenes
         Engine.RegisterScene("-1 Intilaizer", Initializer);
         Engine.RegisterScene("00 Fetch Servers", FetchServers);
         Engine.RegisterScene("02 Login", Login);
+        Engine.RegisterScene("03 Register", RegisterScreen);
         Engine.RegisterScene("04 Menu", Menu);
         Engine.RegisterScene("05 Game", Game);
+        Engine.RegisterScene("06 Forgot Password", ForgotPassword);
     }
 
     // Hooks that the other scene files fill in.

@@ -54,8 +54,10 @@ public class Session
                     Type(p[0], p.Length > 1 ? p[1] : "");
                     break;
                 case "wait": Wait(float.Parse(arg, CultureInfo.InvariantCulture)); return;
+                case "swipe": Swipe(arg); break;
                 case "send": Send(arg); break;
-                default: output.WriteLine("commands: look, click PATH, call Type.Method [arg], type PATH TEXT, wait SECONDS, send JSON, quit"); return;
+                case "drop": Drop(); break;
+                default: output.WriteLine("commands: look, click PATH, call Type.Method [arg], type PATH TEXT, wait SECONDS, send JSON, drop, quit"); return;
             }
         }
         catch (Exception e) { output.WriteLine("! " + e.Message); }
@@ -81,7 +83,7 @@ public class Session
     static void Describe(Transform t, TextWriter w)
     {
         GameObject go = t.gameObject;
-        if (!go.activeInHierarchy) return;
+        if (!go.activeInHierarchy || t.localScale == Vector3.zero) return;
         string path = Engine.PathOf(go);
         foreach (Component c in go.GetComponents<Component>())
         {
@@ -90,6 +92,8 @@ public class Session
             else if (c is InputField input) w.WriteLine("input  " + path + ": " + Show(input.text));
             else if (c is Toggle toggle) w.WriteLine("toggle " + path + ": " + (toggle.isOn ? "on" : "off") + (toggle.interactable ? "" : " (disabled)"));
             else if (c is Button button) w.WriteLine("button " + path + (button.interactable && button.enabled ? "" : " (disabled)"));
+            else if (c is SpriteRenderer sprite && sprite.enabled && sprite.sprite != null) w.WriteLine("sprite " + path + ": " + sprite.sprite.name);
+            else if (c is Image image && image.enabled && image.sprite != null) w.WriteLine("image  " + path + ": " + image.sprite.name);
         }
         foreach (Transform child in t) Describe(child, w);
     }
@@ -161,9 +165,24 @@ public class Session
 
     public void Wait(float seconds) => Engine.Run(seconds);
 
+    /// <summary>A finger across a third of the screen, towards the left or the right.</summary>
+    public void Swipe(string direction)
+    {
+        if (direction != "left" && direction != "right") throw new ArgumentException("swipe left or swipe right");
+        Input.Swipe((direction == "left" ? -1 : 1) * Screen.width / 3f);
+        Engine.RunUntilIdle(Settle);
+    }
+
     public void Send(string json)
     {
         Server.Send(json);
+        Engine.RunUntilIdle(Settle);
+    }
+
+    /// <summary>The stand-in server drops every connection, as when it goes away.</summary>
+    public void Drop()
+    {
+        Server.DropConnections();
         Engine.RunUntilIdle(Settle);
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine's assets, renderers, audio, camera, input and physics: no drawing and no sound; art is a blank
-// placeholder; a tap from the host is a one-frame mouse press that hits the tapped object's collider.
+// placeholder; a tap from the host is a one-frame mouse press that hits the tapped object's collider; a swipe is one touch.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -213,9 +213,12 @@ namespace UnityEngine
         static bool down;
         public static bool simulateMouseWithTouches { get; set; }
         public static Vector3 mousePosition { get; private set; }
-        public static int touchCount => 0;
-        public static Touch[] touches => new Touch[0];
-        public static Touch GetTouch(int index) => throw new ArgumentException("Index out of bounds.");
+        static readonly Queue<Touch> swipe = new Queue<Touch>();
+        static readonly Func<bool> swiping = () => swipe.Count > 0;
+        static Touch? touch;
+        public static int touchCount => touch.HasValue ? 1 : 0;
+        public static Touch[] touches => touch.HasValue ? new[] { touch.Value } : new Touch[0];
+        public static Touch GetTouch(int index) => touch.HasValue && index == 0 ? touch.Value : throw new ArgumentException("Index out of bounds.");
         public static bool GetMouseButtonDown(int button) => button == 0 && down;
         public static bool GetMouseButton(int button) => button == 0 && down;
         public static bool GetMouseButtonUp(int button) => false;
@@ -226,16 +229,27 @@ namespace UnityEngine
         /// <summary>The host's tap: during the next frame the mouse button is down over this object.</summary>
         public static void Tap(GameObject target) => nextTap = target;
         internal static GameObject Target => tapTarget;
-        internal static void Clear() { tapTarget = nextTap = null; down = false; }
+        internal static void Clear() { tapTarget = nextTap = null; down = false; swipe.Clear(); touch = null; }
+
+        /// <summary>The host's swipe: a finger goes down mid-screen and moves dx across, one touch phase a frame.</summary>
+        public static void Swipe(float dx)
+        {
+            Vector2 start = new Vector2(Screen.width / 2f, Screen.height / 2f), end = start + new Vector2(dx, 0);
+            swipe.Enqueue(new Touch { phase = TouchPhase.Began, position = start });
+            swipe.Enqueue(new Touch { phase = TouchPhase.Moved, position = end, deltaPosition = end - start });
+            swipe.Enqueue(new Touch { phase = TouchPhase.Ended, position = end });
+            if (!Engine.Pending.Contains(swiping)) Engine.Pending.Add(swiping);
+        }
 
         internal static void BeginFrame()
         {
+            touch = swipe.Count > 0 ? swipe.Dequeue() : (Touch?)null;
             tapTarget = nextTap; nextTap = null; down = tapTarget != null;
             if (!down) return;
             mousePosition = tapTarget.transform.position;
             foreach (MonoBehaviour mb in tapTarget.GetComponents<MonoBehaviour>()) Engine.Send(mb, "OnMouseDown");
         }
-        internal static void EndFrame() { tapTarget = null; down = false; }
+        internal static void EndFrame() { tapTarget = null; down = false; touch = null; }
     }
 
     public struct Ray

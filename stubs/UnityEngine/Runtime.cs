@@ -162,7 +162,8 @@ namespace UnityEngine
             if (Files().TryGetValue(path, out string file) && (type == typeof(TextAsset) || type == typeof(Object)))
                 return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileNameWithoutExtension(path) };
             if (type == typeof(TextAsset)) return null;
-            return Prefab(path);
+            // Untyped, neither a file here nor a prefab: missing art that the game loads untyped, its sounds.
+            return (Object)Prefab(path) ?? (type == typeof(Object) ? new AudioClip { name = path } : null);
         }
 
         // A prefab named like one of the game's MonoBehaviours carries that component.
@@ -176,7 +177,7 @@ namespace UnityEngine
             if (t == null) return null;
             GameObject go = new GameObject(typeName);
             Engine.MakePrefab(go);
-            go.AddComponent(t);
+            Engine.Fill(go.AddComponent(t));
             return prefabs[path] = go;
         }
     }

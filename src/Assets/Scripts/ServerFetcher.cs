@@ -125,7 +125,7 @@ public class ServerFetcher : MonoBehaviour
             Toast.Instance.Show("Your last server is full.  We've selected a different one for you.", false);
             Debug.Log("Least crowded server (" + id + ") Users: " + tmp[0].GetUsers());
         }
-        else if (onServerListFetched != null)
+        if (onServerListFetched != null)
         {
             onServerListFetched();
             onServerListFetched -= SwitchToLogin;

@@ -25,13 +25,22 @@ public class Toast : MonoBehaviour
 
     public Toast Show(string message, bool skipLocalization = false)
     {
-        return this;
+        textMeshPro.text = skipLocalization ? message : KUtil.Localize(message);
+        return Show();
     }
 
     [ContextMenu("Show The Toast")]
     public Toast Show()
     {
+        gameObject.SetActive(true);
+        CancelInvoke("Hide");
+        Invoke("Hide", 3f);
         return this;
+    }
+
+    private void Hide()
+    {
+        gameObject.SetActive(false);
     }
 
     public void Center()

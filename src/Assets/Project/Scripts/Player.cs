@@ -49,6 +49,7 @@ public class Player : MonoBehaviour {
 			for (int i=0; i<gameCardsSprite.Length;i++)
 			{
 				statuses.Add(gameCardsSprite[i].cardStatus);
+				gameCardsSprite[i].player = this;
 			}
 		}
 	}

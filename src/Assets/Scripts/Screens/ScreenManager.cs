@@ -23,11 +23,15 @@ public class ScreenManager : Singleton<ScreenManager>
         LoadScene("02 Login");
     }
 
-    // Back to the login screen, where the user connects again; the reason shows on a toast over it.
+    // Back to the login screen, where the user connects again (a login screen already showing retries by itself); the
+    // reason shows on a toast over it.
     public void LoadDisconnected()
     {
         Debug.Log("Disconnected: " + Config.disconnectReason);
-        LoadScene("02 Login");
+        if (SceneManager.GetActiveScene().name != "02 Login")
+        {
+            LoadScene("02 Login");
+        }
         if (!string.IsNullOrEmpty(Config.disconnectReason))
         {
             Toast.Instance.Show(Config.disconnectReason);
