@@ -17,6 +17,8 @@ public static class Program
             else if (args[i] == "--data") data = args[i + 1];
             else if (args[i] == "--prefs") prefs = args[i + 1];
             else if (args[i] == "--port") port = int.Parse(args[i + 1]);
+            else if (args[i] == "--link") Branch.OpenLink(System.Linq.Enumerable.ToDictionary(args[i + 1].Split('&'),
+                pair => Uri.UnescapeDataString(pair.Split('=')[0]), pair => (object)Uri.UnescapeDataString(pair.Substring(pair.IndexOf('=') + 1))));
         }
         var session = Session.Start(prefs, port, data, !offline);
         string line;
@@ -24,6 +26,7 @@ public static class Program
         {
             if (line.Trim() == "quit") break;
             if (line.Trim().Length > 0) session.Execute(line, Console.Out);
+            if (Engine.QuitRequested) break;
         }
         session.Quit();
         return 0;

@@ -206,12 +206,14 @@ public static partial class Scenes
         Label(Popup<MessagePopupUGUI>(canvas, "MessagePopup").OKButton.gameObject, "Text", "OK");
 
         RoundBoardPopup board = Popup<RoundBoardPopup>(canvas);
+        board.blocker.gameObject.AddComponent<Image>();
         Label(board.OKButton.gameObject, "Text", "OK");
         board.ResultLabel.text = "Result";
         board.CatcherLabel.text = "Catcher";
         board.CatchResultLabel.text = "Catch";
 
         EndGamePopup end = Popup<EndGamePopup>(canvas);
+        end.blocker.gameObject.AddComponent<Image>();
         Label(end.OKButton.gameObject, "Text", "OK");
         foreach (TextMeshProUGUI tip in new[] { end.tip1, end.tip2, end.tip3 })
         {

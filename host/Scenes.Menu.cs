@@ -43,6 +43,8 @@ public static partial class Scenes
         MenuButton(menu.gameObject, "StoreButton", "Store", menu.OnButtonStoreClick);
         MenuButton(menu.gameObject, "SettingsButton", "Settings", menu.OnButtonSettingsClick);
         MenuButton(menu.gameObject, "ExitButton", "Exit", exit.Show);
+        subscribers.transform.SetAsLastSibling();
+        error.transform.SetAsLastSibling();
 
         MenuSupport(canvas);
         MenuOnboarding(canvas);
@@ -93,6 +95,7 @@ public static partial class Scenes
     static RoomsListPopup MenuRoomsList(GameObject canvas)
     {
         RoomsListPopup rooms = MenuPopup<RoomsListPopup>(canvas, "RoomsListPopup", p => p.roomCardPrefab = MenuRoomCard());
+        Label(rooms.roomPasswordUI, "Text", "Room password");
         rooms.passwordInput.transform.SetParent(rooms.roomPasswordUI.transform, false);
         MenuButton(rooms.roomPasswordUI, "OkButton", "OK", rooms.OnPasswordEntred);
         rooms.roomPasswordUI.SetActive(false);
@@ -129,7 +132,8 @@ public static partial class Scenes
         foreach (Transform child in popup.transform)
             if (child != popup.content && child != popup.blocker) child.SetParent(popup.content, false);
         popup.content.gameObject.SetActive(false);
-        if (popup.blocker != null) popup.blocker.gameObject.SetActive(false);
+        popup.blocker.gameObject.AddComponent<Image>();
+        popup.blocker.gameObject.SetActive(false);
         return popup;
     }
 

@@ -70,18 +70,18 @@ public static partial class Scenes
 
         // Rate the app: Rater asks through the confirmation popup, whose Yes leads to the store rating popup.
         Rater rater = Add<Rater>(canvas);
-        rater.numberOfwinsNeededToRate = 5;
+        rater.numberOfwinsNeededToRate = 3;
         rater.numberOfHoursNeededToRate = 2;
-        rater.confirmationPopup = Popup<RateUSConfirmationPopup>(canvas);
-        rater.confirmationPopup.ratingPopup = Popup<StoreRatingPopup>(canvas);
-        rater.confirmationPopup.ratingPopup.firstBlocker = rater.confirmationPopup.blocker;
-        Label(rater.confirmationPopup.content.gameObject, "Question", "Do you enjoy Kammelna?");
-        Label(rater.confirmationPopup.YesButton.gameObject, "Text", "Yes");
-        Label(rater.confirmationPopup.NoButton.gameObject, "Text", "No");
-        Label(rater.confirmationPopup.ratingPopup.content.gameObject, "Question", "Would you rate us on the store?");
-        Label(rater.confirmationPopup.ratingPopup.YesButton.gameObject, "Text", "Rate now");
-        Label(rater.confirmationPopup.ratingPopup.AskMeLaterButton.gameObject, "Text", "Ask me later");
-        foreach (PopupUI popup in new PopupUI[] { board, send, success, rater.confirmationPopup, rater.confirmationPopup.ratingPopup })
+        StoreRatingPopup rating = Popup<StoreRatingPopup>(canvas);
+        RateUSConfirmationPopup confirm = rater.confirmationPopup = Popup<RateUSConfirmationPopup>(canvas, null, p => p.ratingPopup = rating);
+        rating.firstBlocker = confirm.blocker;
+        Label(confirm.content.gameObject, "Question", "Do you enjoy Kammelna?");
+        Label(confirm.YesButton.gameObject, "Text", "Yes");
+        Label(confirm.NoButton.gameObject, "Text", "No");
+        Label(rating.content.gameObject, "Question", "Would you rate us on the store?");
+        Label(rating.YesButton.gameObject, "Text", "Rate now");
+        Label(rating.AskMeLaterButton.gameObject, "Text", "Ask me later");
+        foreach (PopupUI popup in new PopupUI[] { board, send, success, confirm, rating })
             popup.blocker.gameObject.AddComponent<Image>();
     }
 

@@ -1,7 +1,6 @@
 // 11 Settings: the account, the card-back picker, the voice actor, Google Play Games, change password, log out.
 using UnityEngine;
 using UnityEngine.UI;
-using TMPro;
 
 public static partial class Scenes
 {
@@ -22,24 +21,24 @@ public static partial class Scenes
         design.settings = settings;
         design.imageObject = Child(design.gameObject, "imageObject", typeof(RawImage));
         Engine.Fill(design);
-        CardButton(design.gameObject, "ActivateCardBack");
+        SettingsCard(design.gameObject);
         settings.design = design.gameObject;
         SettingsStoreCard store = Add<SettingsStoreCard>(settings.designParent, "storeCard");
         Engine.Fill(store);
         Label(store.gameObject, "Text", "Store");
-        CardButton(store.gameObject, "GoToStore");
+        SettingsCard(store.gameObject);
         settings.storeCard = Engine.MakePrefab(store.gameObject);
         Engine.Fill(settings);
         foreach (GameObject indicator in new[] { design.loadingIndicator, design.chosenIndicator, design.highlightedIndicator, store.loadingIndicator })
             indicator.SetActive(false);
 
-        Voices(canvas);
-        GameServices(canvas);
-        ChangePasswordPopupUI popup = ChangePassword(canvas);
+        SettingsVoices(canvas);
+        SettingsGameServices(canvas);
+        ChangePasswordPopupUI popup = SettingsChangePassword(canvas);
 
-        SettingsButton(settings.gameObject, "Back", "Back").onClick.AddListener(settings.OnButtonBackClick);
-        SettingsButton(settings.gameObject, "Logout", "Log out").onClick.AddListener(settings.OnButtonLogoutClick);
-        SettingsButton(settings.gameObject, "ChangePassword", "Change password").onClick.AddListener(() =>
+        MenuButton(settings.gameObject, "Back", "Back", settings.OnButtonBackClick);
+        MenuButton(settings.gameObject, "Logout", "Log out", settings.OnButtonLogoutClick);
+        MenuButton(settings.gameObject, "ChangePassword", "Change password", () =>
         {
             popup.gameObject.SetActive(true);
             popup.Popup();
@@ -47,15 +46,15 @@ public static partial class Scenes
     }
 
     // The voice actors: one button each, marked with its chosen sprite.
-    static void Voices(GameObject canvas)
+    static void SettingsVoices(GameObject canvas)
     {
         SettingsGameSoundToggleManager voices = Add<SettingsGameSoundToggleManager>(canvas, "Voices");
-        voices.Turki = Voice(voices, "Turki");
-        voices.Maan = Voice(voices, "Maan");
-        voices.Majeed = Voice(voices, "Majeed");
+        voices.Turki = SettingsVoice(voices, "Turki");
+        voices.Maan = SettingsVoice(voices, "Maan");
+        voices.Majeed = SettingsVoice(voices, "Majeed");
     }
 
-    static GameObject Voice(SettingsGameSoundToggleManager voices, string name)
+    static GameObject SettingsVoice(SettingsGameSoundToggleManager voices, string name)
     {
         GameObject voice = Child(voices.gameObject, name, typeof(Image), typeof(SettingsVoiceActorEntity), typeof(Button));
         Label(voice, "Text", name);
@@ -63,17 +62,17 @@ public static partial class Scenes
         return voice;
     }
 
-    static void GameServices(GameObject canvas)
+    static void SettingsGameServices(GameObject canvas)
     {
         GameServicesIconAdapter services = Add<GameServicesIconAdapter>(canvas, "GameServices");
         Engine.Fill(services);
         Label(services.playGamesButton.gameObject, "Text", "Google Play Games");
         services.playGamesButton.onClick.AddListener(services.ConnectGameServices);
-        SettingsButton(services.gameObject, "Leaderboard", "Leaderboard").onClick.AddListener(services.ShowLeaderboard);
+        MenuButton(services.gameObject, "Leaderboard", "Leaderboard", services.ShowLeaderboard);
     }
 
     // The change-password popup, hidden until the settings button shows it.
-    static ChangePasswordPopupUI ChangePassword(GameObject canvas)
+    static ChangePasswordPopupUI SettingsChangePassword(GameObject canvas)
     {
         ChangePasswordPopupUI popup = Add<ChangePasswordPopupUI>(canvas, "ChangePasswordPopup");
         Engine.Fill(popup);
@@ -81,42 +80,32 @@ public static partial class Scenes
         popup.ErrorLabel.transform.SetParent(popup.ErrorContainer.transform, false);
         foreach (Component part in new Component[] { popup.ErrorContainer.transform, popup.CurrentPasswordInput, popup.NewPasswordInput, popup.NewPasswordConfirmationInput })
             part.transform.SetParent(content, false);
-        SettingsButton(popup.Content, "OK", "OK").onClick.AddListener(popup.OnOKClick);
-        SettingsButton(popup.Content, "Close", "Close").onClick.AddListener(popup.Close);
+        MenuButton(popup.Content, "OK", "OK", popup.OnOKClick);
+        MenuButton(popup.Content, "Close", "Close", popup.Close);
         popup.ErrorContainer.SetActive(false);
         popup.LoadingIndicator.SetActive(false);
         popup.gameObject.SetActive(false);
         return popup;
     }
 
-    static Button SettingsButton(GameObject parent, string name, string text)
-    {
-        Button button = Add<Button>(parent, name);
-        button.gameObject.AddComponent<Image>();
-        Label(button.gameObject, "Text", text);
-        return button;
-    }
-
-    static void CardButton(GameObject card, string handler)
+    static void SettingsCard(GameObject card)
     {
         card.AddComponent<Image>();
         card.AddComponent<Button>();
-        card.AddComponent<OwnButton>().handler = handler;
+        card.AddComponent<SettingsCardButton>();
     }
+}
 
-    /// <summary>A button wired in the inspector to a handler on its own object: each clone of it calls its own, as in Unity
-    /// (a listener added at run time is not cloned).</summary>
-    public class OwnButton : MonoBehaviour
+/// <summary>A card's button as the scene wires it to the card on its own object: each clone calls its own card, as in Unity
+/// (a listener added at run time is not cloned).</summary>
+public class SettingsCardButton : MonoBehaviour
+{
+    void Awake()
     {
-        public string handler;
-
-        void Awake()
-        {
-            foreach (MonoBehaviour target in GetComponents<MonoBehaviour>())
-            {
-                System.Reflection.MethodInfo method = target.GetType().GetMethod(handler);
-                if (method != null) GetComponent<Button>().onClick.AddListener(() => method.Invoke(target, null));
-            }
-        }
+        Button button = GetComponent<Button>();
+        SettingsCardHandler card = GetComponent<SettingsCardHandler>();
+        SettingsStoreCard store = GetComponent<SettingsStoreCard>();
+        if (card != null) button.onClick.AddListener(card.ActivateCardBack);
+        if (store != null) button.onClick.AddListener(store.GoToStore);
     }
 }

@@ -10,53 +10,70 @@ public static partial class Scenes
     {
         GameObject canvas = Root("Canvas");
         Store store = Add<Store>(canvas);
-        store.CardItemPrefab = StoreItemPrefab<StoreCardItem>(canvas, "CardItem");
-        store.RoomItemPrefab = StoreItemPrefab<StoreRoomItem>(canvas, "RoomItem");
+        StoreCardItem card = Add<StoreCardItem>(canvas, "CardItem");
+        Engine.Fill(card);
+        store.CardItemPrefab = StoreItemPrefab(card, card.itemPrice, card.itemPriceObject, card.buyButton, card.activateButton,
+            card.itemStatus, card.loadingIndicator, card.BuyItem, card.ActivateItem);
+        StoreRoomItem room = Add<StoreRoomItem>(canvas, "RoomItem");
+        Engine.Fill(room);
+        store.RoomItemPrefab = StoreItemPrefab(room, room.itemPrice, room.itemPriceObject, room.buyButton, room.activateButton,
+            room.itemStatus, room.loadingIndicator, room.BuyItem, room.ActivateItem);
         StoreCoinItem pack = Add<StoreCoinItem>(canvas, "AcesPack");
+        Engine.Fill(pack);
         pack.gameObject.AddComponent<Button>().onClick.AddListener(pack.BuyItem);
         store.GoldenCardstemPrefab = Engine.MakePrefab(pack.gameObject);
-        store.LoadingBlocker = Popup<PopupUI>(canvas, "LoadingBlocker");
-        store.RoomsInfoPopup = Popup<PopupUI>(canvas, "RoomsInfoPopup");
-        store.ErrorPopup = Popup<ErrorMessagePopupUGUI>(canvas, "ErrorPopup");
-        store.NotEnoughAcesPopup = Popup<NotEnoughAcesMessagePopupUGUI>(canvas, "NotEnoughAcesPopup");
+        store.LoadingBlocker = StorePopup<PopupUI>(canvas, "LoadingBlocker");
+        store.RoomsInfoPopup = StorePopup<PopupUI>(canvas, "RoomsInfoPopup");
+        store.ErrorPopup = StorePopup<ErrorMessagePopupUGUI>(canvas, "ErrorPopup");
+        store.NotEnoughAcesPopup = StorePopup<NotEnoughAcesMessagePopupUGUI>(canvas, "NotEnoughAcesPopup");
         Engine.Fill(store);
 
         Label(store.LoadingBlocker.content.gameObject, "Text", "Loading...");
         store.dontSowToggle.transform.SetParent(store.RoomsInfoPopup.content, false);
         Label(store.dontSowToggle.gameObject, "Label", "Don't show again");
         Label(store.RoomsInfoPopup.content.gameObject, "Text", "Room themes let you create your own rooms.");
-        Button(store.RoomsInfoPopup.content.gameObject, "Close", store.CloseRoomsInfoPopup);
+        StoreButton(store.RoomsInfoPopup.content.gameObject, "Close", store.CloseRoomsInfoPopup);
         Label(store.ErrorPopup.confirmationButton.gameObject, "Text", "OK");
         Label(store.NotEnoughAcesPopup.confirmationButton.gameObject, "Text", "Buy aces");
         Label(store.NotEnoughAcesPopup.cancelButton.gameObject, "Text", "Cancel");
 
-        Button(store.StoreMainScreen, "Cards", store.CardsButton);
-        Button(store.StoreMainScreen, "Rooms", store.RoomsButton);
-        Button(store.StoreMainScreen, "Aces", store.CoinsButton);
-        Button(store.StoreMainScreen, "Subscribe", store.SubscriptionButton);
+        StoreButton(store.StoreMainScreen, "Cards", store.CardsButton);
+        StoreButton(store.StoreMainScreen, "Rooms", store.RoomsButton);
+        StoreButton(store.StoreMainScreen, "Aces", store.CoinsButton);
+        StoreButton(store.StoreMainScreen, "Subscribe", store.SubscriptionButton);
         store.GoldenCardsGrid.transform.SetParent(store.GoldenCardsScreen.transform, false);
         store.CardsGrid.transform.SetParent(store.CardsScreen.transform, false);
         store.RoomsGrid.transform.SetParent(store.RoomsScreen.transform, false);
-        Button(canvas, "Back", store.BackButton);
+        StoreButton(canvas, "Back", store.BackButton);
     }
 
-    // A card back or room theme of the store: price, picture, Buy / Activate, and the "Active" mark.
-    static GameObject StoreItemPrefab<T>(GameObject canvas, string name) where T : Component
+    // A card back or room theme of the store: price, picture, Buy / Activate (wired as in the prefab), the "Active" mark
+    // and the loading mark (both hidden in the prefab).
+    static GameObject StoreItemPrefab(Component item, TextMeshProUGUI price, GameObject priceObject, Button buy, Button activate,
+        GameObject status, GameObject loading, UnityEngine.Events.UnityAction onBuy, UnityEngine.Events.UnityAction onActivate)
     {
-        T item = Add<T>(canvas, name);
-        Engine.Fill(item);
-        dynamic card = item;
-        card.itemPrice.transform.SetParent(card.itemPriceObject.transform, false);
-        Label(card.buyButton.gameObject, "Text", "Buy");
-        Label(card.activateButton.gameObject, "Text", "Activate");
-        Label(card.itemStatus, "Text", "Active");
-        Label(card.loadingIndicator, "Text", "Loading...");
-        card.buyButton.onClick.AddListener(new UnityEngine.Events.UnityAction(() => card.BuyItem()));
-        card.activateButton.onClick.AddListener(new UnityEngine.Events.UnityAction(() => card.ActivateItem()));
+        price.transform.SetParent(priceObject.transform, false);
+        Label(buy.gameObject, "Text", "Buy");
+        Label(activate.gameObject, "Text", "Activate");
+        Label(status, "Text", "Active");
+        Label(loading, "Text", "Loading...");
+        buy.onClick.AddListener(onBuy);
+        activate.onClick.AddListener(onActivate);
+        activate.gameObject.SetActive(false);
+        status.SetActive(false);
+        loading.SetActive(false);
         return Engine.MakePrefab(item.gameObject);
     }
 
-    static Button Button(GameObject parent, string name, UnityEngine.Events.UnityAction onClick)
+    // A popup whose blocker is an image, which fades in and out.
+    static T StorePopup<T>(GameObject canvas, string name = null) where T : PopupUI
+    {
+        T popup = Popup<T>(canvas, name);
+        popup.blocker.gameObject.AddComponent<Image>();
+        return popup;
+    }
+
+    static Button StoreButton(GameObject parent, string name, UnityEngine.Events.UnityAction onClick)
     {
         Button button = Add<Button>(parent, name);
         button.gameObject.AddComponent<Image>();

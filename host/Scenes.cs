@@ -17,6 +17,10 @@ public static partial class Scenes
         Engine.RegisterScene("04 Menu", Menu);
         Engine.RegisterScene("05 Game", Game);
         Engine.RegisterScene("06 Forgot Password", ForgotPassword);
+        Engine.RegisterScene("11 Settings", Settings);
+        Engine.RegisterScene("12 Subscription", Subscription);
+        Engine.RegisterScene("13 Store", Store);
+        Engine.RegisterScene("14 Cancel Subscription", CancelSubscription);
     }
 
     // Hooks that the other scene files fill in.
@@ -43,10 +47,12 @@ public static partial class Scenes
 
     static T Add<T>(GameObject parent, string name = null) where T : Component => Child(parent, name ?? typeof(T).Name, typeof(T)).GetComponent<T>();
 
-    /// <summary>A popup as Unity scenes hold them: its own objects inside its content, content and blocker hidden until shown.</summary>
-    static T Popup<T>(GameObject parent, string name = null) where T : PopupUI
+    /// <summary>A popup as Unity scenes hold them: its own objects inside its content, content and blocker hidden until shown
+    /// (set: what the scene sets before the rest is filled, e.g. a reference to another popup).</summary>
+    static T Popup<T>(GameObject parent, string name = null, Action<T> set = null) where T : PopupUI
     {
         T popup = Add<T>(parent, name);
+        set?.Invoke(popup);
         Engine.Fill(popup);
         foreach (Transform child in popup.transform)
             if (child != popup.content && child != popup.blocker) child.SetParent(popup.content, false);

@@ -57,7 +57,11 @@ public class Session
                 case "swipe": Swipe(arg); break;
                 case "send": Send(arg); break;
                 case "drop": Drop(); break;
-                default: output.WriteLine("commands: look, click PATH, call Type.Method [arg], type PATH TEXT, wait SECONDS, send JSON, drop, quit"); return;
+                case "say":
+                    string[] said = arg.Split(new[] { ' ' }, 2);
+                    Say(said[0], said.Length > 1 ? said[1] : "");
+                    break;
+                default: output.WriteLine("commands: look, click PATH, call Type.Method [arg], type PATH TEXT, wait SECONDS, send JSON, drop, say NAME TEXT, quit"); return;
             }
         }
         catch (Exception e) { output.WriteLine("! " + e.Message); }
@@ -83,7 +87,7 @@ public class Session
     static void Describe(Transform t, TextWriter w)
     {
         GameObject go = t.gameObject;
-        if (!go.activeInHierarchy || t.localScale == Vector3.zero) return;
+        if (!go.activeInHierarchy || t.localScale == Vector3.zero || OffScreen(t)) return;
         string path = Engine.PathOf(go);
         foreach (Component c in go.GetComponents<Component>())
         {
@@ -93,10 +97,13 @@ public class Session
             else if (c is Toggle toggle) w.WriteLine("toggle " + path + ": " + (toggle.isOn ? "on" : "off") + (toggle.interactable ? "" : " (disabled)"));
             else if (c is Button button) w.WriteLine("button " + path + (button.interactable && button.enabled ? "" : " (disabled)"));
             else if (c is SpriteRenderer sprite && sprite.enabled && sprite.sprite != null) w.WriteLine("sprite " + path + ": " + sprite.sprite.name);
-            else if (c is Image image && image.enabled && image.sprite != null) w.WriteLine("image  " + path + ": " + image.sprite.name);
+            else if (c is Image image && image.enabled && image.sprite != null) w.WriteLine("image  " + path + ": " + image.sprite.name + (image.color != Color.white ? " " + image.color : ""));
         }
         foreach (Transform child in t) Describe(child, w);
     }
+
+    // Slid a whole screen away (a popup's content after SlideToTop/Bottom/Left/Right), as the slides leave it.
+    static bool OffScreen(Transform t) => Math.Abs(t.localPosition.x) >= Screen.width - 1 || Math.Abs(t.localPosition.y) >= Screen.height - 1;
 
     static string Show(string text) => "\"" + text.Replace("\n", " ").Replace("\r", "") + "\"";
 
@@ -165,12 +172,12 @@ public class Session
 
     public void Wait(float seconds) => Engine.Run(seconds);
 
-    /// <summary>A finger across a third of the screen, towards the left or the right.</summary>
+    /// <summary>A finger across a third of the screen, towards the left or the right; the pages slide meanwhile.</summary>
     public void Swipe(string direction)
     {
         if (direction != "left" && direction != "right") throw new ArgumentException("swipe left or swipe right");
         Input.Swipe((direction == "left" ? -1 : 1) * Screen.width / 3f);
-        Engine.RunUntilIdle(Settle);
+        Engine.Run(Settle);
     }
 
     public void Send(string json)
@@ -183,6 +190,13 @@ public class Session
     public void Drop()
     {
         Server.DropConnections();
+        Engine.RunUntilIdle(Settle);
+    }
+
+    /// <summary>A player in the client's room says this in the room's chat.</summary>
+    public void Say(string sender, string message)
+    {
+        Server.PublicMessage(sender, message);
         Engine.RunUntilIdle(Settle);
     }
 }

@@ -504,7 +504,7 @@ public class Reports: MonoBehaviour
             else
             {
                 string translationText = LocalizationText.GetText("Report sent. Response will be sent to {0}");
-                string messageText = KUtil.FixRTL(string.Format(translationText, ret["email"]));
+                string messageText = KUtil.FixRTL(string.Format(translationText, (string)ret["email"]));
                 messagePopup.Popup(messageText, false);
                 loadingIndicator.SetActive(false);
                 SendButtons[currentReport.GetReportType() - 1].gameObject.SetActive(true);

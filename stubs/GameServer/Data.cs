@@ -26,6 +26,8 @@ namespace GameServer
 	{
 		public string DownTimeString;
 		public DateTime ShutdownDatetime;
+		// Seconds after the server starts, instead of a fixed shutdown_datetime.
+		public int? ShutdownIn;
 		public string ShutdownMessage;
 		public List<string> Servers = new List<string>();
 	}

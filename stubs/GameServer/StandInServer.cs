@@ -43,6 +43,8 @@ namespace GameServer
 		{
 			StandInServer server = new StandInServer();
 			server.Settings = DataFiles.Load<Settings>(dataDir, "server.json");
+			if (server.Settings.Maintenance?.ShutdownIn != null)
+				server.Settings.Maintenance.ShutdownDatetime = DateTime.Now.AddSeconds(server.Settings.Maintenance.ShutdownIn.Value);
 			server.Accounts = DataFiles.Load<List<Account>>(dataDir, "accounts.json");
 			server.Rooms = DataFiles.Load<List<ZoneRoom>>(dataDir, "rooms.json");
 			server.Store = DataFiles.Load<StoreData>(dataDir, "store.json");

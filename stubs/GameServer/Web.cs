@@ -286,6 +286,8 @@ namespace GameServer
 		private Dictionary<string, object> Inventory(Account account)
 		{
 			Dictionary<string, object> answer = Done("aces", account.Aces);
+			// The store's callers take any error_message key, even an empty one, for a failure.
+			answer.Remove("error_message");
 			answer["owned_items"] = account.Owned.Select(o => Zone.Obj("id", o.Id, "item_id", o.ItemId, "type", TypeOf(o.ItemId),
 				"is_default", o.IsDefault, "is_expired", o.IsExpired)).ToList();
 			answer["categories"] = server.Store.Categories;

@@ -686,9 +686,13 @@ namespace GameServer
 				{
 					state["p" + seat + "i"] = occupant.Id;
 					state["p" + seat + "n"] = occupant.DisplayName;
+					state["p" + seat + "status"] = "waiting";
 				}
 				else if (room.Seats[seat - 1] != null && room.Seats[seat - 1].Ai)
+				{
 					state["p" + seat + "i"] = "AI" + (seat - 1);
+					state["p" + seat + "status"] = "waiting";
+				}
 			}
 			return state;
 		}

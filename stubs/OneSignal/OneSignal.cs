@@ -1,4 +1,5 @@
-// Stand-in for the OneSignal Unity SDK 2.x (push notifications): tags are kept in memory and no notification arrives.
+// Stand-in for the OneSignal Unity SDK 2.x (push notifications): tags are kept in memory (GetTags hands the live set, so
+// tags sent later are seen too) and no notification arrives.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -44,6 +45,6 @@ public class OneSignal
 
     public static void GetTags(TagsReceived inTagsReceivedDelegate)
     {
-        inTagsReceivedDelegate(new Dictionary<string, object>(tags));
+        inTagsReceivedDelegate(tags);
     }
 }

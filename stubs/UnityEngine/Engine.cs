@@ -34,6 +34,8 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> built = new List<MonoBehaviour>();
 
         public static string ActiveScene { get; private set; } = "";
+        /// <summary>Application.Quit was called: the player ends (the host stops reading commands).</summary>
+        public static bool QuitRequested { get; internal set; }
         public static bool IsBusy => pendingScene != null || Live().Any(mb => !mb.started) || destroyQueue.Count > 0 || requests.Any(r => !r.isDone && r.waited < 2000) || Pending.Any(p => p());
 
         public static void Log(string line) { lock (Output) Output.WriteLine(line); }
@@ -43,7 +45,7 @@ namespace UnityEngine
         {
             foreach (GameObject go in objects.ToList()) { go.destroyed = true; foreach (Component c in go.components) c.destroyed = true; }
             objects.Clear(); roots.Clear(); routines.Clear(); invocations.Clear(); destroyQueue.Clear(); requests.Clear();
-            pendingScene = null; ActiveScene = ""; building = 0; built.Clear();
+            pendingScene = null; ActiveScene = ""; building = 0; built.Clear(); QuitRequested = false;
             Time.Reset();
             Input.Clear();
             Application.persistentDataPath = persistentDataPath;
@@ -86,7 +88,7 @@ namespace UnityEngine
             return AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
         }
 
-        /// <summary>The object at a path of names from a root ("Canvas/Panel/Button"), active or not.</summary>
+        /// <summary>The object at a path of names from a root ("Canvas/Panel/Button"), active or not; "Name#2" is the second child of that name.</summary>
         public static GameObject FindPath(string path)
         {
             string[] parts = path.Trim('/').Split(new[] { '/' }, 2);
@@ -94,16 +96,29 @@ namespace UnityEngine
                 if (!r.isAsset && !r.destroyed && r.name == parts[0])
                 {
                     if (parts.Length == 1) return r;
-                    Transform t = r.transform.Find(parts[1]);
+                    Transform t = r.transform;
+                    foreach (string part in parts[1].Split('/')) t = t == null ? null : NthChild(t, part);
                     if (t != null) return t.gameObject;
                 }
             return null;
         }
 
+        static Transform NthChild(Transform parent, string part)
+        {
+            Transform exact = parent.children.FirstOrDefault(c => c.gameObject.name == part);
+            int hash = part.LastIndexOf('#'), n;
+            if (exact != null || hash < 1 || !int.TryParse(part.Substring(hash + 1), out n) || n < 1) return exact;
+            return parent.children.Where(c => c.gameObject.name == part.Substring(0, hash)).Skip(n - 1).FirstOrDefault();
+        }
+
         public static string PathOf(GameObject go)
         {
             var names = new List<string>();
-            for (Transform t = go.transform; t != null; t = t.parent) names.Insert(0, t.gameObject.name);
+            for (Transform t = go.transform; t != null; t = t.parent)
+            {
+                int before = t.parent == null ? 0 : t.parent.children.TakeWhile(c => c != t).Count(c => c.gameObject.name == t.gameObject.name);
+                names.Insert(0, t.gameObject.name + (before > 0 ? "#" + (before + 1) : ""));
+            }
             return string.Join("/", names);
         }
 
@@ -179,6 +194,7 @@ namespace UnityEngine
             chain = new HashSet<Type>(chain) { c.GetType() };
             foreach (FieldInfo f in SerializedFields(c.GetType()))
             {
+                if (f.GetCustomAttribute<HideInInspector>() != null) continue; // the inspector cannot set it: the scene leaves it empty
                 object value = f.GetValue(c);
                 Type ft = f.FieldType;
                 if (ft.IsArray && Fillable(ft.GetElementType()))
@@ -495,7 +511,7 @@ namespace UnityEngine
         {
             if (v == null) return null;
             if (v is Object o) return map.TryGetValue(o, out Object m) ? m : o;
-            if (v is Events.UnityEventBase e) return Activator.CreateInstance(e.GetType());
+            if (v is Events.UnityEventBase e) return CopyListeners(e, map);
             if (v is Array a)
             {
                 Array n = Array.CreateInstance(a.GetType().GetElementType(), a.Length);
@@ -509,6 +525,19 @@ namespace UnityEngine
                 return n;
             }
             return v;
+        }
+
+        // A fresh event keeping only the listeners wired to objects of the cloned tree (as a prefab's inspector-wired buttons), bound to the clones.
+        static object CopyListeners(Events.UnityEventBase e, Dictionary<Object, Object> map)
+        {
+            object copy = Activator.CreateInstance(e.GetType());
+            Type t = e.GetType();
+            while (t.GetField("listeners", BindingFlags.Instance | BindingFlags.NonPublic) == null) t = t.BaseType;
+            FieldInfo field = t.GetField("listeners", BindingFlags.Instance | BindingFlags.NonPublic);
+            foreach (Delegate d in (IList)field.GetValue(e))
+                if (d.Target is Object target && map.TryGetValue(target, out Object clone))
+                    ((IList)field.GetValue(copy)).Add(Delegate.CreateDelegate(d.GetType(), clone, d.Method));
+            return copy;
         }
 
         // ---- coroutines ----

@@ -65,6 +65,7 @@ namespace UnityEngine
         public static void Quit()
         {
             Engine.Log("[Application] quit");
+            Engine.QuitRequested = true;
             Engine.Broadcast("OnApplicationQuit");
         }
     }

@@ -1,3 +1,4 @@
+using System.Linq;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -22,5 +23,55 @@ public class StartTests
         Assert.False(fetcher.errorContainer.activeSelf);
         run.Game.Wait(11);
         Assert.True(fetcher.errorContainer.activeSelf);
+    }
+
+    [Fact]
+    public void StartFetchesServersAndGoesToLogin()
+    {
+        if (Fresh.Run(this)) return;
+        using var run = new Run();
+        run.Start();
+        Assert.Contains("web GET /baloot.xml", run.Server.Received);
+        run.Game.Wait(7);
+        run.Scene("02 Login");
+        Assert.Equal(new[] { "0", "1", "2" }, Config.servers.Select(s => s.id));
+        Assert.Equal("Local", Config.GetCurrentSFS().name);
+        Assert.False(Config.isWrongVersion() || Config.isDown());
+    }
+
+    [Fact]
+    public void AnotherVersionShowsNewVersionPopupAndStays()
+    {
+        if (Fresh.Run(this)) return;
+        using var run = new Run();
+        run.Start(prepare: s => s.Settings.Version = "9.9.9");
+        run.Game.Wait(7);
+        run.Scene("00 Fetch Servers");
+        run.Shows("NewVersionPopup/content/MessageLabel: \"A new version is available\"");
+    }
+
+    [Fact]
+    public void DownMessageShowsDownPopupAndStays()
+    {
+        if (Fresh.Run(this)) return;
+        using var run = new Run();
+        run.Start(prepare: s => s.Settings.DownMessage = "Back at six");
+        run.Game.Wait(7);
+        run.Scene("00 Fetch Servers");
+        run.Shows("DownPopup/content/MessageLabel: \"Back at six\"");
+        run.Shows("Down for maintenance");
+    }
+
+    [Fact]
+    public void FullLastServerSwitchesToLeastCrowdedAndGoesToLogin()
+    {
+        if (Fresh.Run(this)) return;
+        using var run = new Run();
+        run.Start(prepare: s => { s.Settings.Servers[0].Users = s.Settings.Servers[0].MaxUsers; Config.SetCurrentServerId("1"); });
+        run.Shows("Toast(Clone)/textMeshPro: \"Your last server is full. We've selected a different one for you.\"");
+        run.Game.Wait(7);
+        run.Scene("02 Login");
+        Assert.Equal("0", Config.GetCurrentServerId());
+        run.Shows("hidden: Toast(Clone)");
     }
 }

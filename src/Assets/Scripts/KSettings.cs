@@ -134,6 +134,7 @@ public class KSettings : MonoBehaviour
     public void setCurrentDesign(int currentD)
     {
         currentDesign = currentD;
+        Config.SetCardBackDesign(currentD == 0 ? -1 : ownedItemsList[currentD - 1].ItemId);
         SelectDesign();
     }
 

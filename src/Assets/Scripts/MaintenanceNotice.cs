@@ -28,6 +28,11 @@ public class MaintenanceNotice : MonoBehaviour
     {
         noticeTextArabic = "Maintenance scheduled for {0} after".Localize();
         RegisterSFSSceneCallbacks();
+        if (Config.GetMaintenanceInfo().isEnabled)
+        {
+            InvokeRepeating("SetText", 0, 1f);
+            ShowNotice();
+        }
     }
 
     void ShowNotice()
@@ -50,7 +55,7 @@ public class MaintenanceNotice : MonoBehaviour
     void SetText()
     {
         var maintenance = Config.GetMaintenanceInfo();
-        dateTimeNow = DateTime.Now;
+        dateTimeNow = KUtil.Now;
         if (DateTime.Compare(dateTimeNow, maintenance.shutdownDatetime) < 0)
         {
             timeSpan = maintenance.shutdownDatetime - dateTimeNow;

@@ -82,6 +82,12 @@ public static class Config
         return PlayerPrefs.GetString(CardBackDesignKey, DefaultCardBackDesign);
     }
 
+    // Saves the card back chosen in settings: an owned design by its store item id, or the original design (-1).
+    public static void SetCardBackDesign(int itemId)
+    {
+        PlayerPrefs.SetString(CardBackDesignKey, itemId == -1 ? DefaultCardBackDesign : DefaultCardBackDesign + itemId);
+    }
+
     // Folder of the chosen voice under Resources/ar/.
     public static string GetVoiceActor()
     {

@@ -251,6 +251,14 @@ public static class KUtil
         return (long)(DateTime.UtcNow - UnixEpoch).TotalMilliseconds;
     }
 
+    private static readonly DateTime Launched = DateTime.Now - TimeSpan.FromSeconds(Time.realtimeSinceStartup);
+
+    // The wall clock as the game's clock runs: the launch time plus the time since startup.
+    public static DateTime Now
+    {
+        get { return Launched.AddSeconds(Time.realtimeSinceStartup); }
+    }
+
     #endregion
 
     #region Analytics

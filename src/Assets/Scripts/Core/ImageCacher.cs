@@ -357,7 +357,7 @@ public class ImageCacher : Singleton<ImageCacher>
     {
         string pattern = Application.persistentDataPath + "/" + itemID + imageType.ToString();
         DirectoryInfo directoryInfo = new DirectoryInfo(Application.persistentDataPath);
-        FileInfo[] filesInfo = directoryInfo.GetFiles(pattern + "*.png");
+        FileInfo[] filesInfo = directoryInfo.GetFiles(Path.GetFileName(pattern) + "*.png");
 
         foreach (FileInfo fileInfo in filesInfo)
         {

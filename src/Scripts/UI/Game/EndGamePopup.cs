@@ -1,4 +1,4 @@
-// The end-of-game popup: who won, each seated player's rank and score, the server's tips; keeps the figures Rater reads.
+// The end-of-game popup: who won, each seated player's rank and points (the score variable ÷ 100), the server's tips; keeps the figures Rater reads.
 using LitJson;
 using SmartFoxClientAPI.Data;
 using TMPro;
@@ -56,7 +56,7 @@ public class EndGamePopup : PopupUI {
             object displayedName = user.GetVariable("n");
             lines += KUtil.FixRTL(displayedName != null ? displayedName.ToString() : user.GetName())
                 + "   " + KUtil.Localize(KGame.playersRankObj[user.GetName()])
-                + "   " + KGame.playersScoreObj[user.GetName()] + "\n";
+                + "   " + KGame.playersScoreObj[user.GetName()] / 100 + "\n";
         }
         Players.text = lines.TrimEnd('\n');
 

@@ -467,7 +467,7 @@ public class Userbox : MonoBehaviour {
 				{
 					Player p = KGame.Instance.getPlayerByIndex (i);
 					if (p == null) continue;
-					if (usernameText.text == playerUserName && p.getPossibleForfeiter())
+					if (p.GetUserDbId() == playerUserName && p.getPossibleForfeiter())
 					{
 						showForceForfeitButton = false;
 						break;

@@ -67,7 +67,7 @@ public class AvatarManagerUI : MonoBehaviour
 		ShowPopupWithLoading();
 	}
 
-	private void OpenGallery()
+	public void OpenGallery()
 	{
 		Debug.Log("Open Gallery");
 		Prime31.EtceteraAndroid.promptForPictureFromAlbum("photo.jpg");
