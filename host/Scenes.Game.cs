@@ -64,7 +64,11 @@ public static partial class Scenes
             GameObject card = Child(Child(hand, "Pivot" + i), "Card" + i, typeof(SpriteRenderer), typeof(BoxCollider), typeof(GameCard));
             player.gameCardsSprite[i] = card.GetComponent<GameCard>();
             player.gameCardsSprite[i].sprite = card.GetComponent<SpriteRenderer>();
-            if (parent == null) box.cardBacks[i] = player.gameCardsSprite[i].sprite;
+            if (parent == null)
+            {
+                box.cardBacks[i] = player.gameCardsSprite[i].sprite;
+                box.cardBacks[i].sprite = Sprite.Placeholder("cardback"); // the card-back art the scene holds
+            }
         }
         box.cards = player.gameCardsSprite;
         player.CardSprite = playedCard;

@@ -18,11 +18,11 @@ public static partial class Scenes
         JoinManager join = Add<JoinManager>(canvas);
 
         // The scene's one popup of each kind, which the menu, the create-room popup and the join manager share.
-        OnlyForSubscribersPopupUI subscribers = MenuPopup<OnlyForSubscribersPopupUI>(canvas, "OnlyForSubscribersPopup", p => { });
+        OnlyForSubscribersPopupUI subscribers = MenuPopup<OnlyForSubscribersPopupUI>(canvas, "OnlyForSubscribersPopup");
         Label(subscribers.content.gameObject, "Text", "Only for subscribers");
         Label(subscribers.LaterButton.gameObject, "Text", "Later");
         Label(subscribers.SubscribeButton.gameObject, "Text", "Subscribe");
-        ErrorMessagePopupUGUI error = MenuPopup<ErrorMessagePopupUGUI>(canvas, "ErrorPopup", p => { });
+        ErrorMessagePopupUGUI error = MenuPopup<ErrorMessagePopupUGUI>(canvas, "ErrorPopup");
         Label(error.confirmationButton.gameObject, "Text", "OK");
         join.OnlyForSubscribersPopupUI = subscribers;
         join.ErrorPopup = error;
@@ -32,7 +32,7 @@ public static partial class Scenes
         menu.UserSubranks = new Image[4];
         Engine.Fill(menu);
 
-        ExitPopup exit = MenuPopup<ExitPopup>(canvas, "ExitPopup", p => { });
+        ExitPopup exit = MenuPopup<ExitPopup>(canvas, "ExitPopup");
         MenuButton(exit.content.gameObject, "CloseAppButton", "Close the app", exit.OnButtonCloseAppClick);
         MenuButton(exit.content.gameObject, "LogoutButton", "Log out", exit.OnButtonLogoutClick);
         MenuButton(exit.content.gameObject, "CancelButton", "Cancel", exit.HidePopup);
@@ -123,17 +123,11 @@ public static partial class Scenes
 
     // ---- helpers of this scene ----
 
-    /// <summary>A popup as Popup makes it, with the references that filling cannot know (shared popups, prefabs) set first.</summary>
-    static T MenuPopup<T>(GameObject parent, string name, Action<T> set) where T : PopupUI
+    /// <summary>A popup as Popup makes it, its blocker carrying the dimming image that the slides fade.</summary>
+    static T MenuPopup<T>(GameObject parent, string name, Action<T> set = null) where T : PopupUI
     {
-        T popup = Add<T>(parent, name);
-        set(popup);
-        Engine.Fill(popup);
-        foreach (Transform child in popup.transform)
-            if (child != popup.content && child != popup.blocker) child.SetParent(popup.content, false);
-        popup.content.gameObject.SetActive(false);
+        T popup = Popup(parent, name, set);
         popup.blocker.gameObject.AddComponent<Image>();
-        popup.blocker.gameObject.SetActive(false);
         return popup;
     }
 

@@ -1,9 +1,9 @@
 // The services that live through every scene (deep links, push tags, in-app purchases), the login screen's first-run
 // tutorial, and the menu's announcements and ads, referral popups and "rate the app" prompt.
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
-using TMPro;
 
 public static partial class Scenes
 {
@@ -22,8 +22,8 @@ public static partial class Scenes
         tutorial.content = Child(tutorial.gameObject, "content");
         tutorial.paginationObject = (RectTransform)Child(tutorial.content, "Pagination").transform;
         tutorial.paginationSpeed = 500;
-        tutorial.screens = new System.Collections.Generic.List<GameObject>();
-        tutorial.paginationList = new System.Collections.Generic.List<GameObject>();
+        tutorial.screens = new List<GameObject>();
+        tutorial.paginationList = new List<GameObject>();
         for (int i = 1; i <= 5; i++)
         {
             tutorial.screens.Add(Label(tutorial.content, "Screen" + i, "Tutorial page " + i + " of 5").gameObject);
@@ -51,9 +51,9 @@ public static partial class Scenes
         Engine.Fill(manager);
         foreach (GameObject part in new[] { manager.father, manager.paginationObject.gameObject, manager.prevIcon, manager.nextIcon, manager.exitIcon })
             part.transform.SetParent(board.content, false);
-        Wire(manager.prevIcon, "Prev", manager.ShowPrev);
-        Wire(manager.nextIcon, "Next", manager.ShowNext);
-        Wire(manager.exitIcon, "Exit", manager.OnExitButtonClicked);
+        Pressing(manager.prevIcon, "Prev", manager.ShowPrev);
+        Pressing(manager.nextIcon, "Next", manager.ShowNext);
+        Pressing(manager.exitIcon, "Exit", manager.OnExitButtonClicked);
         Add<OnboardCheckerUGUI>(canvas).onboardingManagerUGUI = manager;
 
         // Refer a friend: the menu's invite button opens the popup, whose Send button shares the referral link.
@@ -61,12 +61,12 @@ public static partial class Scenes
         send.referralTitle.text = "Invite your friends";
         send.referralDiscription.text = "Send your friends a link to Kammelna and get rewarded when they join.";
         Label(send.confirmationButton.gameObject, "Text", "Send");
-        Wire(Child(send.content.gameObject, "Later"), "Later", send.CancelSendingReferral);
-        Wire(Child(canvas, "InviteFriendsButton"), "Invite friends", send.SlideFromBottom);
+        Pressing(Child(send.content.gameObject, "Later"), "Later", send.CancelSendingReferral);
+        Pressing(Child(canvas, "InviteFriendsButton"), "Invite friends", send.SlideFromBottom);
         send.confirmationButton.onClick.AddListener(send.StartReferralLinkProcess);
 
         ReferralSeccessPopup success = Popup<ReferralSeccessPopup>(canvas);
-        Wire(Child(success.content.gameObject, "Redeem"), "Redeem", success.RedeemReferral);
+        Pressing(Child(success.content.gameObject, "Redeem"), "Redeem", success.RedeemReferral);
 
         // Rate the app: Rater asks through the confirmation popup, whose Yes leads to the store rating popup.
         Rater rater = Add<Rater>(canvas);
@@ -85,7 +85,8 @@ public static partial class Scenes
             popup.blocker.gameObject.AddComponent<Image>();
     }
 
-    static void Wire(GameObject go, string text, UnityAction action)
+    // A button with its label that calls this, as wired in the inspector.
+    static void Pressing(GameObject go, string text, UnityAction action)
     {
         Button button = go.GetComponent<Button>() ?? go.AddComponent<Button>();
         button.onClick.AddListener(action);

@@ -29,18 +29,20 @@ public static partial class Scenes
         MaintenanceBanner(canvas);
         TopbarExtraButtons extra = Add<TopbarExtraButtons>(canvas);
         extra.transform.localPosition = new Vector3(0, 828, 0);
-        Button more = Add<Button>(extra.gameObject, "More");
+        Label(extra.gameObject, "Text", "Extra buttons");
+        Button more = Add<Button>(canvas, "MoreButton");
         more.onClick.AddListener(extra.Toggle);
         Label(more.gameObject, "Text", "...");
         if (Object.FindObjectOfType<ChatBox>() == null) Add<ChatBox>(canvas);
         MainCamera();
     }
 
+    // The scene's camera (one made here if the scene has none), kept at the reference aspect.
     static void MainCamera()
     {
-        GameObject camera = Root("Main Camera", typeof(Camera), typeof(CameraResize));
+        GameObject camera = Camera.main != null ? Camera.main.gameObject : Root("Main Camera", typeof(Camera));
         camera.tag = "MainCamera";
-        camera.GetComponent<CameraResize>().referenceResoulation = new Vector2(1280, 720);
+        camera.AddComponent<CameraResize>().referenceResoulation = new Vector2(1280, 720);
     }
 
     // The banner waits above the screen (y 650) until a maintenance notice slides it down.
@@ -54,7 +56,7 @@ public static partial class Scenes
 
     static readonly string[] ReportTitles = { "Other", "Suggestions", "Player", "Game", "Subscription", "Points" };
 
-    static Reports ReportWindows(GameObject canvas)
+    static void ReportWindows(GameObject canvas)
     {
         Reports reports = Add<Reports>(canvas);
         reports.ReportsButtons = new Button[6];
@@ -66,8 +68,13 @@ public static partial class Scenes
             reports.messagePopup = Popup<MessagePopupUGUI>(canvas, "MessagePopup");
             Label(reports.messagePopup.OKButton.gameObject, "Text", "OK");
         }
-        reports.errorWindowPopup = Popup<ErrorMessagePopupUGUI>(canvas, "ReportErrorPopup");
-        Label(reports.errorWindowPopup.confirmationButton.gameObject, "Text", "OK");
+        reports.errorWindowPopup = Object.FindObjectOfType<ErrorMessagePopupUGUI>();
+        if (reports.errorWindowPopup == null)
+        {
+            reports.errorWindowPopup = Popup<ErrorMessagePopupUGUI>(canvas, "ErrorPopup");
+            reports.errorWindowPopup.blocker.gameObject.AddComponent<Image>();
+            Label(reports.errorWindowPopup.confirmationButton.gameObject, "Text", "OK");
+        }
         reports.ReportPlayerProblemDate = DateOrTime(reports, "ReportPlayerProblemDatePicker", "Date", out reports.ReportPlayerProblemDatePicker);
         reports.ReportPlayerProblemTime = DateOrTime(reports, "ReportPlayerProblemTimePicker", "Time", out reports.ReportPlayerProblemTimePicker);
         reports.ReportGameProblemDate = DateOrTime(reports, "ReportGameProblemDatePicker", "Date", out reports.ReportGameProblemDatePicker);
@@ -135,7 +142,8 @@ public static partial class Scenes
             field.clear.gameObject.SetActive(false);
         Label(reports.loadingIndicator, "Text", "Sending...");
         reports.loadingIndicator.SetActive(false);
-        return reports;
+        reports.messagePopup.transform.SetAsLastSibling();
+        reports.errorWindowPopup.transform.SetAsLastSibling();
     }
 
     // A date or time field: a button that shows "EmptyDisplayText" until a picker writes into its "InputText".

@@ -103,7 +103,8 @@ public class Session
     }
 
     // Slid a whole screen away (a popup's content after SlideToTop/Bottom/Left/Right), as the slides leave it.
-    static bool OffScreen(Transform t) => Math.Abs(t.localPosition.x) >= Screen.width - 1 || Math.Abs(t.localPosition.y) >= Screen.height - 1;
+    // (Not a sprite of the game's world, such as a card in a hand, which sits in scene units rather than canvas pixels.)
+    static bool OffScreen(Transform t) => t.GetComponent<SpriteRenderer>() == null && (Math.Abs(t.localPosition.x) >= Screen.width - 1 || Math.Abs(t.localPosition.y) >= Screen.height - 1);
 
     static string Show(string text) => "\"" + text.Replace("\n", " ").Replace("\r", "") + "\"";
 

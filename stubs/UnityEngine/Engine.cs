@@ -36,7 +36,7 @@ namespace UnityEngine
         public static string ActiveScene { get; private set; } = "";
         /// <summary>Application.Quit was called: the player ends (the host stops reading commands).</summary>
         public static bool QuitRequested { get; internal set; }
-        public static bool IsBusy => pendingScene != null || Live().Any(mb => !mb.started) || destroyQueue.Count > 0 || requests.Any(r => !r.isDone && r.waited < 2000) || Pending.Any(p => p());
+        public static bool IsBusy => pendingScene != null || Live().Any(mb => !mb.started) || destroyQueue.Count > 0 || requests.Any(r => !r.isDone && r.waited < RequestPatience) || Pending.Any(p => p());
 
         public static void Log(string line) { lock (Output) Output.WriteLine(line); }
 
@@ -356,14 +356,16 @@ namespace UnityEngine
             while (IsBusy && Time.time < end) Frame();
         }
 
+        const long RequestPatience = 10000;
+
         // A request to this machine answers within a frame: the frame waits for it (a while at most, so that a request
         // that hangs lets the simulated clock go on, as a slow network does).
         static void WaitForRequests()
         {
-            foreach (WWW r in requests.Where(r => !r.isDone && r.waited < 2000).ToList())
+            foreach (WWW r in requests.Where(r => !r.isDone && r.waited < RequestPatience).ToList())
             {
                 var clock = System.Diagnostics.Stopwatch.StartNew();
-                r.task.Wait(TimeSpan.FromMilliseconds(2000 - r.waited));
+                r.task.Wait(TimeSpan.FromMilliseconds(RequestPatience - r.waited));
                 r.waited += clock.ElapsedMilliseconds;
             }
             requests.RemoveAll(r => r.isDone);

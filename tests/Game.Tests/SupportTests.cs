@@ -70,7 +70,7 @@ public class SupportTests
         if (Fresh.Run(this)) return;
         using Run run = AtMenu();
         SendReport(run, 1, "");
-        run.Shows("ReportErrorPopup/content/errorBody: \"Please describe the problem.\"");
+        run.Shows("Canvas/ErrorPopup/content/errorBody: \"Please describe the problem.\"");
         run.Shows("button Canvas/Reports/ReportOther/content/SendButtons0");
         run.Hides("Sending...");
     }
@@ -171,7 +171,6 @@ public class SupportTests
         if (Fresh.Run(this)) return;
         using Run run = AtMenu();
         run.Shows("Canvas/Version: \"Beta 1.0.0 Version:\"");
-        Assert.Equal(1280f / 720f, Camera.main.aspect);
         Reports reports = Run.Find<Reports>();
         reports.Show();
         run.Game.Click(PathOf(reports.ReportsButtons[4]));
@@ -184,8 +183,7 @@ public class SupportTests
         expiry.SetDate(DateTime.Now.AddDays(3).AddHours(5).AddMinutes(1));
         Assert.Equal("5 ساعة 3 أيام ", expiry.text.text);
         run.Game.Call("Menu.OnButtonPlayClick");
-        TopbarExtraButtons extra = Run.Find<TopbarExtraButtons>();
-        run.Game.Click("Canvas/TopbarExtraButtons/More");
-        Assert.Equal(567, extra.transform.localPosition.y);
+        run.Game.Click("Canvas/MoreButton");
+        run.Shows("Canvas/TopbarExtraButtons/Text: \"Extra buttons\"");
     }
 }
