@@ -6,15 +6,6 @@ public class AccountTests
 {
     const string Form = "Canvas/ForgotPassword/";
 
-    static Run AtLogin()
-    {
-        var run = new Run();
-        run.Start();
-        run.Game.Wait(7);
-        run.Scene("02 Login");
-        return run;
-    }
-
     static void FillRegister(Run run, string email)
     {
         run.Game.Call("Login.OnRegisterClick");
@@ -31,7 +22,7 @@ public class AccountTests
     public void RegisterCreatesTheAccountAndLogsInWithIt()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtLogin();
+        using var run = Run.AtLogin();
         FillRegister(run, "new@example.com");
         run.Game.Wait(3);
         Assert.Contains("web jregister {\"__E_email\":\"new@example.com\",\"__P_password\":\"abcdef\",\"__X_password2\":\"abcdef\",\"__F_login\":\"newbie\",\"phone\":\"0500000000\"}", run.Server.Received);
@@ -46,7 +37,7 @@ public class AccountTests
     public void RegisterWithATakenEmailShowsTheServerError()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtLogin();
+        using var run = Run.AtLogin();
         FillRegister(run, "ahmad@example.com");
         run.Scene("03 Register");
         run.Shows("Canvas/Register/ErrorContainer/ErrorLabel: \"This e-mail is already registered.\"");
@@ -56,7 +47,7 @@ public class AccountTests
     public void ResetPasswordSendsTheMailOrShowsTheError()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtLogin();
+        using var run = Run.AtLogin();
         run.Game.Call("Login.OnforgotPasswordButtonClick");
         run.Scene("06 Forgot Password");
         run.Hides(Form + "changePassword");
@@ -75,7 +66,7 @@ public class AccountTests
 
     static Run AtNewPassword(string code = "246810")
     {
-        Run run = AtLogin();
+        Run run = Run.AtLogin();
         // As a recovery link would.
         PlayerPrefs.SetString("recover_email", "ahmad@example.com");
         PlayerPrefs.SetString("recover_code", code);

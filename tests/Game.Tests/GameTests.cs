@@ -9,20 +9,6 @@ public class GameTests
 {
     const string Hand = "Canvas/Bottombar/Bottom/Hand/";
 
-    // Logged in as ahmad (user id 1), "Play now": seat 2 of "Riyadh Nights", Fahad (501) on seat 1, Noura (502) on seat 3.
-    static Run AtTable(System.Action<StandInServer> prepare = null)
-    {
-        var run = new Run();
-        run.Start(prepare: prepare);
-        run.Game.Wait(7);
-        run.Game.Type("Canvas/Login/loginInput", "ahmad");
-        run.Game.Type("Canvas/Login/passwordInput", "secret1");
-        run.Game.Click("Canvas/Login/loginButton");
-        run.Game.Call("Menu.OnButtonPlayClick");
-        run.Scene("05 Game");
-        return run;
-    }
-
     // A "d" state: the seated players of the room, then the given fields.
     static string D(string fields)
     {
@@ -52,7 +38,7 @@ public class GameTests
     public void TheTableShowsTheStateAndPlaysATappedPlayableCard()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtTable(s => PlayerPrefs.SetString("sound", "maan"));
+        using var run = Run.AtTable(s => PlayerPrefs.SetString("sound", "maan"));
         var heard = new StringWriter();
         Engine.Output = heard;
         run.Game.Send(D(Hokom));
@@ -88,7 +74,7 @@ public class GameTests
     public void BiddingShowsTheButtonsOfTheStateAndSendsTheChoice()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtTable();
+        using var run = Run.AtTable();
         run.Game.Send(D("{\"b\":[2],\"mover\":0,\"fcv\":true,\"fc\":27,\"p1d\":true,\"p1status\":\"pass\",\"p2status\":\"thinking\",\"p2state\":1,\"p2cs\":[33,40,22,24,49]}"));
         run.Shows("Canvas/KGame/floorCard: sa");
         run.Shows("Left/dealerObject/Text: \"Dealer\"");
@@ -117,7 +103,7 @@ public class GameTests
     public void ContinueSendsNext()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtTable();
+        using var run = Run.AtTable();
         run.Game.Send(D("{\"gm\":\"sun\",\"b\":[],\"mover\":1,\"next_mover\":[2],\"p2status\":\"click_to_continue\",\"p2cs\":[33]}"));
         run.Game.Click("Canvas/ClickAnywherePopup/content");
         Sent(run, "next", "{}");
@@ -128,7 +114,7 @@ public class GameTests
     public void ANewTeammateIsRefusedOrApprovedWhenTheTimerRunsOut()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtTable(s => s.Rooms.First(r => r.Id == 11).Seats[3] = new Seat { Id = 509, Name = "Omar", Rank = "beginner", Points = 900 });
+        using var run = Run.AtTable(s => s.Rooms.First(r => r.Id == 11).Seats[3] = new Seat { Id = 509, Name = "Omar", Rank = "beginner", Points = 900 });
         string newcomer = D("{\"p4i\":509,\"p4status\":\"waiting\",\"p4f\":2,\"p4fni\":509,\"p4ft\":30}");
         run.Game.Send(newcomer);
         run.Shows("Canvas/TabNewPlayer/PlayerName: \"Omar\"");
@@ -146,7 +132,7 @@ public class GameTests
     public void WatchingThenSittingInAFreeSeat()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtTable();
+        using var run = Run.AtTable();
         run.Game.Call("KGame.doPlayerToWatcher");
         Sent(run, "switch_user", "{\"seat\":0}");
         run.Shows("Canvas/Bottombar/Bottom/usernameText: \"Fahad\"");
@@ -163,7 +149,7 @@ public class GameTests
     public void AWaitingOrReplacedPlayerIsToldWhyAndGoesBackToPlay()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtTable();
+        using var run = Run.AtTable();
         run.Game.Send(D("{\"spectator\":true}"));
         run.Shows("Canvas/MessagePopup/content/MessageLabel: \"Wait for end of round.\"");
         run.Game.Send(D("{\"replaced\":true}"));
@@ -177,7 +163,7 @@ public class GameTests
     public void RoundAndGameResultsThenExitToTheMenu()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtTable();
+        using var run = Run.AtTable();
         run.Game.Send("{\"_cmd\":\"rb\",\"m\":\"h\",\"d\":\"d\",\"b\":2,\"bw\":1,\"e1\":62,\"e2\":100,\"p1\":6,\"p2\":10,\"w\":2,\"s1\":51,\"s2\":70,"
             + "\"r1\":[{\"n\":\"sira\",\"v\":4}],\"r2\":[{\"n\":\"50\",\"v\":5}]}");
         string board = "Canvas/RoundBoardPopup/content/";
@@ -209,7 +195,7 @@ public class GameTests
     public void LeavingAStartedGameWarnsAPossibleForfeiter()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtTable();
+        using var run = Run.AtTable();
         run.Game.Send(D("{\"gs\":true,\"p2pf\":true}"));
         run.Game.Click("Canvas/Topbar/ExitButton");
         run.Shows("Canvas/Popup/popup/titleTMPRO: \"Forfeiting Warning\"");
@@ -225,7 +211,7 @@ public class GameTests
     public void OnlyTheCardsTheRulesAllowArePlayable()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtTable();
+        using var run = Run.AtTable();
         run.Game.Send(D(Hokom));
         Assert.Equal("h7 ha", Playable());
         // No heart: an opponent wins the trick, so a trump is due.

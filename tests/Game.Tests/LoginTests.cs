@@ -6,18 +6,9 @@ public class LoginTests
 {
     static Run LogIn(string login, string password)
     {
-        var run = new Run();
-        run.Start();
-        run.Game.Wait(7);
-        LogInAgain(run, login, password);
+        Run run = Run.AtLogin();
+        run.LogIn(login, password);
         return run;
-    }
-
-    static void LogInAgain(Run run, string login, string password)
-    {
-        run.Game.Type("Canvas/Login/loginInput", login);
-        run.Game.Type("Canvas/Login/passwordInput", password);
-        run.Game.Call("Login.OnLoginClick");
     }
 
     [Fact]
@@ -53,7 +44,7 @@ public class LoginTests
         using Run run = LogIn("banned", "secret4");
         run.Shows("errorLabel: \"2099-01-01 00:00:00 - Cheating\"");
         run.Scene("02 Login");
-        LogInAgain(run, "moved", "secret5");
+        run.LogIn("moved", "secret5");
         Assert.Equal("2", Config.GetCurrentServerId());
         Assert.Contains("sfs connect 127.0.0.1:9340", run.Server.Received);
         run.Scene("04 Menu");

@@ -8,18 +8,6 @@ public class MenuTests
 {
     const string Create = "Canvas/CreateGamePopup/";
 
-    static Run AtMenu(string login = "ahmad", string password = "secret1", Action<StandInServer> prepare = null)
-    {
-        var run = new Run();
-        run.Start(prepare: prepare);
-        run.Game.Wait(7);
-        run.Game.Type("Canvas/Login/loginInput", login);
-        run.Game.Type("Canvas/Login/passwordInput", password);
-        run.Game.Call("Login.OnLoginClick");
-        run.Scene("04 Menu");
-        return run;
-    }
-
     // The room list's card of that room.
     static string Card(string room) => Engine.PathOf(UnityEngine.Object.FindObjectsOfType<RoomCard>().First(c => c.roomData.name == room).gameObject) + "/";
 
@@ -40,7 +28,7 @@ public class MenuTests
     public void MenuShowsTheProfileAndJoinsTheLobby()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtMenu();
+        using var run = Run.AtMenu();
         run.Shows("Canvas/Menu/UserName: \"Ahmad\"");
         run.Shows("Canvas/Menu/UserPoints: \"2500\"");
         run.Shows("Canvas/Menu/UserNumericRank: \"120\"");
@@ -56,7 +44,7 @@ public class MenuTests
     public void QuickPlaySitsInTheFullestFittingRoom()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtMenu();
+        using var run = Run.AtMenu();
         run.Game.Call("Menu.OnButtonPlayClick");
         SatDown(run, 11, 2);
     }
@@ -65,7 +53,7 @@ public class MenuTests
     public void QuickPlayKeepsNewPlayersToFriendlyOpenRoomsOfTheirRankAndGoesOnAfterARefusal()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtMenu(prepare: s =>
+        using var run = Run.AtMenu(prepare: s =>
         {
             s.Accounts.First(a => a.Login == "ahmad").Rank = "new";
             ZoneRoom locked = Room(21, 3), cheating = Room(22, 3), ranked = Room(23, 3, rank: 1), serious = Room(24, 3, friendly: false), kicked = Room(25, 2);
@@ -83,7 +71,7 @@ public class MenuTests
     public void QuickPlayCreatesAQuickRoomWhenNoneFits()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtMenu("sara", "secret2");
+        using var run = Run.AtMenu("sara", "secret2");
         run.Game.Call("Menu.OnButtonPlayClick");
         string created = run.Server.Received.Single(r => r.StartsWith("sfs create_room "));
         Assert.StartsWith("sfs create_room {\"name\":\"Quick Room ", created);
@@ -95,7 +83,7 @@ public class MenuTests
     public void JoinATeamFromTheRoomsList()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtMenu();
+        using var run = Run.AtMenu();
         run.Game.Call("Menu.OnButtonRoomsClick");
         run.Game.Click(Card("Friendly Majlis") + "roomJoinTeam2Button");
         SatDown(run, 12, 2);
@@ -105,7 +93,7 @@ public class MenuTests
     public void RoomsListShowsTheRoomsAndWhatRefusesAJoin()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtMenu(prepare: s => s.Rooms.First(r => r.Id == 11).Kicked.Add(1001));
+        using var run = Run.AtMenu(prepare: s => s.Rooms.First(r => r.Id == 11).Kicked.Add(1001));
         run.Game.Call("Menu.OnButtonRoomsClick");
         run.Shows(Card("Riyadh Nights") + "Player1Name: \"Fahad\"");
         run.Shows(Card("Riyadh Nights") + "Team1Points: \"45\"");
@@ -140,7 +128,7 @@ public class MenuTests
     public void WatchAFullRoom()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtMenu();
+        using var run = Run.AtMenu();
         run.Game.Call("Menu.OnButtonRoomsClick");
         run.Game.Click(Card("Full House") + "roomWatchButton");
         SatDown(run, 16, 0);
@@ -151,7 +139,7 @@ public class MenuTests
     public void SubscriberCreatesARoomWithItsChoices()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtMenu("sara", "secret2");
+        using var run = Run.AtMenu("sara", "secret2");
         run.Game.Call("Menu.OnCreateRoomClick");
         run.Game.Type(Create + "content/NameInput", "My Room");
         run.Game.Click(Create + "content/PasswordButton");
@@ -177,7 +165,7 @@ public class MenuTests
     public void CreateRoomIsOnlyForSubscribersWhoseButtonLeadsToSubscription()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtMenu();
+        using var run = Run.AtMenu();
         run.Game.Call("Menu.OnCreateRoomClick");
         run.Hides(Create + "content/CreateButton");
         run.Game.Click("Canvas/OnlyForSubscribersPopup/content/SubscribeButton");
@@ -188,7 +176,7 @@ public class MenuTests
     public void ThemeOwnerCreatesRoomsWithoutCheating()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtMenu(prepare: s => s.Accounts.First(a => a.Login == "ahmad").RoomThemeDays = 10);
+        using var run = Run.AtMenu(prepare: s => s.Accounts.First(a => a.Login == "ahmad").RoomThemeDays = 10);
         run.Game.Call("Menu.OnCreateRoomClick");
         run.Game.Click(Create + "content/CheatingRadio/Cheating");
         run.Shows(Create + "content/CheatingRadio/NoCheating: on");
@@ -199,7 +187,7 @@ public class MenuTests
     public void NextStartRejoinsTheRoomLeftUnproperlyOrSaysItIsGone()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtMenu();
+        using var run = Run.AtMenu();
         run.Game.Call("Menu.OnButtonPlayClick");
         run.Scene("05 Game");
         run.Restart();
@@ -215,7 +203,7 @@ public class MenuTests
     public void ExitPopupLogsOut()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtMenu();
+        using var run = Run.AtMenu();
         run.Game.Click("Canvas/Menu/ExitButton");
         run.Game.Click("Canvas/ExitPopup/content/LogoutButton");
         Assert.Contains("sfs disconnect ahmad@example.com", run.Server.Received);

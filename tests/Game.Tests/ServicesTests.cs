@@ -7,19 +7,9 @@ using Xunit;
 
 public class ServicesTests
 {
-    static Run Started(Action<GameServer.StandInServer> prepare = null)
-    {
-        var run = new Run();
-        run.Start(prepare: prepare);
-        run.Game.Wait(7);
-        return run;
-    }
-
     static void LogIn(Run run, string login, string password)
     {
-        run.Game.Type("Canvas/Login/loginInput", login);
-        run.Game.Type("Canvas/Login/passwordInput", password);
-        run.Game.Click("Canvas/Login/loginButton");
+        run.LogIn(login, password);
         run.Game.Wait(7);
     }
 
@@ -43,7 +33,7 @@ public class ServicesTests
     public void TutorialShowsBeforeTheFirstLoginPagesAndDoneSavesIt()
     {
         if (Fresh.Run(this)) return;
-        using Run run = Started();
+        using Run run = Run.AtLogin();
         run.Scene("02 Login");
         run.Shows("Tutorial page 1 of 5");
         run.Game.Swipe("right");
@@ -61,7 +51,7 @@ public class ServicesTests
     public void AnnouncementShowsOnceItsImagesAreCachedAndNotAgain()
     {
         if (Fresh.Run(this)) return;
-        using Run run = Started();
+        using Run run = Run.AtLogin();
         LogIn(run, "ahmad", "secret1");
         Assert.Contains("web onboarding {}", run.Server.Received);
         run.Hides("Welcome to Kammelna Baloot!");
@@ -82,7 +72,7 @@ public class ServicesTests
     // chosen one shows when the menu opens next.
     static Run AdRun(string login, string password, string ads, Action seed = null)
     {
-        Run run = Started(s => s.Onboarding = "{\"announcement\":{\"screens\":[]},\"ads\":[" + ads + "]}");
+        Run run = Run.AtLogin(s => s.Onboarding = "{\"announcement\":{\"screens\":[]},\"ads\":[" + ads + "]}");
         PlayerPrefs.SetString("OnboardingJsonData", "{\"announcement\":{\"screens\":[]}}");
         seed?.Invoke();
         LogIn(run, login, password);
@@ -130,7 +120,7 @@ public class ServicesTests
     public void ReferralSendGetsTheIdAndSharesTheBranchLink()
     {
         if (Fresh.Run(this)) return;
-        using Run run = Started();
+        using Run run = Run.AtLogin();
         LogIn(run, "ahmad", "secret1");
         StringWriter output = Printed();
         run.Game.Click("Canvas/InviteFriendsButton");
@@ -144,7 +134,7 @@ public class ServicesTests
     public void LoginWithNewReferralsShowsTheRewardUntilRedeemed()
     {
         if (Fresh.Run(this)) return;
-        using Run run = Started();
+        using Run run = Run.AtLogin();
         LogIn(run, "friend", "secret6");
         run.Shows("referralDiscription: \"(2) Successful referrals, you've been awarded: (6) (SUBSCRIPTION DAYS)\"");
         run.Game.Click("Canvas/ReferralSeccessPopup/content/Redeem");
@@ -157,7 +147,7 @@ public class ServicesTests
     public void RefereesLoginReportsTheReferrer()
     {
         if (Fresh.Run(this)) return;
-        using Run run = Started();
+        using Run run = Run.AtLogin();
         LogIn(run, "ahmad", "secret1");
         Branch.OpenLink(Link("linkType=ReferralWithReward&UserAReferralId=R1006&ReferringUserAName=Friend"));
         Assert.Equal("R1006", PlayerPrefs.GetString("UserBReferralId"));
@@ -171,7 +161,7 @@ public class ServicesTests
     {
         if (Fresh.Run(this)) return;
         Branch.OpenLink(Link("linkType=JoinRoomInvitation&server=1&roomNumber=12&password="));
-        using Run run = Started();
+        using Run run = Run.AtLogin();
         StringWriter output = Printed();
         LogIn(run, "ahmad", "secret1");
         Assert.Contains("body = <Searching for friend's room>", output.ToString());
@@ -184,7 +174,7 @@ public class ServicesTests
     public void RaterAsksAfterTheThirdWinAndNoIsRemembered()
     {
         if (Fresh.Run(this)) return;
-        using Run run = Started();
+        using Run run = Run.AtLogin();
         LogIn(run, "ahmad", "secret1");
         for (int i = 0; i < 3; i++)
         {
@@ -204,7 +194,7 @@ public class ServicesTests
     public void RaterScheduleAfterLaterNoAndRate()
     {
         if (Fresh.Run(this)) return;
-        using Run run = Started();
+        using Run run = Run.AtLogin();
         PlayerPrefs.SetInt("_LastGameCondition", (int)GameResult.Win);
         PlayerPrefs.SetInt("_TimePlayed", 2 * 3600);
         LogIn(run, "ahmad", "secret1");
@@ -229,7 +219,7 @@ public class ServicesTests
     public void StartUpRegistersTheProductsAndLoginSetsThePushTags()
     {
         if (Fresh.Run(this)) return;
-        using Run run = Started();
+        using Run run = Run.AtLogin();
         Assert.True(IAPController.Instance.IsInitialized());
         Assert.Equal("SAR 19.99", IAPController.Instance.GetProductMetadata(IAPController.COINS_600).localizedPriceString);
         LogIn(run, "ahmad", "secret1");

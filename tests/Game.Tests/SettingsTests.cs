@@ -8,26 +8,9 @@ public class SettingsTests
     const string Designs = "Canvas/KSettings/designPicker/Designs/";
     const string Popup = "Canvas/ChangePasswordPopup/Content/";
 
-    static Run LoggedIn(string login = "ahmad", string password = "secret1")
-    {
-        var run = new Run();
-        run.Start();
-        run.Game.Wait(7);
-        LogIn(run, login, password);
-        return run;
-    }
-
-    static void LogIn(Run run, string login, string password)
-    {
-        run.Game.Type("Canvas/Login/loginInput", login);
-        run.Game.Type("Canvas/Login/passwordInput", password);
-        run.Game.Click("Canvas/Login/loginButton");
-        run.Scene("04 Menu");
-    }
-
     static Run AtSettings(string login = "ahmad", string password = "secret1")
     {
-        Run run = LoggedIn(login, password);
+        Run run = Run.AtMenu(login, password);
         run.Game.Call("Menu.OnButtonSettingsClick");
         run.Scene("11 Settings");
         return run;
@@ -139,7 +122,8 @@ public class SettingsTests
         run.Hides("ChangePasswordPopup");
         Assert.Equal("newpass1", PlayerPrefs.GetString("Password"));
         run.Game.Click("Canvas/KSettings/Logout");
-        LogIn(run, "ahmad", "newpass1");
+        run.LogIn("ahmad", "newpass1");
+        run.Scene("04 Menu");
         Assert.Contains("web get_inventory {\"email\":\"ahmad@example.com\",\"password\":\"newpass1\"}", run.Server.Received);
     }
 
@@ -180,7 +164,7 @@ public class SettingsTests
     public void ResettingTheAvatarUploadsThePlaceholderAndTheMenuShowsTheNewOne()
     {
         if (Fresh.Run(this)) return;
-        using Run run = LoggedIn();
+        using Run run = Run.AtMenu();
         const string Buttons = "Canvas/AvatarManager/collectionObject/";
         run.Hides(Buttons + "resetButton");
         run.Game.Click("Canvas/Menu/Avatar");

@@ -11,12 +11,7 @@ public class StoreTests
     // Logged in as ahmad (500 aces, owns card back 101 not active), the store opened from the menu.
     static Run AtStore()
     {
-        var run = new Run();
-        run.Start();
-        run.Game.Wait(7);
-        run.Game.Type("Canvas/Login/loginInput", "ahmad");
-        run.Game.Type("Canvas/Login/passwordInput", "secret1");
-        run.Game.Call("Login.OnLoginClick");
+        Run run = Run.AtMenu();
         run.Game.Call("Menu.OnButtonStoreClick");
         run.Scene("13 Store");
         return run;

@@ -12,18 +12,6 @@ using Xunit;
 
 public class SupportTests
 {
-    static Run AtMenu(string login = "ahmad", string password = "secret1", Action<StandInServer> prepare = null)
-    {
-        var run = new Run();
-        run.Start(prepare: prepare);
-        run.Game.Wait(7);
-        run.Game.Type("Canvas/Login/loginInput", login);
-        run.Game.Type("Canvas/Login/passwordInput", password);
-        run.Game.Click("Canvas/Login/loginButton");
-        run.Scene("04 Menu");
-        return run;
-    }
-
     static string PathOf(Component c) => Engine.PathOf(c.gameObject);
 
     // Opens report window 1..6 from the categories, describes the problem and sends it; the form the server got.
@@ -45,7 +33,7 @@ public class SupportTests
     public void GameReportFromMenuSendsPickedDateAndTimeAndConfirms()
     {
         if (Fresh.Run(this)) return;
-        using Run run = AtMenu();
+        using Run run = Run.AtMenu();
         run.Game.Call("Menu.OnButtonReportClick");
         run.Game.Click("Canvas/Reports/ReportCategories/content/ReportsButtons3");
         run.Game.Click("Canvas/Reports/ReportGame/content/ReportGameProblemDatePicker");
@@ -68,7 +56,7 @@ public class SupportTests
     public void ReportWithoutDescriptionShowsServerErrorAndSendComesBack()
     {
         if (Fresh.Run(this)) return;
-        using Run run = AtMenu();
+        using Run run = Run.AtMenu();
         SendReport(run, 1, "");
         run.Shows("Canvas/ErrorPopup/content/errorBody: \"Please describe the problem.\"");
         run.Shows("button Canvas/Reports/ReportOther/content/SendButtons0");
@@ -79,7 +67,7 @@ public class SupportTests
     public void PlayerReportFromTableSendsRoomChat()
     {
         if (Fresh.Run(this)) return;
-        using Run run = AtMenu();
+        using Run run = Run.AtMenu();
         run.Game.Call("Menu.OnButtonPlayClick");
         run.Scene("05 Game");
         run.Game.Say("Fahad", "play faster");
@@ -112,7 +100,7 @@ public class SupportTests
             new[] { "problem_time", "points_before", "points_after", "user_email" } };
         foreach (var (login, password, departments) in new[] { ("ahmad", "secret1", new[] { 19, 20, 21, 18, 23, 22 }), ("sara", "secret2", new[] { 17, 16, 14, 15, 13, 12 }) })
         {
-            using Run run = AtMenu(login, password);
+            using Run run = Run.AtMenu(login, password);
             PlayerPrefs.SetString("receipts", Encrypted("{\"receipt-1\":\"com.norsatra.kammelna.month\"}"));
             for (int window = 1; window <= 6; window++)
             {
@@ -129,7 +117,7 @@ public class SupportTests
     public void MaintenanceInRemoteConfigCountsDownToShutdownMessage()
     {
         if (Fresh.Run(this)) return;
-        using Run run = AtMenu(prepare: s => s.Settings.Maintenance = new Maintenance { DownTimeString = "30 minutes", ShutdownDatetime = DateTime.Now.AddMinutes(2), ShutdownMessage = "Going down now" });
+        using Run run = Run.AtMenu(prepare: s => s.Settings.Maintenance = new Maintenance { DownTimeString = "30 minutes", ShutdownDatetime = DateTime.Now.AddMinutes(2), ShutdownMessage = "Going down now" });
         Transform banner = Run.Find<MaintenanceNotice>().transform;
         run.Shows("noticeTextMeshPro: \"Maintenance scheduled for 30 minutes after  second");
         Assert.Equal(480, banner.localPosition.y);
@@ -145,7 +133,7 @@ public class SupportTests
     public void MaintenanceMessageShowsBannerAndCloseHidesIt()
     {
         if (Fresh.Run(this)) return;
-        using Run run = AtMenu();
+        using Run run = Run.AtMenu();
         string at = DateTime.Now.AddHours(2).AddMinutes(5).ToString("yyyy-MM-dd HH:mm:ss");
         run.Game.Send("{\"maintenance\":{\"downTimeString\":\"1 hour\",\"shutdownDatetime\":\"" + at + "\",\"shutdownMessage\":\"Bye\"}}");
         run.Shows("\"Maintenance scheduled for 1 hour after  second");
@@ -158,7 +146,7 @@ public class SupportTests
     public void ExceptionsGoToAnalytics()
     {
         if (Fresh.Run(this)) return;
-        using Run run = AtMenu();
+        using Run run = Run.AtMenu();
         var output = new StringWriter();
         Engine.Output = output;
         run.Game.Send("{\"maintenance\":{\"shutdownDatetime\":\"soon\"}}");
@@ -169,7 +157,7 @@ public class SupportTests
     public void SmallComponentsDoWhatTheirCodeSays()
     {
         if (Fresh.Run(this)) return;
-        using Run run = AtMenu();
+        using Run run = Run.AtMenu();
         run.Shows("Canvas/Version: \"Beta 1.0.0 Version:\"");
         Reports reports = Run.Find<Reports>();
         reports.Show();

@@ -9,20 +9,6 @@ using Xunit;
 // The table's other jobs: Sawa, catching a cheater, gifts, sharing, owner and moderator controls, sound and ping bars.
 public class TableTests
 {
-    // Logged in, "Play now": seat 2 of "Riyadh Nights" (user id 1), Fahad (501) on seat 1, Noura (502) on seat 3.
-    static Run AtTable(Action<StandInServer> prepare = null, string login = "ahmad", string password = "secret1")
-    {
-        var run = new Run();
-        run.Start(prepare: prepare);
-        run.Game.Wait(7);
-        run.Game.Type("Canvas/Login/loginInput", login);
-        run.Game.Type("Canvas/Login/passwordInput", password);
-        run.Game.Click("Canvas/Login/loginButton");
-        run.Game.Call("Menu.OnButtonPlayClick");
-        run.Scene("05 Game");
-        return run;
-    }
-
     // A started "d" state with the room's players, then the given fields.
     static void Send(Run run, string fields)
     {
@@ -48,7 +34,7 @@ public class TableTests
     public void SawaSendsTheSortedHandAndAChallengedSawaShowsItsBoard()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtTable();
+        using var run = Run.AtTable();
         SawaButtons sawa = SawaButtons.Instance;
         Send(run, "{\"gm\":\"hokom\",\"ts\":1,\"mover\":2,\"sw\":1,\"si\":1,\"p2cs\":[26,33,27,40]}");
         Click(run, sawa.SawaButton);
@@ -67,7 +53,7 @@ public class TableTests
     public void SawaIsAllowedToTheMoverWithNoCardOnTheTableAsSubscriberInRoundWithFourCardsOrFewer()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtTable();
+        using var run = Run.AtTable();
         SawaButtons sawa = SawaButtons.Instance;
         // state, then: Sawa allowed, button shown, button usable, the layer its click shows (0: none)
         var cases = new (string state, bool allowed, bool shown, bool usable, int layer)[] {
@@ -96,7 +82,7 @@ public class TableTests
     public void CatchSendsTheModeAndTheBoardSubmitsTheWrongAndAllowedCards()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtTable();
+        using var run = Run.AtTable();
         CatchButtons c = CatchButtons.Instance;
         Send(run, "{\"gp\":1}");
         Click(run, c.CatchButton);
@@ -125,7 +111,7 @@ public class TableTests
     public void TheCatcherPicksTheWrongCardThenTheAllowedCardOfTheBoardOrTheOtherTeamsHands()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtTable();
+        using var run = Run.AtTable();
         CatchButtons c = CatchButtons.Instance;
         Send(run, Board);
         // The check marks of the first trick's 4 cards and of the first player's 3 cards.
@@ -164,7 +150,7 @@ public class TableTests
     public void AGiftIsBoughtForThePlayerAndFliesToHimAndHisUserVariableShowsItLater()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtTable();
+        using var run = Run.AtTable();
         Send(run, "{}");
         run.Game.Click("Left/giftsButton");
         run.Shows("GiftsGrid/Coffee/priceText: \"10\"");
@@ -193,7 +179,7 @@ public class TableTests
     public void GiftsCostingMoreAcesThanOwnedCannotBeSent()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtTable(s => s.FindAccount("ahmad").Aces = 25);
+        using var run = Run.AtTable(s => s.FindAccount("ahmad").Aces = 25);
         GiftsController gifts = GiftsController.Instance;
         Send(run, "{}");
         run.Game.Click("Left/giftsButton");
@@ -209,7 +195,7 @@ public class TableTests
     public void ShareBuildsAnInvitationLinkAndALinkErrorGivesTheButtonBack()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtTable();
+        using var run = Run.AtTable();
         var printed = new StringWriter();
         Engine.Output = printed;
         Branch.NextLinkError = "no connection";
@@ -226,7 +212,7 @@ public class TableTests
     public void TheRoomOwnerKicksAnotherPlayerFromHisAvatar()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtTable(s => s.Rooms.First(r => r.Id == 11).Owner = 1001);
+        using var run = Run.AtTable(s => s.Rooms.First(r => r.Id == 11).Owner = 1001);
         Send(run, "{}");
         run.Game.Click("Left/filledCaseObject/avatar");
         run.Shows("ModControlsPopup/content/PlayerName: \"Fahad\"");
@@ -251,7 +237,7 @@ public class TableTests
         foreach (var (login, password, owner, state, shown) in cases)
         {
             // Quick play seats a player among players of his rank: the moderator too, as an intermediate.
-            using var run = AtTable(s => { s.Rooms.First(r => r.Id == 11).Owner = owner; s.FindAccount(login).Rank = "intermediate"; }, login, password);
+            using var run = Run.AtTable(s => { s.Rooms.First(r => r.Id == 11).Owner = owner; s.FindAccount(login).Rank = "intermediate"; }, login, password);
             Send(run, state);
             run.Game.Click("Left/filledCaseObject/avatar");
             ModControlsPopup p = ModControlsPopup.Instance;
@@ -264,7 +250,7 @@ public class TableTests
     public void TheSoundToggleMutesAndThePingBarsShowTheConnection()
     {
         if (Fresh.Run(this)) return;
-        using var run = AtTable();
+        using var run = Run.AtTable();
         run.Game.Click("Canvas/Topbar/iconSound");
         run.Shows("Canvas/Topbar/iconSound: SoundDisabled");
         Assert.Equal(1, PlayerPrefs.GetInt("Mute"));
