@@ -13,6 +13,7 @@ using UnityEngine.UI;
 public class Session
 {
     public StandInServer Server { get; private set; }
+    System.Net.Sockets.TcpListener silent;
 
     /// <summary>Starts the stand-in server on 127.0.0.1 (port 0: a free one), points the code's addresses at it,
     /// registers the scenes and loads the first one.</summary>
@@ -28,7 +29,13 @@ public class Session
             Engine.Hosts["https://www.cardgames.example"] = s.Server.WebOrigin;
             Engine.Hosts[StandInServer.ConfigWebOrigin] = s.Server.WebOrigin;
         }
-        else Engine.Hosts["https://www.cardgames.example"] = "http://127.0.0.1:1";
+        else
+        {
+            // No server: the address takes the connection and never answers, as a network that cannot reach it.
+            s.silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            s.silent.Start();
+            Engine.Hosts["https://www.cardgames.example"] = "http://127.0.0.1:" + ((System.Net.IPEndPoint)s.silent.LocalEndpoint).Port;
+        }
         Scenes.Register();
         Engine.LoadFirstScene("-1 Intilaizer");
         Engine.RunUntilIdle(Settle);
@@ -71,6 +78,7 @@ public class Session
     {
         Engine.Broadcast("OnApplicationQuit");
         Server?.Stop();
+        silent?.Stop();
     }
 
     // ---- what a person sees ----

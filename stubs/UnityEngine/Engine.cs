@@ -356,7 +356,7 @@ namespace UnityEngine
             while (IsBusy && Time.time < end) Frame();
         }
 
-        const long RequestPatience = 10000;
+        const long RequestPatience = 3000;
 
         // A request to this machine answers within a frame: the frame waits for it (a while at most, so that a request
         // that hangs lets the simulated clock go on, as a slow network does).

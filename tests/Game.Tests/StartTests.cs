@@ -14,15 +14,15 @@ public class StartTests
         run.Start(server: false);
         run.Scene("00 Fetch Servers");
         run.Shows("hidden: Canvas");
+        run.Shows("Loading...");
         run.Game.Wait(11);
         run.Shows("Check your internet connection, and try again later.");
         run.Shows("Couldn't connect to Kammelna");
-        ServerFetcher fetcher = Run.Find<ServerFetcher>();
-        fetcher.tryAgainButton.onClick.Invoke();
-        Assert.True(fetcher.loading.activeSelf);
-        Assert.False(fetcher.errorContainer.activeSelf);
+        run.Game.Click("ServerFetcher/errorContainer/tryAgainButton");
+        run.Shows("Loading...");
+        run.Hides("Couldn't connect to Kammelna");
         run.Game.Wait(11);
-        Assert.True(fetcher.errorContainer.activeSelf);
+        run.Shows("Couldn't connect to Kammelna");
     }
 
     [Fact]
