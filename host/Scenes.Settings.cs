@@ -88,24 +88,15 @@ public static partial class Scenes
         return popup;
     }
 
+    // A card's button wired to the card on its own object, as the scene does: each clone calls its own card.
     static void SettingsCard(GameObject card)
     {
         card.AddComponent<Image>();
-        card.AddComponent<Button>();
-        card.AddComponent<SettingsCardButton>();
-    }
-}
-
-/// <summary>A card's button as the scene wires it to the card on its own object: each clone calls its own card, as in Unity
-/// (a listener added at run time is not cloned).</summary>
-public class SettingsCardButton : MonoBehaviour
-{
-    void Awake()
-    {
-        Button button = GetComponent<Button>();
-        SettingsCardHandler card = GetComponent<SettingsCardHandler>();
-        SettingsStoreCard store = GetComponent<SettingsStoreCard>();
-        if (card != null) button.onClick.AddListener(card.ActivateCardBack);
+        Button button = card.AddComponent<Button>();
+        SettingsCardHandler handler = card.GetComponent<SettingsCardHandler>();
+        SettingsStoreCard store = card.GetComponent<SettingsStoreCard>();
+        if (handler != null) button.onClick.AddListener(handler.ActivateCardBack);
         if (store != null) button.onClick.AddListener(store.GoToStore);
     }
 }
+

@@ -93,7 +93,7 @@ namespace UnityEngine.Purchasing
 
         private class Controller : IStoreController
         {
-            private IStoreListener listener;
+            private readonly IStoreListener listener;
 
             public Controller(IStoreListener listener, List<Product> products)
             {
@@ -107,18 +107,7 @@ namespace UnityEngine.Purchasing
             {
                 bool pay = PayNextPurchase;
                 PayNextPurchase = false;
-                NextFrame(() => Purchase(Listener(), product, pay));
-            }
-
-            // After a fresh start of the engine (a new test) the game still holds this controller in a static field
-            // while the listener that initialized it is destroyed: answer the live listener of the same type.
-            private IStoreListener Listener()
-            {
-                if (listener is Object owner && owner == null)
-                    foreach (MonoBehaviour live in Object.FindObjectsOfType<MonoBehaviour>())
-                        if (live.GetType() == listener.GetType())
-                            listener = (IStoreListener)live;
-                return listener;
+                NextFrame(() => Purchase(listener, product, pay));
             }
 
             public void ConfirmPendingPurchase(Product product)
