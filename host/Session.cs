@@ -28,6 +28,7 @@ public class Session
             prepare?.Invoke(s.Server);
             Engine.Hosts["https://www.cardgames.example"] = s.Server.WebOrigin;
             Engine.Hosts[StandInServer.ConfigWebOrigin] = s.Server.WebOrigin;
+            Engine.Hosts["http://graph.facebook.com"] = s.Server.WebOrigin;
         }
         else
         {

@@ -53,7 +53,10 @@ namespace UnityEngine
         {
             this.url = url;
             string target = Route(url);
-            task = Send(() => form == null ? http.GetAsync(target) : http.PostAsync(target, form.Content()));
+            // Only this machine is reachable: an address that the hosts table does not point here fails as unreachable.
+            bool local = Uri.TryCreate(target, UriKind.Absolute, out Uri uri) && uri.IsLoopback;
+            task = Send(() => !local ? throw new HttpRequestException("not reachable")
+                : form == null ? http.GetAsync(target) : http.PostAsync(target, form.Content()));
             Engine.requests.Add(this);
         }
 
