@@ -74,4 +74,22 @@ public class StartTests
         Assert.Equal("0", Config.GetCurrentServerId());
         run.Shows("hidden: Toast(Clone)");
     }
+
+    [Fact]
+    public void GoLiveSwitchOfAPreProductionBuildReloadsLive()
+    {
+        if (Fresh.Run(this)) return;
+        using var run = new Run();
+        ServerFetcher.isLive = false; // nothing in the game sets it: a pre-production build has it so
+        run.Start();
+        var printed = new System.IO.StringWriter();
+        Engine.Output = printed;
+        for (int press = 0; press < 6; press++) run.Game.Click("Canvas/logoObject");
+        run.Shows("##### Enter the void #####");
+        Assert.Contains("[Prime31] speak: Enter the void", printed.ToString());
+        run.Game.Wait(2);
+        Assert.True(ServerFetcher.isLive);
+        Assert.Contains("web GET /baloot.xml", run.Server.Received);
+        run.Scene("00 Fetch Servers");
+    }
 }
