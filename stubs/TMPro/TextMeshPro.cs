@@ -4,8 +4,6 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    public enum TextAlignmentOptions { Left = 0x1 | 0x100, Center = 0x2 | 0x100, Right = 0x4 | 0x100 }
-
     public class TMP_Text : MaskableGraphic
     {
         string value = "";
@@ -13,8 +11,6 @@ namespace TMPro
         public float fontSize { get; set; } = 36;
         public bool isRightToLeftText { get; set; }
         public bool enableWordWrapping { get; set; } = true;
-        public TextAlignmentOptions alignment { get; set; }
-        public void SetText(string text) => this.text = text;
         public void ForceMeshUpdate() { }
 
         // About half a font size per character, 600 units to a line.

@@ -473,7 +473,7 @@ namespace UnityEngine
 
         static GameObject CopyObject(GameObject source, Dictionary<Object, Object> map)
         {
-            var g = new GameObject(source.name) { tag = source.tag, layer = source.layer };
+            var g = new GameObject(source.name) { tag = source.tag };
             g.activeSelfFlag = source.activeSelfFlag;
             map[source] = g;
             Transform st = source.transform, gt = g.transform;
@@ -571,7 +571,6 @@ namespace UnityEngine
 
         internal static void StopCoroutine(MonoBehaviour owner, Coroutine c) => Stop(routines.Where(r => r.owner == owner && r.handle == c));
         internal static void StopCoroutine(MonoBehaviour owner, IEnumerator e) => Stop(routines.Where(r => r.owner == owner && r.root == e));
-        internal static void StopAllCoroutines(MonoBehaviour owner) => Stop(routines.Where(r => r.owner == owner));
         static void Stop(IEnumerable<Routine> which) { foreach (Routine r in which.ToList()) { r.done = true; r.handle.done = true; routines.Remove(r); } }
 
         static void Step(Routine r)
@@ -626,7 +625,6 @@ namespace UnityEngine
         }
 
         internal static void CancelInvoke(MonoBehaviour owner, string method) => invocations.RemoveAll(i => i.owner == owner && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour owner, string method) => invocations.Any(i => i.owner == owner && i.method == method);
 
         static void RunInvocations()
         {
@@ -638,8 +636,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>When the next Invoke is due, if any (the host's wait uses it).</summary>
-        public static bool HasTimers => invocations.Any(i => !i.owner.destroyed) || routines.Any(r => r.wait is WaitForSeconds);
     }
 
     public class YieldInstruction { }

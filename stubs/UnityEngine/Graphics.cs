@@ -59,7 +59,6 @@ namespace UnityEngine
 
         static int BigEndian(byte[] d, int i) => (d[i] << 24) | (d[i + 1] << 16) | (d[i + 2] << 8) | d[i + 3];
 
-        public Color[] GetPixels() => (Color[])pixels.Clone();
         public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
         {
             var result = new Color[blockWidth * blockHeight];
@@ -75,7 +74,6 @@ namespace UnityEngine
         public void Apply() { }
         public byte[] EncodeToPNG() => encoded ?? Png(width, height, pixels);
         public byte[] EncodeToJPG(int quality) => EncodeToPNG();
-        public byte[] EncodeToJPG() => EncodeToPNG();
         internal Texture2D Copy() { var t = new Texture2D(width, height) { name = name }; t.pixels = (Color[])pixels.Clone(); t.encoded = encoded; return t; }
 
         static byte[] Png(int w, int h, Color[] px)
@@ -124,9 +122,8 @@ namespace UnityEngine
     public class WebCamTexture : Texture
     {
         public WebCamTexture(int width, int height) { this.width = width; this.height = height; }
-        public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = true; Engine.Log("[Camera] no camera on this machine"); }
-        public void Stop() { isPlaying = false; }
+        public void Play() => Engine.Log("[Camera] no camera on this machine");
+        public void Stop() { }
         public Color[] GetPixels(int x, int y, int w, int h) => new Color[w * h];
     }
 
@@ -146,7 +143,6 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public bool enabled { get; set; } = true;
-        public int sortingOrder { get; set; }
     }
 
     public class SpriteRenderer : Renderer
@@ -159,9 +155,8 @@ namespace UnityEngine
 
     public class ParticleSystem : Component
     {
-        public bool isPlaying { get; private set; }
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
+        public void Play() { }
+        public void Stop() { }
     }
 
     public class AudioClip : Object
@@ -172,27 +167,20 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip { get; set; }
-        public float volume { get; set; } = 1f;
-        public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = true; if (!AudioListener.pause) Engine.Log("[Audio] play " + clip?.name); }
-        public void Stop() => isPlaying = false;
+        public void Play() { if (!AudioListener.pause) Engine.Log("[Audio] play " + clip?.name); }
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position) { if (!AudioListener.pause) Engine.Log("[Audio] play " + clip?.name); }
     }
 
     public static class AudioListener
     {
         public static bool pause { get; set; }
-        public static float volume { get; set; } = 1f;
     }
 
     public class Camera : Behaviour
     {
         public static Camera main => Object.FindObjectsOfType<Camera>().FirstOrDefault(c => c.CompareTag("MainCamera")) ?? Object.FindObjectOfType<Camera>();
         public float aspect { get; set; } = 16f / 9f;
-        public float orthographicSize { get; set; } = 5f;
-        public Ray ScreenPointToRay(Vector3 position) => new Ray(position, Vector3.forward);
-        public Vector3 ScreenToWorldPoint(Vector3 position) => position;
-        public Vector3 WorldToScreenPoint(Vector3 position) => position;
+        public Ray ScreenPointToRay(Vector3 position) => new Ray(position, new Vector3(0, 0, 1));
     }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
@@ -205,8 +193,6 @@ namespace UnityEngine
         public TouchPhase phase;
     }
 
-    public enum KeyCode { None = 0, Escape = 27, Return = 13, Space = 32 }
-
     public static class Input
     {
         static GameObject tapTarget, nextTap;
@@ -218,13 +204,9 @@ namespace UnityEngine
         static Touch? touch;
         public static int touchCount => touch.HasValue ? 1 : 0;
         public static Touch[] touches => touch.HasValue ? new[] { touch.Value } : new Touch[0];
-        public static Touch GetTouch(int index) => touch.HasValue && index == 0 ? touch.Value : throw new ArgumentException("Index out of bounds.");
         public static bool GetMouseButtonDown(int button) => button == 0 && down;
         public static bool GetMouseButton(int button) => button == 0 && down;
         public static bool GetMouseButtonUp(int button) => false;
-        public static bool GetKeyDown(KeyCode key) => false;
-        public static bool GetKey(KeyCode key) => false;
-        public static bool anyKeyDown => false;
 
         /// <summary>The host's tap: during the next frame the mouse button is down over this object.</summary>
         public static void Tap(GameObject target) => nextTap = target;
@@ -268,12 +250,11 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
-        public bool isTrigger { get; set; }
     }
     public class BoxCollider : Collider { public Vector3 size { get; set; } = Vector3.one; public Vector3 center { get; set; } }
 
-    public class Collider2D : Behaviour { public bool isTrigger { get; set; } public Vector2 offset { get; set; } }
-    public class BoxCollider2D : Collider2D { public Vector2 size { get; set; } = Vector2.one; }
+    public class Collider2D : Behaviour { public Vector2 offset { get; set; } }
+    public class BoxCollider2D : Collider2D { public Vector2 size { get; set; } = new Vector2(1, 1); }
 
     public static class Physics
     {

@@ -13,13 +13,10 @@ namespace UnityEngine
         static float levelStart;
         public static float time { get; private set; }
         public static float deltaTime { get; private set; } = Engine.FrameTime;
-        public static float unscaledDeltaTime => deltaTime;
         public static float fixedDeltaTime => Engine.FrameTime;
-        public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         public static float timeSinceLevelLoad => time - levelStart;
         public static float realtimeSinceStartup => time;
-        public static float unscaledTime => time;
         internal static void Advance(float dt) { deltaTime = dt; time += dt; frameCount++; }
         internal static void LevelLoaded() => levelStart = time;
         internal static void Reset() { time = 0; levelStart = 0; frameCount = 0; }
@@ -36,14 +33,11 @@ namespace UnityEngine
         }
         public static void Log(object message) => Write(LogType.Log, message?.ToString() ?? "Null", "");
         public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, message?.ToString() ?? "Null", "");
         public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Write(LogType.Error, message?.ToString() ?? "Null", "");
         public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception e) => Write(LogType.Exception, e.GetType().Name + ": " + e.Message, e.StackTrace ?? "");
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed", ""); }
     }
 
     public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
@@ -55,12 +49,9 @@ namespace UnityEngine
         internal static void Raise(string condition, string stack, LogType type) => logMessageReceived?.Invoke(condition, stack, type);
 
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        public static bool isEditor => false;
-        public static bool isMobilePlatform => false;
         public static string persistentDataPath { get; internal set; } = Path.Combine(Path.GetTempPath(), "baloot-data");
         public static string dataPath => AppContext.BaseDirectory;
         public static string version => "1.0.0";
-        public static bool internetReachability => true;
         public static void OpenURL(string url) => Engine.Log("[Application] open URL: " + url);
         public static void Quit()
         {
@@ -86,7 +77,7 @@ namespace UnityEngine
             {
                 string kind = p.Value.GetProperty("t").GetString();
                 JsonElement v = p.Value.GetProperty("v");
-                values[p.Name] = kind == "i" ? v.GetInt32() : kind == "f" ? (object)v.GetSingle() : v.GetString();
+                values[p.Name] = kind == "i" ? v.GetInt32() : (object)v.GetString();
             }
         }
 
@@ -100,7 +91,6 @@ namespace UnityEngine
             {
                 w.WriteStartObject(kv.Key);
                 if (kv.Value is int i) { w.WriteString("t", "i"); w.WriteNumber("v", i); }
-                else if (kv.Value is float f) { w.WriteString("t", "f"); w.WriteNumber("v", f); }
                 else { w.WriteString("t", "s"); w.WriteString("v", (string)kv.Value); }
                 w.WriteEndObject();
             }
@@ -109,17 +99,13 @@ namespace UnityEngine
 
         static void Set(string key, object value) { values[key] = value; Save(); }
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
         public static void SetString(string key, string value) => Set(key, value ?? "");
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
-        public static float GetFloat(string key) => GetFloat(key, 0f);
-        public static float GetFloat(string key, float defaultValue) => values.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
         public static bool HasKey(string key) => values.ContainsKey(key);
         public static void DeleteKey(string key) { if (values.Remove(key)) Save(); }
-        public static void DeleteAll() { values.Clear(); Save(); }
     }
 
     public class TextAsset : Object
@@ -187,7 +173,6 @@ namespace UnityEngine
     {
         public static int width => 1280;
         public static int height => 720;
-        public static float dpi => 160;
     }
 
     public enum DeviceType { Unknown, Handheld, Console, Desktop }
@@ -198,7 +183,6 @@ namespace UnityEngine
         public static string deviceName => Environment.MachineName;
         public static string operatingSystem => Environment.OSVersion.ToString();
         public static DeviceType deviceType => DeviceType.Desktop;
-        public static string deviceUniqueIdentifier => "standin-device";
     }
 
     public class AndroidJavaObject : IDisposable

@@ -11,7 +11,6 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
-        public int GetPersistentEventCount() => 0;
     }
 
     public class UnityEvent : UnityEventBase
@@ -41,7 +40,6 @@ namespace UnityEngine.EventSystems
     public interface IEventSystemHandler { }
     public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
     public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
-    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
     public class UIBehaviour : MonoBehaviour { }
@@ -64,11 +62,7 @@ namespace UnityEngine.UI
 
     public class Image : MaskableGraphic
     {
-        public enum Type { Simple, Sliced, Tiled, Filled }
         public Sprite sprite { get; set; }
-        public Type type { get; set; }
-        public float fillAmount { get; set; } = 1f;
-        public bool preserveAspect { get; set; }
         public override void SetNativeSize() { if (sprite != null) rectTransform.sizeDelta = new Vector2(sprite.rect.width, sprite.rect.height); }
     }
 
@@ -81,15 +75,12 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         public string text { get; set; } = "";
-        public int fontSize { get; set; } = 14;
     }
 
     public class Selectable : UIBehaviour
     {
         public bool interactable { get; set; } = true;
-        public Graphic targetGraphic { get; set; }
         public Image image { get { return GetComponent<Image>(); } set { } }
-        public virtual void Select() { }
     }
 
     public class Button : Selectable
@@ -127,10 +118,6 @@ namespace UnityEngine.UI
     public class ToggleGroup : UIBehaviour
     {
         internal readonly List<Toggle> toggles = new List<Toggle>();
-        public bool allowSwitchOff { get; set; }
-        public IEnumerable<Toggle> ActiveToggles() => toggles.Where(t => t.isOn);
-        public bool AnyTogglesOn() => toggles.Any(t => t.isOn);
-        public void SetAllTogglesOff() { foreach (Toggle t in toggles.ToList()) t.isOn = false; }
     }
 
     public class InputField : Selectable
@@ -143,16 +130,13 @@ namespace UnityEngine.UI
         public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
         public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
         public ContentType contentType { get; set; }
-        public int characterLimit { get; set; }
         public bool isFocused { get; set; }
         public Graphic placeholder { get; set; }
-        public Text textComponent { get; set; }
         public string text
         {
             get { return value; }
             set { string v = value ?? ""; if (this.value == v) return; this.value = v; onValueChanged.Invoke(v); }
         }
-        public void ActivateInputField() => isFocused = true;
     }
 
     public class ScrollRect : UIBehaviour
@@ -160,9 +144,6 @@ namespace UnityEngine.UI
         public RectTransform content { get; set; }
         public bool vertical { get; set; } = true;
         public bool horizontal { get; set; }
-        public float verticalNormalizedPosition { get; set; } = 1f;
-        public float horizontalNormalizedPosition { get; set; }
-        public Vector2 velocity { get; set; }
     }
 
     public class Slider : Selectable
@@ -179,14 +160,9 @@ namespace UnityEngine.UI
     {
         public float preferredHeight { get; set; } = -1;
         public float preferredWidth { get; set; } = -1;
-        public float minHeight { get; set; } = -1;
-        public float minWidth { get; set; } = -1;
-        public bool ignoreLayout { get; set; }
     }
 
     public class LayoutGroup : UIBehaviour { }
     public class HorizontalOrVerticalLayoutGroup : LayoutGroup { public float spacing { get; set; } }
     public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class GridLayoutGroup : LayoutGroup { }
 }

@@ -45,7 +45,6 @@ namespace UnityEngine
         public string url { get; }
         public bool isDone => task.IsCompleted;
         public override bool keepWaiting => !isDone;
-        public float progress => isDone ? 1f : 0f;
         public Dictionary<string, string> responseHeaders { get; } = new Dictionary<string, string>();
 
         public WWW(string url) : this(url, (WWWForm)null) { }
