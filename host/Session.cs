@@ -69,7 +69,7 @@ public class Session
                     string[] said = arg.Split(new[] { ' ' }, 2);
                     Say(said[0], said.Length > 1 ? said[1] : "");
                     break;
-                default: output.WriteLine("commands: look, click PATH, call Type.Method [arg], type PATH TEXT, wait SECONDS, send JSON, drop, say NAME TEXT, quit"); return;
+                default: output.WriteLine("commands: look, click PATH, call Type.Method [arg], type PATH TEXT, wait SECONDS, swipe left|right, send JSON, drop, say NAME TEXT, quit"); return;
             }
         }
         catch (Exception e) { output.WriteLine("! " + e.Message); }

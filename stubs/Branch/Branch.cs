@@ -84,8 +84,7 @@ public class Branch
             Append(url, entry.Key, entry.Value);
         Append(url, "~feature", linkProperties.feature);
         Append(url, "~channel", linkProperties.channel);
-        if (linkProperties.tags.Count > 0)
-            Append(url, "~tags", string.Join(",", linkProperties.tags));
+        Append(url, "~tags", string.Join(",", linkProperties.tags));
         callback(url.ToString(), null);
     }
 

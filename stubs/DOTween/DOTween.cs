@@ -13,9 +13,9 @@ namespace DG.Tweening
         }
 
         // Kills the tweens made by shortcuts on this target (tweens nested in a Sequence belong to the Sequence).
-        public static int Kill(object target)
+        public static void Kill(object target)
         {
-            return TweenManager.KillTarget(target);
+            TweenManager.KillTarget(target);
         }
 
         public static Tweener To(DOGetter<Color> getter, DOSetter<Color> setter, Color endValue, float duration)
@@ -66,26 +66,21 @@ namespace DG.Tweening
         {
             return snapping ? (float)System.Math.Round(value) : value;
         }
-
-        internal static Vector3 Snap(Vector3 value, bool snapping)
-        {
-            return snapping ? new Vector3(Snap(value.x, true), Snap(value.y, true), Snap(value.z, true)) : value;
-        }
     }
 
     public static class ShortcutExtensions
     {
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
         {
-            return new TweenerCore<Vector3>(target, () => target.position, v => target.position = Lerp.Snap(v, snapping), endValue, duration, Lerp.Vector);
+            return new TweenerCore<Vector3>(target, () => target.position, v => target.position = v, endValue, duration, Lerp.Vector);
         }
 
-        public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false)
+        public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration)
         {
-            return new TweenerCore<Vector3>(target, () => target.localPosition, v => target.localPosition = Lerp.Snap(v, snapping), endValue, duration, Lerp.Vector);
+            return new TweenerCore<Vector3>(target, () => target.localPosition, v => target.localPosition = v, endValue, duration, Lerp.Vector);
         }
 
-        public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false)
+        public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping)
         {
             return LocalMoveAxis(target, 0, endValue, duration, snapping);
         }
@@ -95,9 +90,9 @@ namespace DG.Tweening
             return LocalMoveAxis(target, 1, endValue, duration, snapping);
         }
 
-        public static Tweener DOLocalMoveZ(this Transform target, float endValue, float duration, bool snapping = false)
+        public static Tweener DOLocalMoveZ(this Transform target, float endValue, float duration)
         {
-            return LocalMoveAxis(target, 2, endValue, duration, snapping);
+            return LocalMoveAxis(target, 2, endValue, duration, false);
         }
 
         static Tweener LocalMoveAxis(Transform target, int axis, float endValue, float duration, bool snapping)

@@ -207,18 +207,15 @@ namespace DG.Tweening
             live.Remove(t);
         }
 
-        internal static int KillTarget(object target)
+        internal static void KillTarget(object target)
         {
-            int killed = 0;
             foreach (Tween t in live.ToArray())
             {
                 if (target != null && Equals(t.target, target))
                 {
                     t.DoKill();
-                    killed++;
                 }
             }
-            return killed;
         }
 
         static void Tick()

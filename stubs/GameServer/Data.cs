@@ -57,7 +57,6 @@ namespace GameServer
 		public string Email;
 		public string Password;
 		public string Name;
-		public string Phone;
 		// new, beginner, intermediate, advanced, professional, expert, master, elite, king
 		public string Rank = "beginner";
 		public int Points;

@@ -39,7 +39,7 @@ namespace GameServer
 
 		// webPort 0: a free port; dataDir null: the shipped GameServer/Data beside the program (a file missing in dataDir
 		// is taken from there too).
-		public static StandInServer Start(int webPort = 0, string dataDir = null)
+		public static StandInServer Start(int webPort, string dataDir)
 		{
 			StandInServer server = new StandInServer();
 			server.Settings = DataFiles.Load<Settings>(dataDir, "server.json");
@@ -77,13 +77,6 @@ namespace GameServer
 			Engine.Log("[server] drops every connection");
 			lock (Sync)
 				zone.DropAll();
-		}
-
-		// After a room of Rooms was changed: its variables to every client, and room_info and gUS to the lobby.
-		public void RoomChanged(ZoneRoom room)
-		{
-			lock (Sync)
-				zone.RoomChanged(room);
 		}
 
 		// A public message from a user (stand-in player or client) by display name or id, to the clients in its room.

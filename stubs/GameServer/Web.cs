@@ -96,11 +96,6 @@ namespace GameServer
 				lock (server.Sync)
 					Reply(context, 200, "text/xml; charset=utf-8", Encoding.UTF8.GetBytes(RemoteConfig()));
 			}
-			else if (path == "/lang/constants.json")
-			{
-				server.Record("web GET " + path);
-				Reply(context, 200, "application/json", Encoding.UTF8.GetBytes("{}"));
-			}
 			else if (!string.IsNullOrEmpty(module))
 			{
 				server.Record("web " + module + " " + StandInServer.Json(form.Printable()));
@@ -260,7 +255,7 @@ namespace GameServer
 			server.Accounts.Add(new Account {
 				Id = server.Accounts.Count == 0 ? 1001 : server.Accounts.Max(a => a.Id) + 1,
 				Email = email, Login = login != string.Empty ? login : null, Password = password,
-				Name = login != string.Empty ? login : email.Split('@')[0], Phone = form["phone"]
+				Name = login != string.Empty ? login : email.Split('@')[0]
 			});
 			return Done();
 		}

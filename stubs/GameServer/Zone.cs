@@ -149,7 +149,7 @@ namespace GameServer
 			lock (server.Sync)
 			{
 				server.Record("sfs login " + zoneName + " " + name);
-				string login = name.Length > 0 && "sha".IndexOf(name[0]) >= 0 ? name.Substring(1) : name;
+				string login = name.Substring(1);
 				Account account = server.Accounts.FirstOrDefault(a => StandInServer.Same(a.Login, login) || StandInServer.Same(a.Email, login));
 				if (account == null || account.Password != password)
 				{
@@ -230,7 +230,7 @@ namespace GameServer
 			{
 				server.Record("sfs join " + which);
 				SyncRooms();
-				ZoneRoom room = AllRooms().FirstOrDefault(r => which is int ? r.Id == (int)which : StandInServer.Same(r.Name, Convert.ToString(which)));
+				ZoneRoom room = AllRooms().FirstOrDefault(r => StandInServer.Same(r.Name, Convert.ToString(which)));
 				if (session.User == null)
 					session.Client.ReceiveJoinRoomError("You are not logged in");
 				else if (room == null)
@@ -251,7 +251,7 @@ namespace GameServer
 					variables[variable.GetName()] = variable.GetValue();
 				server.Record("sfs create_room " + StandInServer.Json(Obj("name", descriptor.GetName(), "password", descriptor.GetPassword(),
 					"max_users", descriptor.GetMaxUsers(), "is_game", descriptor.IsGame(), "variables", variables,
-					"extension", descriptor.GetExtension() != null ? descriptor.GetExtension().GetName() + " " + descriptor.GetExtension().GetScript() : null)));
+					"extension", descriptor.GetExtension().GetName() + " " + descriptor.GetExtension().GetScript())));
 				SyncRooms();
 				ZoneUser user = session.User;
 				if (user == null)
@@ -549,12 +549,6 @@ namespace GameServer
 					room.Id = Math.Max(LobbyId, server.Rooms.Max(r => r.Id)) + 1;
 				while (room.Seats.Count < 4)
 					room.Seats.Add(null);
-				if (room.SeatUsers == null)
-					room.SeatUsers = new ZoneUser[4];
-				if (room.Watchers == null)
-					room.Watchers = new List<ZoneUser>();
-				if (room.Variables == null)
-					room.Variables = new Dictionary<string, object>();
 				if (room.Kicked == null)
 					room.Kicked = new List<int>();
 				if (room.Password == null)
@@ -721,8 +715,7 @@ namespace GameServer
 
 		private static void Answer(Session session, Dictionary<string, object> message)
 		{
-			if (session != null)
-				session.Client.ReceiveExtension(StandInServer.Json(message), "json", 0);
+			session.Client.ReceiveExtension(StandInServer.Json(message), "json", 0);
 		}
 
 		internal static Dictionary<string, object> Obj(params object[] pairs)

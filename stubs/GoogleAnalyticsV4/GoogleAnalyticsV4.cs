@@ -34,6 +34,6 @@ public class GoogleAnalyticsV4
 
     public void LogException(string exceptionDescription, bool isFatal)
     {
-        Engine.Log("[GA] exception" + (isFatal ? " (fatal)" : "") + ": " + exceptionDescription);
+        Engine.Log("[GA] exception (fatal): " + exceptionDescription);
     }
 }

@@ -13,8 +13,7 @@ namespace GooglePlayGames
         public void Authenticate(Action<bool> callback)
         {
             Engine.Log("[GooglePlayGames] sign-in: not signed in");
-            if (callback != null)
-                callback(false);
+            callback(false);
         }
     }
 
@@ -39,8 +38,7 @@ namespace GooglePlayGames
         public void ReportScore(long score, string board, Action<bool> callback)
         {
             Engine.Log("[GooglePlayGames] score " + score + " for " + board + ": not signed in");
-            if (callback != null)
-                callback(false);
+            callback(false);
         }
 
         public void ShowLeaderboardUI()

@@ -7,7 +7,6 @@ namespace LitJson
 {
 	public enum JsonType
 	{
-		None,
 		Object,
 		Array,
 		String,
@@ -71,21 +70,12 @@ namespace LitJson
 			return type;
 		}
 
+		// Called on a fresh JsonData only, to make it an object or an array.
 		public void SetJsonType(JsonType newType)
 		{
-			if (type == newType)
-				return;
 			type = newType;
 			inst_object = newType == JsonType.Object ? new OrderedDictionary<string, JsonData>() : null;
 			inst_array = newType == JsonType.Array ? new List<JsonData>() : null;
-			switch (newType)
-			{
-				case JsonType.Int: value = 0; break;
-				case JsonType.Long: value = 0L; break;
-				case JsonType.Double: value = 0.0; break;
-				case JsonType.Boolean: value = false; break;
-				default: value = null; break;
-			}
 		}
 
 		public int Count
@@ -133,7 +123,7 @@ namespace LitJson
 		public int Add(object item)
 		{
 			List<JsonData> list = EnsureArray();
-			list.Add(ToJsonData(item));
+			list.Add((JsonData)item);
 			return list.Count - 1;
 		}
 
@@ -148,7 +138,6 @@ namespace LitJson
 			{
 				case JsonType.Object: return "JsonData object";
 				case JsonType.Array: return "JsonData array";
-				case JsonType.None: return "Uninitialized JsonData";
 				case JsonType.String: return (string)value;
 				default: return value.ToString();
 			}
@@ -190,8 +179,6 @@ namespace LitJson
 
 		private OrderedDictionary<string, JsonData> EnsureObject()
 		{
-			if (type == JsonType.None)
-				SetJsonType(JsonType.Object);
 			if (type != JsonType.Object)
 				throw new InvalidOperationException("Instance of JsonData is not a dictionary");
 			return inst_object;
@@ -199,51 +186,9 @@ namespace LitJson
 
 		private List<JsonData> EnsureArray()
 		{
-			if (type == JsonType.None)
-				SetJsonType(JsonType.Array);
 			if (type != JsonType.Array)
 				throw new InvalidOperationException("Instance of JsonData is not a list");
 			return inst_array;
-		}
-
-		private static JsonData ToJsonData(object obj)
-		{
-			if (obj == null)
-				return null;
-			if (obj is JsonData)
-				return (JsonData)obj;
-			if (obj is string)
-				return new JsonData((string)obj);
-			if (obj is bool)
-				return new JsonData((bool)obj);
-			if (obj is int)
-				return new JsonData((int)obj);
-			if (obj is long)
-				return new JsonData((long)obj);
-			if (obj is double)
-				return new JsonData((double)obj);
-			// Collections and other numbers: through their JSON text.
-			return JsonMapper.ToObject(JsonMapper.ToJson(obj));
-		}
-
-		public static implicit operator JsonData(bool data)
-		{
-			return new JsonData(data);
-		}
-
-		public static implicit operator JsonData(int data)
-		{
-			return new JsonData(data);
-		}
-
-		public static implicit operator JsonData(long data)
-		{
-			return new JsonData(data);
-		}
-
-		public static implicit operator JsonData(double data)
-		{
-			return new JsonData(data);
 		}
 
 		public static implicit operator JsonData(string data)
@@ -253,8 +198,6 @@ namespace LitJson
 
 		public static explicit operator bool(JsonData data)
 		{
-			if (data.type != JsonType.Boolean)
-				throw new InvalidCastException("Instance of JsonData doesn't hold a boolean");
 			return (bool)data.value;
 		}
 
@@ -269,22 +212,12 @@ namespace LitJson
 
 		public static explicit operator long(JsonData data)
 		{
-			if (data.type == JsonType.Int)
-				return (int)data.value;
-			if (data.type == JsonType.Long)
-				return (long)data.value;
-			throw new InvalidCastException("Instance of JsonData doesn't hold a long");
+			return (long)data.value;
 		}
 
 		public static explicit operator double(JsonData data)
 		{
-			if (data.type == JsonType.Double)
-				return (double)data.value;
-			if (data.type == JsonType.Int)
-				return (int)data.value;
-			if (data.type == JsonType.Long)
-				return (long)data.value;
-			throw new InvalidCastException("Instance of JsonData doesn't hold a double");
+			return (double)data.value;
 		}
 
 		public static explicit operator string(JsonData data)

@@ -43,7 +43,7 @@ namespace LitJson
 			}
 		}
 
-		// JsonData, strings, numbers, booleans, enums (as their number), dictionaries (as objects) and other collections (as arrays).
+		// JsonData, strings, numbers, booleans, dictionaries (as objects) and other collections (as arrays).
 		public static string ToJson(object obj)
 		{
 			using (MemoryStream stream = new MemoryStream())
@@ -109,25 +109,13 @@ namespace LitJson
 				case string s:
 					writer.WriteStringValue(s);
 					break;
-				case char c:
-					writer.WriteStringValue(c.ToString());
-					break;
 				case bool b:
 					writer.WriteBooleanValue(b);
-					break;
-				case Enum e:
-					writer.WriteRawValue(Convert.ToDecimal(e).ToString(CultureInfo.InvariantCulture));
 					break;
 				case double d:
 					WriteDouble(writer, d.ToString("R", CultureInfo.InvariantCulture));
 					break;
-				case float f:
-					WriteDouble(writer, f.ToString("R", CultureInfo.InvariantCulture));
-					break;
-				case decimal m:
-					WriteDouble(writer, m.ToString(CultureInfo.InvariantCulture));
-					break;
-				case sbyte or byte or short or ushort or int or uint or long or ulong:
+				case int or long:
 					writer.WriteRawValue(Convert.ToString(obj, CultureInfo.InvariantCulture));
 					break;
 				case IDictionary dictionary:
@@ -168,9 +156,6 @@ namespace LitJson
 					foreach (JsonData item in data.Elements)
 						Write(writer, item);
 					writer.WriteEndArray();
-					break;
-				case JsonType.None:
-					writer.WriteNullValue();
 					break;
 				default:
 					Write(writer, data.Value);

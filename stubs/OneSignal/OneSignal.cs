@@ -17,12 +17,9 @@ public class OneSignal
     public class UnityBuilder
     {
         public string appID;
-        public string googleProjectNumber;
-        public NotificationOpened notificationOpenedDelegate;
 
         public UnityBuilder HandleNotificationOpened(NotificationOpened inNotificationOpenedDelegate)
         {
-            notificationOpenedDelegate = inNotificationOpenedDelegate;
             return this;
         }
 
@@ -34,7 +31,7 @@ public class OneSignal
 
     public static UnityBuilder StartInit(string appID, string googleProjectNumber)
     {
-        return new UnityBuilder { appID = appID, googleProjectNumber = googleProjectNumber };
+        return new UnityBuilder { appID = appID };
     }
 
     public static void SendTag(string tagName, string tagValue)

@@ -37,8 +37,7 @@ namespace Prime31
 
         public static void shareWithNativeShareIntent(string text, string subject, string chooserText, string fullPathToImage = null)
         {
-            string extra = (string.IsNullOrEmpty(subject) ? "" : " subject: " + subject) + (fullPathToImage == null ? "" : " image: " + fullPathToImage);
-            Engine.Log("[Prime31] share \"" + chooserText + "\": " + text + extra);
+            Engine.Log("[Prime31] share \"" + chooserText + "\": " + text);
         }
 
         public static void promptToTakePhoto(string name)

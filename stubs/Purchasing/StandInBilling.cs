@@ -36,17 +36,10 @@ namespace UnityEngine.Purchasing
 
         internal static void Initialize(IStoreListener listener, List<ProductDefinition> definitions)
         {
-            if (definitions.Count == 0)
-            {
-                Engine.Log("[IAP] initialize failed: no products");
-                listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
-                return;
-            }
             List<Product> products = definitions.ConvertAll(d => {
-                decimal price;
-                bool sold = prices.TryGetValue(d.id, out price);
-                string priceString = sold ? Currency + " " + price.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture) : string.Empty;
-                return new Product(d, new ProductMetadata(priceString, d.id, d.id, sold ? Currency : string.Empty, price), sold);
+                decimal price = prices[d.id];
+                string priceString = Currency + " " + price.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
+                return new Product(d, new ProductMetadata(priceString, Currency, price));
             });
             Engine.Log("[IAP] initialized with " + products.Count + " products");
             listener.OnInitialized(new Controller(listener, products), new Extensions());
@@ -55,12 +48,6 @@ namespace UnityEngine.Purchasing
         private static void Purchase(IStoreListener listener, Product product, bool pay)
         {
             string id = product.definition.id;
-            if (!product.availableToPurchase)
-            {
-                Engine.Log("[IAP] purchase " + id + ": product unavailable");
-                listener.OnPurchaseFailed(product, PurchaseFailureReason.ProductUnavailable);
-                return;
-            }
             if (!pay)
             {
                 Engine.Log("[IAP] purchase " + id + ": declined (unpaid)");
@@ -81,8 +68,7 @@ namespace UnityEngine.Purchasing
             product.transactionID = transactionId;
             product.receipt = receipt;
             Engine.Log("[IAP] purchase " + id + ": paid, transaction " + transactionId);
-            if (listener.ProcessPurchase(new PurchaseEventArgs(product)) == PurchaseProcessingResult.Complete)
-                Confirm(product);
+            listener.ProcessPurchase(new PurchaseEventArgs(product));
         }
 
         private static void Confirm(Product product)
@@ -116,17 +102,12 @@ namespace UnityEngine.Purchasing
             }
         }
 
-        private class Extensions : IExtensionProvider, IAppleExtensions
+        // Only Apple's store has extensions (the game asks for them on Apple's platforms alone).
+        private class Extensions : IExtensionProvider
         {
             public T GetExtension<T>() where T : IStoreExtension
             {
-                return this is T ? (T)(object)this : default(T);
-            }
-
-            public void RestoreTransactions(Action<bool> callback)
-            {
-                Engine.Log("[IAP] restore: nothing to restore");
-                NextFrame(() => callback(true));
+                return default(T);
             }
         }
 

@@ -19,7 +19,6 @@ namespace SimpleJSON
 		public virtual string Value
 		{
 			get { return ""; }
-			set { }
 		}
 
 		public virtual void Add(string aKey, JSONNode aItem)
@@ -96,7 +95,6 @@ namespace SimpleJSON
 		public override string Value
 		{
 			get { return m_Data; }
-			set { m_Data = value ?? ""; }
 		}
 	}
 

@@ -83,15 +83,10 @@ namespace SmartFoxClientAPI.Data
 			return isPrivate;
 		}
 
-		// An int is a user id, a string a user name; null when that user is not in the room.
+		// A user id; null when that user is not in the room.
 		public User GetUser(object userId)
 		{
-			if (userId is int)
-				return (User)users[userId];
-			foreach (User user in users.Values)
-				if (user.GetName() == Convert.ToString(userId, CultureInfo.InvariantCulture))
-					return user;
-			return null;
+			return (User)users[userId];
 		}
 
 		// User id -> User.
@@ -152,19 +147,17 @@ namespace SmartFoxClientAPI.Data
 		}
 	}
 
-	// Variable values as the 1.x client parses them: numbers are doubles, booleans and strings stay; null deletes.
+	// Variable values as the 1.x client parses them: numbers are doubles, strings stay; null deletes.
 	internal static class Variables
 	{
 		internal static void Set(Hashtable table, string name, object value)
 		{
 			if (value == null)
 				table.Remove(name);
-			else if (value is bool || value is string)
+			else if (value is string)
 				table[name] = value;
-			else if (value is int || value is long || value is short || value is byte || value is float || value is double || value is decimal)
-				table[name] = Convert.ToDouble(value, CultureInfo.InvariantCulture);
 			else
-				table[name] = value.ToString();
+				table[name] = Convert.ToDouble(value, CultureInfo.InvariantCulture);
 		}
 	}
 }

@@ -8,7 +8,6 @@ namespace SmartFoxClientAPI
 		private readonly string name;
 		private readonly int maxUsers;
 		private readonly bool isGame;
-		private readonly int maxSpectators;
 		private readonly ArrayList variables;
 		private readonly ExtensionDescriptor extension;
 		private readonly string password;
@@ -18,8 +17,7 @@ namespace SmartFoxClientAPI
 			this.name = name;
 			this.maxUsers = maxUsers;
 			this.isGame = isGame;
-			this.maxSpectators = maxSpectators;
-			this.variables = variables ?? new ArrayList();
+			this.variables = variables;
 			this.extension = extension;
 			this.password = password ?? string.Empty;
 		}
@@ -27,7 +25,6 @@ namespace SmartFoxClientAPI
 		public string GetName() { return name; }
 		public int GetMaxUsers() { return maxUsers; }
 		public bool IsGame() { return isGame; }
-		public int GetMaxSpectators() { return maxSpectators; }
 		// RoomVariable items.
 		public ArrayList GetVariables() { return variables; }
 		public ExtensionDescriptor GetExtension() { return extension; }

@@ -178,12 +178,12 @@ namespace SmartFoxClientAPI
 				session.GetRoomList();
 		}
 
-		// A room name or id; the result comes as onJoinRoom or onJoinRoomError.
+		// A room name; the result comes as onJoinRoom or onJoinRoomError.
 		public void JoinRoom(object room)
 		{
 			if (!Connected("JoinRoom"))
 				return;
-			Room target = room is int ? GetRoom((int)room) : GetRoomByName(Convert.ToString(room));
+			Room target = GetRoomByName(Convert.ToString(room));
 			if (target != null && target.GetId() == activeRoomId)
 			{
 				Push(0, () => Raise(SFSEvent.onJoinRoomError, "You are already in this room!"));
@@ -207,11 +207,6 @@ namespace SmartFoxClientAPI
 		{
 			if (paramObj == null)
 				paramObj = new Hashtable();
-			if (!(paramObj is Hashtable))
-			{
-				Push(0, () => Raise(SFSEvent.onDebugMessage, "ERROR: SendXtMessage: the parameters of " + cmd + " must be a Hashtable"));
-				return;
-			}
 			if (!Connected("SendXtMessage"))
 				return;
 			Hashtable body = new Hashtable { { "x", xtName }, { "c", cmd }, { "r", roomId }, { "p", paramObj } };

@@ -57,8 +57,7 @@ namespace UnityEngine.SocialPlatforms
             public void Authenticate(Action<bool> callback)
             {
                 Engine.Log("[Social] sign-in: not signed in");
-                if (callback != null)
-                    callback(false);
+                callback(false);
             }
         }
 
@@ -69,8 +68,7 @@ namespace UnityEngine.SocialPlatforms
         public void ReportScore(long score, string board, Action<bool> callback)
         {
             Engine.Log("[Social] score " + score + " for " + board + ": not signed in");
-            if (callback != null)
-                callback(false);
+            callback(false);
         }
 
         public void ShowLeaderboardUI()
