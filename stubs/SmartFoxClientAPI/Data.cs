@@ -5,13 +5,14 @@ using System.Globalization;
 
 namespace SmartFoxClientAPI.Data
 {
-	public class User
+	// What a user and a room share: an id, a name and variables.
+	public abstract class Entity
 	{
 		private readonly int id;
 		private readonly string name;
 		private readonly Hashtable variables = new Hashtable();
 
-		internal User(int id, string name, IDictionary variables)
+		internal Entity(int id, string name, IDictionary variables)
 		{
 			this.id = id;
 			this.name = name;
@@ -28,7 +29,7 @@ namespace SmartFoxClientAPI.Data
 			return name;
 		}
 
-		// null when the user has no such variable.
+		// null when there is no such variable.
 		public object GetVariable(string varName)
 		{
 			return variables[varName];
@@ -43,32 +44,23 @@ namespace SmartFoxClientAPI.Data
 		}
 	}
 
-	public class Room
+	public class User : Entity
 	{
-		private readonly int id;
-		private readonly string name;
+		internal User(int id, string name, IDictionary variables) : base(id, name, variables)
+		{
+		}
+	}
+
+	public class Room : Entity
+	{
 		private readonly bool isGame;
 		private readonly bool isPrivate;
-		private readonly Hashtable variables = new Hashtable();
 		private readonly Hashtable users = new Hashtable();
 
-		internal Room(int id, string name, bool isGame, bool isPrivate, IDictionary variables)
+		internal Room(int id, string name, bool isGame, bool isPrivate, IDictionary variables) : base(id, name, variables)
 		{
-			this.id = id;
-			this.name = name;
 			this.isGame = isGame;
 			this.isPrivate = isPrivate;
-			SetVariables(variables);
-		}
-
-		public int GetId()
-		{
-			return id;
-		}
-
-		public string GetName()
-		{
-			return name;
 		}
 
 		// false for the lobby.
@@ -93,20 +85,6 @@ namespace SmartFoxClientAPI.Data
 		public Hashtable GetUserList()
 		{
 			return users;
-		}
-
-		// null when the room has no such variable.
-		public object GetVariable(string varName)
-		{
-			return variables[varName];
-		}
-
-		internal void SetVariables(IDictionary values)
-		{
-			if (values == null)
-				return;
-			foreach (DictionaryEntry entry in values)
-				Variables.Set(variables, (string)entry.Key, entry.Value);
 		}
 
 		internal void AddUser(User user)
