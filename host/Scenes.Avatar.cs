@@ -32,12 +32,9 @@ public static partial class Scenes
         Engine.Fill(avatar);
         foreach (Button button in new[] { avatar.cameraButton, avatar.galleryButton, avatar.resetButton })
             button.transform.SetParent(avatar.collectionObject.transform, false);
-        Label(avatar.cameraButton.gameObject, "Text", "Camera");
-        Label(avatar.galleryButton.gameObject, "Text", "Gallery");
-        Label(avatar.resetButton.gameObject, "Text", "Reset");
-        avatar.cameraButton.onClick.AddListener(avatar.OpenCamera);
-        avatar.galleryButton.onClick.AddListener(avatar.OpenGallery);
-        avatar.resetButton.onClick.AddListener(avatar.ResetAvatarPrompt);
+        Pressing(avatar.cameraButton.gameObject, "Camera", avatar.OpenCamera);
+        Pressing(avatar.galleryButton.gameObject, "Gallery", avatar.OpenGallery);
+        Pressing(avatar.resetButton.gameObject, "Reset", avatar.ResetAvatarPrompt);
         avatar.avatarCloser.onClick.AddListener(avatar.HideButtons);
     }
 }

@@ -16,8 +16,7 @@ public static partial class Scenes
         reset.ErrorLabel.transform.SetParent(reset.ErrorContainer.transform, false);
         reset.ErrorContainer.SetActive(false);
         reset.loadingIndicator.SetActive(false);
-        Label(reset.resetPasswordButton.gameObject, "Text", "Reset Password");
-        reset.resetPasswordButton.onClick.AddListener(reset.ResetPasswordOnClick);
+        Pressing(reset.resetPasswordButton.gameObject, "Reset Password", reset.ResetPasswordOnClick);
         forgot.resetPassword = reset.gameObject;
 
         NewPassword change = Add<NewPassword>(forgot.gameObject, "changePassword");
@@ -26,8 +25,7 @@ public static partial class Scenes
         change.ErrorLabel.transform.SetParent(change.ErrorContainer.transform, false);
         change.ErrorContainer.SetActive(false);
         change.LoadingIndicator.SetActive(false);
-        Label(change.ChangePasswordButton.gameObject, "Text", "Change Password");
-        change.ChangePasswordButton.onClick.AddListener(change.OnChangePasswordClick);
+        Pressing(change.ChangePasswordButton.gameObject, "Change Password", change.OnChangePasswordClick);
         forgot.changePassword = change.gameObject;
     }
 }

@@ -127,13 +127,10 @@ public static partial class Scenes
         gift.GetComponent<Button>().onClick.AddListener(element.OnClick);
         gifts.GiftUIElementPrefab = Engine.MakePrefab(gift);
         Engine.Fill(gifts);
-        gifts.SendButton.onClick.AddListener(gifts.Send);
-        gifts.SendForAllButton.onClick.AddListener(gifts.SendForAll);
-        Label(gifts.SendButton.gameObject, "Text", "Send");
-        Label(gifts.SendForAllButton.gameObject, "Text", "Send to all");
+        Pressing(gifts.SendButton.gameObject, "Send", gifts.Send);
+        Pressing(gifts.SendForAllButton.gameObject, "Send to all", gifts.SendForAll);
         Button close = Add<Button>(gifts.gameObject, "CloseButton");
-        close.onClick.AddListener(gifts.Hide);
-        Label(close.gameObject, "Text", "Close");
+        Pressing(close.gameObject, "Close", gifts.Hide);
         gifts.broadcastMessage.transform.SetParent(gifts.broadcastMessageBox.transform, false);
 
         foreach (Player player in canvas.GetComponentInChildren<KGame>().players)

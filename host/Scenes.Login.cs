@@ -16,12 +16,9 @@ public static partial class Scenes
         Engine.Fill(login);
         login.errorLabel.transform.SetParent(login.errorContainer.transform, false);
         login.errorContainer.SetActive(false);
-        Label(login.loginButton.gameObject, "Text", "Login");
-        Label(login.registerButton.gameObject, "Text", "Register");
-        Label(login.forgotPasswordButton.gameObject, "Text", "Forgot password?");
-        login.loginButton.onClick.AddListener(login.OnLoginClick);
-        login.registerButton.onClick.AddListener(login.OnRegisterClick);
-        login.forgotPasswordButton.onClick.AddListener(login.OnforgotPasswordButtonClick);
+        Pressing(login.loginButton.gameObject, "Login", login.OnLoginClick);
+        Pressing(login.registerButton.gameObject, "Register", login.OnRegisterClick);
+        Pressing(login.forgotPasswordButton.gameObject, "Forgot password?", login.OnforgotPasswordButtonClick);
         Popup<NewVersionPopup>(canvas);
         Popup<DownPopup>(canvas);
         LoginTutorial(canvas);

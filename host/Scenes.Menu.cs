@@ -131,14 +131,6 @@ public static partial class Scenes
         return popup;
     }
 
-    static Button MenuButton(GameObject parent, string name, string text, UnityAction action)
-    {
-        Button button = Add<Button>(parent, name);
-        Label(button.gameObject, "Text", text);
-        button.onClick.AddListener(action);
-        return button;
-    }
-
     /// <summary>A radio group: its toggles, named after their choices, indexed in order by a ToggleGroupIndexer.</summary>
     static ToggleGroupIndexer MenuRadio(ToggleGroup group, params string[] choices)
     {

@@ -60,10 +60,9 @@ public static partial class Scenes
         ReferralSendPopup send = Popup<ReferralSendPopup>(canvas);
         send.referralTitle.text = "Invite your friends";
         send.referralDiscription.text = "Send your friends a link to Kammelna and get rewarded when they join.";
-        Label(send.confirmationButton.gameObject, "Text", "Send");
         Pressing(Child(send.content.gameObject, "Later"), "Later", send.CancelSendingReferral);
         Pressing(Child(canvas, "InviteFriendsButton"), "Invite friends", send.SlideFromBottom);
-        send.confirmationButton.onClick.AddListener(send.StartReferralLinkProcess);
+        Pressing(send.confirmationButton.gameObject, "Send", send.StartReferralLinkProcess);
 
         ReferralSeccessPopup success = Popup<ReferralSeccessPopup>(canvas);
         Pressing(Child(success.content.gameObject, "Redeem"), "Redeem", success.RedeemReferral);
@@ -83,13 +82,5 @@ public static partial class Scenes
         Label(rating.AskMeLaterButton.gameObject, "Text", "Ask me later");
         foreach (PopupUI popup in new PopupUI[] { board, send, success, confirm, rating })
             popup.blocker.gameObject.AddComponent<Image>();
-    }
-
-    // A button with its label that calls this, as wired in the inspector.
-    static void Pressing(GameObject go, string text, UnityAction action)
-    {
-        Button button = go.GetComponent<Button>() ?? go.AddComponent<Button>();
-        button.onClick.AddListener(action);
-        Label(go, "Text", text);
     }
 }

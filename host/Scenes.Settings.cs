@@ -66,8 +66,7 @@ public static partial class Scenes
     {
         GameServicesIconAdapter services = Add<GameServicesIconAdapter>(canvas, "GameServices");
         Engine.Fill(services);
-        Label(services.playGamesButton.gameObject, "Text", "Google Play Games");
-        services.playGamesButton.onClick.AddListener(services.ConnectGameServices);
+        Pressing(services.playGamesButton.gameObject, "Google Play Games", services.ConnectGameServices);
         MenuButton(services.gameObject, "Leaderboard", "Leaderboard", services.ShowLeaderboard);
     }
 

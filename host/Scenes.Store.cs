@@ -53,12 +53,10 @@ public static partial class Scenes
         GameObject status, GameObject loading, UnityEngine.Events.UnityAction onBuy, UnityEngine.Events.UnityAction onActivate)
     {
         price.transform.SetParent(priceObject.transform, false);
-        Label(buy.gameObject, "Text", "Buy");
-        Label(activate.gameObject, "Text", "Activate");
         Label(status, "Text", "Active");
         Label(loading, "Text", "Loading...");
-        buy.onClick.AddListener(onBuy);
-        activate.onClick.AddListener(onActivate);
+        Pressing(buy.gameObject, "Buy", onBuy);
+        Pressing(activate.gameObject, "Activate", onActivate);
         activate.gameObject.SetActive(false);
         status.SetActive(false);
         loading.SetActive(false);
@@ -75,10 +73,8 @@ public static partial class Scenes
 
     static Button StoreButton(GameObject parent, string name, UnityEngine.Events.UnityAction onClick)
     {
-        Button button = Add<Button>(parent, name);
+        Button button = MenuButton(parent, name, name, onClick);
         button.gameObject.AddComponent<Image>();
-        Label(button.gameObject, "Text", name);
-        button.onClick.AddListener(onClick);
         return button;
     }
 }

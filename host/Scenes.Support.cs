@@ -31,8 +31,7 @@ public static partial class Scenes
         extra.transform.localPosition = new Vector3(0, 828, 0);
         Label(extra.gameObject, "Text", "Extra buttons");
         Button more = Add<Button>(canvas, "MoreButton");
-        more.onClick.AddListener(extra.Toggle);
-        Label(more.gameObject, "Text", "...");
+        Pressing(more.gameObject, "...", extra.Toggle);
         if (Object.FindObjectOfType<ChatBox>() == null) Add<ChatBox>(canvas);
         MainCamera();
     }

@@ -5,6 +5,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
+using UnityEngine.Events;
 
 public static partial class Scenes
 {
@@ -60,6 +61,17 @@ public static partial class Scenes
         if (popup.blocker != null) popup.blocker.gameObject.SetActive(false);
         return popup;
     }
+
+    // A button with its label that calls this, as wired in the inspector.
+    static Button Pressing(GameObject go, string text, UnityAction action)
+    {
+        Button button = go.GetComponent<Button>() ?? go.AddComponent<Button>();
+        button.onClick.AddListener(action);
+        Label(go, "Text", text);
+        return button;
+    }
+
+    static Button MenuButton(GameObject parent, string name, string text, UnityAction action) => Pressing(Child(parent, name), text, action);
 
     static TextMeshProUGUI Label(GameObject parent, string name, string text)
     {
