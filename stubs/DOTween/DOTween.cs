@@ -1,5 +1,4 @@
 // Stand-in for DOTween's API (DG.Tweening: DOTween, the shortcuts on Transform, SpriteRenderer, UI.Image and TextMeshProUGUI, and the tween settings/control extensions).
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -142,19 +141,8 @@ namespace DG.Tweening
             return new TweenerCore<Color>(target, () => target.color, c => target.color = c, endValue, duration, Lerp.Rgba);
         }
 
-        // DOTween's UI module: fades the alpha of the Image's color.
-        public static Tweener DOFade(this Image target, float endValue, float duration)
-        {
-            return new TweenerCore<float>(target, () => target.color.a, a =>
-            {
-                Color color = target.color;
-                color.a = a;
-                target.color = color;
-            }, endValue, duration, Lerp.Float);
-        }
-
-        // DOTween's TextMeshPro module: fades the alpha of the text's color.
-        public static Tweener DOFade(this TextMeshProUGUI target, float endValue, float duration)
+        // DOTween's UI and TextMeshPro modules: fade the alpha of an Image's or a text's color.
+        public static Tweener DOFade(this Graphic target, float endValue, float duration)
         {
             return new TweenerCore<float>(target, () => target.color.a, a =>
             {
