@@ -72,21 +72,7 @@ namespace UnityEngine
 
         internal static IEnumerable<GameObject> AllObjects() => objects.Where(g => !g.destroyed && !g.isAsset).ToList();
 
-        internal static GameObject Find(string name)
-        {
-            if (name.Contains("/"))
-            {
-                string[] parts = name.TrimStart('/').Split(new[] { '/' }, 2);
-                foreach (GameObject r in roots.ToList())
-                    if (!r.isAsset && !r.destroyed && r.name == parts[0])
-                    {
-                        Transform t = r.transform.Find(parts[1]);
-                        if (t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-                    }
-                return null;
-            }
-            return AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
-        }
+        internal static GameObject Find(string name) => AllObjects().FirstOrDefault(g => g.name == name && g.activeInHierarchy);
 
         /// <summary>The object at a path of names from a root ("Canvas/Panel/Button"), active or not; "Name#2" is the second child of that name.</summary>
         public static GameObject FindPath(string path)
@@ -151,7 +137,7 @@ namespace UnityEngine
                 if (c is MonoBehaviour b) built.Add(b);
                 return c;
             }
-            Fill(c, new HashSet<Type>());
+            Fill(c);
             if (c is MonoBehaviour mb && go.activeInHierarchy) Awaken(mb);
             return c;
         }
@@ -165,7 +151,7 @@ namespace UnityEngine
             if (building > 0) return;
             var batch = built.ToList();
             built.Clear();
-            foreach (MonoBehaviour b in batch) if (!b.destroyed) Fill(b, new HashSet<Type>());
+            foreach (MonoBehaviour b in batch) if (!b.destroyed) Fill(b);
             batch = batch.Concat(built).ToList();
             built.Clear();
             foreach (MonoBehaviour b in batch) if (!b.destroyed && !b.gameObject.isAsset && b.gameObject.activeInHierarchy) Awaken(b);
@@ -197,19 +183,14 @@ namespace UnityEngine
                 if (f.GetCustomAttribute<HideInInspector>() != null) continue; // the inspector cannot set it: the scene leaves it empty
                 object value = f.GetValue(c);
                 Type ft = f.FieldType;
-                if (ft.IsArray && Fillable(ft.GetElementType()))
-                {
-                    var arr = value as Array;
-                    if (arr == null) { f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0)); continue; }
-                    for (int i = 0; i < arr.Length; i++)
-                        if (IsNull(arr.GetValue(i))) arr.SetValue(Make(ft.GetElementType(), f.Name + i, c, chain), i);
-                }
-                else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && Fillable(ft.GetGenericArguments()[0]))
+                Type element = ft.IsArray ? ft.GetElementType()
+                    : ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) ? ft.GetGenericArguments()[0] : null;
+                if (element != null && Fillable(element))
                 {
                     var list = value as IList;
-                    if (list == null) { f.SetValue(c, Activator.CreateInstance(ft)); continue; }
+                    if (list == null) { f.SetValue(c, ft.IsArray ? Array.CreateInstance(element, 0) : Activator.CreateInstance(ft)); continue; }
                     for (int i = 0; i < list.Count; i++)
-                        if (IsNull(list[i])) list[i] = Make(ft.GetGenericArguments()[0], f.Name + i, c, chain);
+                        if (IsNull(list[i])) list[i] = Make(element, f.Name + i, c, chain);
                 }
                 else if (Fillable(ft) && IsNull(value))
                 {
@@ -532,13 +513,10 @@ namespace UnityEngine
         // A fresh event keeping only the listeners wired to objects of the cloned tree (as a prefab's inspector-wired buttons), bound to the clones.
         static object CopyListeners(Events.UnityEventBase e, Dictionary<Object, Object> map)
         {
-            object copy = Activator.CreateInstance(e.GetType());
-            Type t = e.GetType();
-            while (t.GetField("listeners", BindingFlags.Instance | BindingFlags.NonPublic) == null) t = t.BaseType;
-            FieldInfo field = t.GetField("listeners", BindingFlags.Instance | BindingFlags.NonPublic);
-            foreach (Delegate d in (IList)field.GetValue(e))
+            var copy = (Events.UnityEventBase)Activator.CreateInstance(e.GetType());
+            foreach (Delegate d in e.Listeners)
                 if (d.Target is Object target && map.TryGetValue(target, out Object clone))
-                    ((IList)field.GetValue(copy)).Add(Delegate.CreateDelegate(d.GetType(), clone, d.Method));
+                    copy.Listeners.Add(Delegate.CreateDelegate(d.GetType(), clone, d.Method));
             return copy;
         }
 
@@ -571,7 +549,7 @@ namespace UnityEngine
 
         internal static void StopCoroutine(MonoBehaviour owner, Coroutine c) => Stop(routines.Where(r => r.owner == owner && r.handle == c));
         internal static void StopCoroutine(MonoBehaviour owner, IEnumerator e) => Stop(routines.Where(r => r.owner == owner && r.root == e));
-        static void Stop(IEnumerable<Routine> which) { foreach (Routine r in which.ToList()) { r.done = true; r.handle.done = true; routines.Remove(r); } }
+        static void Stop(IEnumerable<Routine> which) { foreach (Routine r in which.ToList()) Finish(r); }
 
         static void Step(Routine r)
         {

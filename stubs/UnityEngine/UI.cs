@@ -11,11 +11,14 @@ namespace UnityEngine.Events
 
     public abstract class UnityEventBase
     {
+        // The listeners added at run time (the engine's Instantiate carries over those wired inside the cloned object).
+        internal abstract System.Collections.IList Listeners { get; }
     }
 
     public class UnityEvent : UnityEventBase
     {
         readonly List<UnityAction> listeners = new List<UnityAction>();
+        internal override System.Collections.IList Listeners => listeners;
         public void AddListener(UnityAction call) => listeners.Add(call);
         public void RemoveListener(UnityAction call) => listeners.Remove(call);
         public void RemoveAllListeners() => listeners.Clear();
@@ -26,6 +29,7 @@ namespace UnityEngine.Events
     public class UnityEvent<T0> : UnityEventBase
     {
         readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
+        internal override System.Collections.IList Listeners => listeners;
         public void AddListener(UnityAction<T0> call) => listeners.Add(call);
         public void RemoveListener(UnityAction<T0> call) => listeners.Remove(call);
         public void RemoveAllListeners() => listeners.Clear();
