@@ -21,12 +21,8 @@ public static class JSONUtil
 
     public static int Get(JsonData o, string key, int def)
     {
-        JsonData value = Value(o, key);
-        if (value == null) return def;
-        if (value.IsInt) return (int)value;
-        if (value.IsLong) return (int)(long)value;
-        if (value.IsDouble) return (int)(double)value;
-        return def;
+        object value;
+        return TryConvert(Value(o, key), typeof(int), out value) ? (int)value : def;
     }
 
     public static long Get(JsonData o, string key, long def)
@@ -54,34 +50,18 @@ public static class JSONUtil
     // An array of ints, strings or objects; def when missing or when an element has another type.
     public static List<T> GetArray<T>(JsonData o, string key, List<T> def)
     {
-        JsonData value = Value(o, key);
-        if (value == null || !value.IsArray) return def;
-        List<T> list = new List<T>();
-        for (int i = 0; i < value.Count; i++)
-        {
-            object item;
-            if (!TryConvert(value[i], typeof(T), out item)) return def;
-            list.Add((T)item);
-        }
-        return list;
+        return ToList<T>(Value(o, key)) ?? def;
     }
 
     public static List<List<int>> GetArrayOfArrays(JsonData o, string key, List<List<int>> def)
     {
-        JsonData value = Value(o, key);
-        if (value == null || !value.IsArray) return def;
+        List<JsonData> arrays = ToList<JsonData>(Value(o, key));
+        if (arrays == null) return def;
         List<List<int>> lists = new List<List<int>>();
-        for (int i = 0; i < value.Count; i++)
+        foreach (JsonData array in arrays)
         {
-            JsonData inner = value[i];
-            if (inner == null || !inner.IsArray) return def;
-            List<int> list = new List<int>();
-            for (int j = 0; j < inner.Count; j++)
-            {
-                object item;
-                if (!TryConvert(inner[j], typeof(int), out item)) return def;
-                list.Add((int)item);
-            }
+            List<int> list = ToList<int>(array);
+            if (list == null) return def;
             lists.Add(list);
         }
         return lists;
@@ -106,6 +86,20 @@ public static class JSONUtil
     {
         if (o == null || !o.IsObject || !o.Keys.Contains(key)) return null;
         return o[key];
+    }
+
+    // null when it is no array or an element has another type.
+    private static List<T> ToList<T>(JsonData array)
+    {
+        if (array == null || !array.IsArray) return null;
+        List<T> list = new List<T>();
+        for (int i = 0; i < array.Count; i++)
+        {
+            object item;
+            if (!TryConvert(array[i], typeof(T), out item)) return null;
+            list.Add((T)item);
+        }
+        return list;
     }
 
     private static bool TryConvert(JsonData value, System.Type type, out object result)
