@@ -280,9 +280,8 @@ namespace GameServer
 
 		private Dictionary<string, object> Inventory(Account account)
 		{
-			Dictionary<string, object> answer = Done("aces", account.Aces);
-			// The store's callers take any error_message key, even an empty one, for a failure.
-			answer.Remove("error_message");
+			// No error_message: the store's callers take the key, even empty, for a failure.
+			Dictionary<string, object> answer = Zone.Obj("error", 0, "aces", account.Aces);
 			answer["owned_items"] = account.Owned.Select(o => Zone.Obj("id", o.Id, "item_id", o.ItemId, "type", TypeOf(o.ItemId),
 				"is_default", o.IsDefault, "is_expired", o.IsExpired)).ToList();
 			answer["categories"] = server.Store.Categories;
@@ -345,15 +344,16 @@ namespace GameServer
 
 		private static Dictionary<string, object> Done(params object[] pairs)
 		{
-			Dictionary<string, object> answer = Zone.Obj("error", 0, "error_message", string.Empty);
-			foreach (KeyValuePair<string, object> pair in Zone.Obj(pairs))
-				answer[pair.Key] = pair.Value;
-			return answer;
+			return Answer(Zone.Obj("error", 0, "error_message", string.Empty), pairs);
 		}
 
 		private static Dictionary<string, object> Failed(string message, params object[] pairs)
 		{
-			Dictionary<string, object> answer = Zone.Obj("error", 1, "error_message", message);
+			return Answer(Zone.Obj("error", 1, "error_message", message), pairs);
+		}
+
+		private static Dictionary<string, object> Answer(Dictionary<string, object> answer, object[] pairs)
+		{
 			foreach (KeyValuePair<string, object> pair in Zone.Obj(pairs))
 				answer[pair.Key] = pair.Value;
 			return answer;
