@@ -5,22 +5,11 @@ using UnityEngine.SocialPlatforms;
 
 namespace GooglePlayGames
 {
-    public class PlayGamesLocalUser : ILocalUser
-    {
-        public string id { get { return string.Empty; } }
-        public bool authenticated { get { return false; } }
-
-        public void Authenticate(Action<bool> callback)
-        {
-            Engine.Log("[GooglePlayGames] sign-in: not signed in");
-            callback(false);
-        }
-    }
-
-    public class PlayGamesPlatform : ISocialPlatform
+    public class PlayGamesPlatform : Local
     {
         private static PlayGamesPlatform instance;
-        private readonly PlayGamesLocalUser user = new PlayGamesLocalUser();
+
+        private PlayGamesPlatform() : base("GooglePlayGames") { }
 
         public static PlayGamesPlatform Instance
         {
@@ -33,22 +22,9 @@ namespace GooglePlayGames
             return Instance;
         }
 
-        public ILocalUser localUser { get { return user; } }
-
-        public void ReportScore(long score, string board, Action<bool> callback)
-        {
-            Engine.Log("[GooglePlayGames] score " + score + " for " + board + ": not signed in");
-            callback(false);
-        }
-
-        public void ShowLeaderboardUI()
-        {
-            Engine.Log("[GooglePlayGames] show leaderboard");
-        }
-
         public void SignOut()
         {
-            Engine.Log("[GooglePlayGames] sign out");
+            Engine.Log("[" + name + "] sign out");
         }
     }
 }

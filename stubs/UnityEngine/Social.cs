@@ -46,34 +46,44 @@ namespace UnityEngine.SocialPlatforms
         void ShowLeaderboardUI();
     }
 
-    // The platform Social uses before another is activated.
+    // The platform Social uses before another is activated: no one is signed in, and what it would do prints under its name.
     public class Local : ISocialPlatform
     {
         private class SignedOutUser : ILocalUser
         {
+            public Local platform;
             public string id { get { return string.Empty; } }
             public bool authenticated { get { return false; } }
 
             public void Authenticate(Action<bool> callback)
             {
-                Engine.Log("[Social] sign-in: not signed in");
+                Engine.Log("[" + platform.name + "] sign-in: not signed in");
                 callback(false);
             }
         }
 
-        private readonly ILocalUser user = new SignedOutUser();
+        protected readonly string name;
+        private readonly ILocalUser user;
+
+        public Local() : this("Social") { }
+
+        protected Local(string name)
+        {
+            this.name = name;
+            user = new SignedOutUser { platform = this };
+        }
 
         public ILocalUser localUser { get { return user; } }
 
         public void ReportScore(long score, string board, Action<bool> callback)
         {
-            Engine.Log("[Social] score " + score + " for " + board + ": not signed in");
+            Engine.Log("[" + name + "] score " + score + " for " + board + ": not signed in");
             callback(false);
         }
 
         public void ShowLeaderboardUI()
         {
-            Engine.Log("[Social] show leaderboard");
+            Engine.Log("[" + name + "] show leaderboard");
         }
     }
 }
