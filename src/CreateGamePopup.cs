@@ -32,6 +32,19 @@ public class CreateGamePopup : PopupUI
             minimumRank++;
 
         RankSelect.DisableItems(minimumRank);
+        JoinManager.Instance.OnCreateFailed += OnCreateFailed;
+    }
+
+    void OnDestroy()
+    {
+        JoinManager.Instance.OnCreateFailed -= OnCreateFailed;
+    }
+
+    void OnCreateFailed(string error)
+    {
+        HideLoading();
+        content.gameObject.SetActive(true);
+        JoinManager.Instance.ErrorPopup.PopQuickError(error);
     }
 
     public void Popup()

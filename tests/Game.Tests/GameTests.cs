@@ -41,7 +41,7 @@ public class GameTests
         using var run = Run.AtTable(s => PlayerPrefs.SetString("sound", "maan"));
         var heard = new StringWriter();
         Engine.Output = heard;
-        run.Game.Send(D(Hokom));
+        run.Game.Send(D(Hokom.Replace("\"snd\"", "\"p1ps\":[\"sira\",\"50\"],\"snd\"")));
         run.Hides("Loading...");
         run.Shows(Hand + "Pivot0/Card0: h7");
         run.Shows(Hand + "Pivot7/Card7: d8");
@@ -51,6 +51,8 @@ public class GameTests
         run.Shows("Top/usernameText: \"Waiting For Player\"");
         run.Shows("Left/Bet/betText: \"Hokom\"");
         run.Shows("Left/Bet/betImage: Spades");
+        run.Shows("Left/Projects/project1Text: \"sira\"");
+        run.Shows("Left/Projects/Project2/project2Text: \"50\"");
         run.Shows("Canvas/KGame/Scores/Us: \"60\"");
         run.Shows("Canvas/KGame/Scores/Them: \"45\"");
         run.Shows("Canvas/Bottombar/Bottom/timer/counter");

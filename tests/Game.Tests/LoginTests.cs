@@ -51,6 +51,20 @@ public class LoginTests
     }
 
     [Fact]
+    public void PickingServer2ConnectsThereWithoutALostConnectionAndLogsIn()
+    {
+        if (Fresh.Run(this)) return;
+        using Run run = Run.AtLogin();
+        run.Game.Click("Canvas/Login/serverDropDownMenu");
+        run.Game.Click("Canvas/Login/serverDropDownMenu/ServersList/2");
+        run.Shows("SelectedServerText: \"Server 2\"");
+        run.Hides("Connection Lost");
+        run.LogIn();
+        Assert.Contains("sfs connect 127.0.0.1:9340", run.Server.Received);
+        run.Scene("04 Menu");
+    }
+
+    [Fact]
     public void ConnectionLostCountsDownAndConnectsAgain()
     {
         if (Fresh.Run(this)) return;

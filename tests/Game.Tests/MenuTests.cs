@@ -104,6 +104,10 @@ public class MenuTests
         run.Shows(Card("Friendly Majlis") + "PlayingType: Friendly");
         run.Shows(Card("Friendly Majlis") + "GameSpeed: Speed30s");
         run.Shows(Card("Cheaters Den") + "CheatingStatus: Cheating");
+        run.Game.Click("Canvas/RoomsListPopup/content/CloseButton");
+        run.Game.Send("{\"_cmd\":\"room_info\",\"gn\":\"Full House\",\"fpl\":2,\"pri\":2111,\"gp\":0,\"t\":15,\"ron\":\"\",\"pna\":[\"Omar\",\"\",\"Ali\",\"Reem\"]}");
+        run.Game.Call("Menu.OnButtonRoomsClick");
+        run.Shows(Card("Full House") + "roomJoinTeam2Button");
 
         run.Game.Click(Card("Riyadh Nights") + "roomJoinTeam2Button");
         run.Shows("Canvas/ErrorPopup/content/errorBody: \"You have been kicked\"");
@@ -141,6 +145,12 @@ public class MenuTests
         if (Fresh.Run(this)) return;
         using var run = Run.AtMenu("sara", "secret2");
         run.Game.Call("Menu.OnCreateRoomClick");
+        run.Game.Type(Create + "content/NameInput", "Riyadh Nights");
+        run.Game.Click(Create + "content/CreateButton");
+        run.Game.Wait(6);
+        run.Shows("Canvas/ErrorPopup/content/errorBody: \"Room with this name exists\"");
+        run.Hides(Create + "LoadingIndicator");
+        run.Game.Click("Canvas/ErrorPopup/content/confirmationButton");
         run.Game.Type(Create + "content/NameInput", "My Room");
         run.Game.Click(Create + "content/PasswordButton");
         run.Game.Type(Create + "RoomPassword/PasswordInput", "4321");

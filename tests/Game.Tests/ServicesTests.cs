@@ -144,14 +144,13 @@ public class ServicesTests
     }
 
     [Fact]
-    public void RefereesLoginReportsTheReferrer()
+    public void RefereesFirstLoginOnAFreshInstallReportsTheReferrer()
     {
         if (Fresh.Run(this)) return;
-        using Run run = Run.AtLogin();
-        LogIn(run, "ahmad", "secret1");
         Branch.OpenLink(Link("linkType=ReferralWithReward&UserAReferralId=R1006&ReferringUserAName=Friend"));
+        using Run run = Run.AtLogin();
         Assert.Equal("R1006", PlayerPrefs.GetString("UserBReferralId"));
-        Again(run);
+        LogIn(run, "ahmad", "secret1");
         Assert.Contains("web report_referrer {\"email\":\"ahmad@example.com\",\"password\":\"secret1\",\"referral_id\":\"R1006\"}", run.Server.Received);
         Assert.False(PlayerPrefs.HasKey("UserBReferralId"));
     }

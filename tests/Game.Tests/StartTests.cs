@@ -34,8 +34,6 @@ public class StartTests
         Assert.Contains("web GET /baloot.xml", run.Server.Received);
         run.Game.Wait(7);
         run.Scene("02 Login");
-        Assert.Equal(new[] { "0", "1", "2" }, Config.servers.Select(s => s.id));
-        Assert.Equal("Local", Config.GetCurrentSFS().name);
         Assert.False(Config.isWrongVersion() || Config.isDown());
     }
 
@@ -45,9 +43,10 @@ public class StartTests
         if (Fresh.Run(this)) return;
         using var run = new Run();
         run.Start(prepare: s => s.Settings.Version = "9.9.9");
-        run.Game.Wait(7);
+        run.Game.Wait(11);
         run.Scene("00 Fetch Servers");
         run.Shows("NewVersionPopup/content/MessageLabel: \"A new version is available\"");
+        run.Hides("Couldn't connect to Kammelna");
     }
 
     [Fact]

@@ -68,6 +68,10 @@ public class StoreTests
         run.Shows(Cards + "#2/itemStatus/Text: \"Active\"");
         run.Shows(Cards + "/activateButton");
         Assert.Equal(200, Aces(run));
+        run.Game.Click("Canvas/Back");
+        run.Game.Click("Canvas/Back");
+        run.Game.Call("Menu.OnButtonPlayClick");
+        Assert.Equal("cardback102", Run.Find<KGame>().floorCard.sprite.name);
     }
 
     [Fact]
@@ -169,6 +173,19 @@ public class StoreTests
         run.Shows("ErrorLabel: \"Invalid subscription code\"");
         run.Shows("Canvas/SubscriptionSMS/SubscribeButton");
         Assert.False(Got(run, "sfs xt rs"));
+    }
+
+    [Fact]
+    public void LeavingTheSmsScreenTakesItsServerHandlersAlong()
+    {
+        if (Fresh.Run(this)) return;
+        using Run run = AtStore();
+        run.Game.Click("Canvas/Store/StoreMainScreen/Subscribe");
+        run.Game.Click("Canvas/Back");
+        var output = new System.IO.StringWriter();
+        Engine.Output = output;
+        run.Game.Send("{\"_cmd\":\"rs\",\"st\":\"subscribed\",\"wsd\":7}");
+        Assert.DoesNotContain("Exception", output.ToString());
     }
 
     [Fact]

@@ -47,6 +47,10 @@ public class TableTests
         run.Shows("SawaCheatingBoard/Player1/cardsSprites1: s8");
         run.Shows("SawaCheatingBoard/Player2/cardsSprites0: sa");
         run.Shows("SawaCheatingBoard/Timer/counter: \"19\"");
+        run.Shows("SawaCheatingBoard/CheatingType: \"Cheating Wrong Sawa\"");
+        Click(run, sawa.CheatingClose);
+        Assert.NotNull(Last(run, "sfs xt catch_close"));
+        run.Hides("SawaCheatingBoard/");
     }
 
     [Fact]

@@ -134,7 +134,6 @@ public class KSettings : MonoBehaviour
     public void setCurrentDesign(int currentD)
     {
         currentDesign = currentD;
-        Config.SetCardBackDesign(currentD == 0 ? -1 : ownedItemsList[currentD - 1].ItemId);
         SelectDesign();
     }
 

@@ -99,6 +99,7 @@ public class ServerFetcher : MonoBehaviour
             }
             else
             {
+                isTrying = false;
                 CheckVersion();
             }
         }));

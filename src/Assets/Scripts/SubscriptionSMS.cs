@@ -30,6 +30,11 @@ public class SubscriptionSMS : MonoBehaviour
         SmartFox.Instance.client.ProcessEventQueue();
     }
 
+    public void OnDestroy()
+    {
+        UnregisterSFSSceneCallbacks();
+    }
+
     private void OnSubscribeButtonClick()
     {
         KUtil.TrackEvent("SubscriptionSMS", "SubscribeClicked");

@@ -82,7 +82,7 @@ public class RoomCard : MonoBehaviour
             roomJoinTeam1Button.gameObject.SetActive(false);
             roomDisabledTeam1Button.gameObject.SetActive(true);
             roomDisabledTeam1Button.gameObject.
-                GetComponentInChildren<TextMeshProUGUI>().text = localizedTeamIsFull;
+                GetComponentInChildren<TextMeshProUGUI>(true).text = localizedTeamIsFull;
         }
         if (roomData.IsTeamHasFreeSeat(1) && roomData.GetRankLimitForCurrentUser() > 0)
         {
@@ -96,7 +96,7 @@ public class RoomCard : MonoBehaviour
             roomJoinTeam2Button.gameObject.SetActive(false);
             roomDisabledTeam2Button.gameObject.SetActive(true);
             roomDisabledTeam2Button.gameObject.
-                GetComponentInChildren<TextMeshProUGUI>().text = localizedTeamIsFull;
+                GetComponentInChildren<TextMeshProUGUI>(true).text = localizedTeamIsFull;
         }
 
         #region when don't have rank to play in that room this disable join button and show the lock
@@ -107,12 +107,12 @@ public class RoomCard : MonoBehaviour
             roomJoinTeam1Button.gameObject.SetActive(false);
             roomDisabledTeam1Button.gameObject.SetActive(true);
             roomDisabledTeam1Button.gameObject.
-                GetComponentInChildren<TextMeshProUGUI>().text = localizedroomLockedByRank;
+                GetComponentInChildren<TextMeshProUGUI>(true).text = localizedroomLockedByRank;
 
             roomJoinTeam2Button.gameObject.SetActive(false);
             roomDisabledTeam2Button.gameObject.SetActive(true);
             roomDisabledTeam2Button.gameObject.
-                GetComponentInChildren<TextMeshProUGUI>().text = localizedroomLockedByRank;
+                GetComponentInChildren<TextMeshProUGUI>(true).text = localizedroomLockedByRank;
 
         }
         #endregion

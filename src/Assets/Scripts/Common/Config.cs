@@ -6,7 +6,6 @@ public static class Config
 {
     private const string CurrentServerIdKey = "CurrentServerId";
     private const string LogoVideoSeenKey = "LogoVideoSeen";
-    private const string CardBackDesignKey = "CardBackDesign";
     private const string VoiceActorKey = "sound";
     private const string DefaultCardBackDesign = "cardback";
 
@@ -76,16 +75,11 @@ public static class Config
         PlayerPrefs.SetInt(LogoVideoSeenKey, 1);
     }
 
-    // Name of the card-back sprite; the original design unless another one was chosen.
+    // Name of the card-back sprite: the active card back of the inventory, else the original design.
     public static string GetCardBackDesign()
     {
-        return PlayerPrefs.GetString(CardBackDesignKey, DefaultCardBackDesign);
-    }
-
-    // Saves the card back chosen in settings: an owned design by its store item id, or the original design (-1).
-    public static void SetCardBackDesign(int itemId)
-    {
-        PlayerPrefs.SetString(CardBackDesignKey, itemId == -1 ? DefaultCardBackDesign : DefaultCardBackDesign + itemId);
+        StoreOwnedItem active = UserInfo.Invenotry.GetActiveCardback();
+        return active != null ? DefaultCardBackDesign + active.ItemId : DefaultCardBackDesign;
     }
 
     // Folder of the chosen voice under Resources/ar/.

@@ -36,6 +36,7 @@ public class SawaButtons : MonoBehaviour {
         SawaButton.onClick.AddListener( SawaButton_OnClick);
         OKButton.onClick.AddListener(OKButton_OnClick);
         CancelButton.onClick.AddListener(CancelButton_OnClick);
+        CheatingClose.onClick.AddListener(CloseOnClick);
     }
 
     private void OKButton_OnClick() {
@@ -209,6 +210,7 @@ public class SawaButtons : MonoBehaviour {
             catchReason = "Cheating Wrong Sawa";
         else if (catchReason == "wrong_wrong_sawa")
             catchReason = "Cheating Wrong Wrong Sawa";
+        CheatingType.text = KUtil.Localize(catchReason);
         CatcherName.text = JSONUtil.Get(c, "ccn", string.Empty);
         List<List<int>> cardCodesXX = JSONUtil.GetArrayOfArrays(c, "ch", new List<List<int>>());
         List<List<Card>> cards = new List<List<Card>>();

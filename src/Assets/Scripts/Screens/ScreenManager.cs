@@ -24,7 +24,7 @@ public class ScreenManager : Singleton<ScreenManager>
     }
 
     // Back to the login screen, where the user connects again (a login screen already showing retries by itself); the
-    // reason shows on a toast over it.
+    // reason shows on a toast over it, unless the user is changing servers.
     public void LoadDisconnected()
     {
         Debug.Log("Disconnected: " + Config.disconnectReason);
@@ -32,7 +32,7 @@ public class ScreenManager : Singleton<ScreenManager>
         {
             LoadScene("02 Login");
         }
-        if (!string.IsNullOrEmpty(Config.disconnectReason))
+        if (!string.IsNullOrEmpty(Config.disconnectReason) && !ServerDropdownMenu.ChangingServer)
         {
             Toast.Instance.Show(Config.disconnectReason);
         }

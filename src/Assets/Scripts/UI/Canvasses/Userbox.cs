@@ -339,7 +339,7 @@ public class Userbox : MonoBehaviour {
 
 		for (int i=0; i<2; i++) {
 			if (projects.Count > i) {
-				Transform baseTransform = project1Text.transform.parent;
+				Transform baseTransform = projectsList [i].transform.parent;
 				if (!baseTransform.gameObject.activeSelf) {
 					baseTransform.gameObject.SetActive (true);
 					KUtil.MoveTo (baseTransform, "y", 0);
