@@ -39,12 +39,14 @@ public static partial class Scenes
         Add<ChatBox>(canvas);
     }
 
-    // The Sawa button; the claim panel (OK only on layer 1, the explanations on layers 2 and 3); the board of a challenged Sawa.
+    // The Sawa button; the claim panel (OK only on layer 1, the explanations on layers 2 and 3), which slides up from below the
+    // screen; the board of a challenged Sawa. The button and the board stand on the canvas, outside the sliding panel.
     static void SawaPanel(GameObject canvas)
     {
         SawaButtons sawa = Add<SawaButtons>(canvas);
-        sawa.SawaCheatingBoard = Child(sawa.gameObject, "SawaCheatingBoard").transform;
+        sawa.SawaCheatingBoard = Child(canvas, "SawaCheatingBoard").transform;
         sawa.players = CheatingBoxes(sawa.SawaCheatingBoard.gameObject, "Player", BoxType.PlayerHand, 4, 8);
+        sawa.SawaButton = Add<Button>(canvas, "SawaButton");
         Engine.Fill(sawa);
         Label(sawa.SawaButton.gameObject, "Text", "Sawa");
         Label(sawa.OKButton.gameObject, "Text", "OK");

@@ -27,6 +27,8 @@ public static partial class Scenes
         for (int i = 1; i <= 5; i++)
         {
             tutorial.screens.Add(Label(tutorial.content, "Screen" + i, "Tutorial page " + i + " of 5").gameObject);
+            // The next pages wait on the left, where ShowNext slides them in from.
+            if (i > 1) tutorial.screens[i - 1].transform.localPosition = new Vector3(-Screen.width, 0, 0);
             Toggle dot = Add<Toggle>(tutorial.paginationObject.gameObject, "Dot" + i);
             dot.isOn = i == 1;
             tutorial.paginationList.Add(dot.gameObject);

@@ -38,6 +38,7 @@ public static partial class Scenes
 
         MenuButton(settings.gameObject, "Back", "Back", settings.OnButtonBackClick);
         MenuButton(settings.gameObject, "Logout", "Log out", settings.OnButtonLogoutClick);
+        MenuButton(settings.gameObject, "CancelSubscription", "Cancel subscription", settings.LoadCancelSubscription);
         MenuButton(settings.gameObject, "ChangePassword", "Change password", () =>
         {
             popup.gameObject.SetActive(true);

@@ -27,8 +27,10 @@ public static partial class Scenes
     {
         ReportWindows(canvas);
         MaintenanceBanner(canvas);
+        // The extra buttons' bar (500 high) waits wholly above the screen (y 828); Toggle slides it down to y 567.
         TopbarExtraButtons extra = Add<TopbarExtraButtons>(canvas);
         extra.transform.localPosition = new Vector3(0, 828, 0);
+        ((RectTransform)extra.transform).sizeDelta = new Vector2(Screen.width, 500);
         Label(extra.gameObject, "Text", "Extra buttons");
         Button more = Add<Button>(canvas, "MoreButton");
         Pressing(more.gameObject, "...", extra.Toggle);
@@ -44,11 +46,12 @@ public static partial class Scenes
         camera.AddComponent<CameraResize>().referenceResoulation = new Vector2(1280, 720);
     }
 
-    // The banner waits above the screen (y 650) until a maintenance notice slides it down.
+    // The banner (300 high) waits wholly above the screen (y 650) until a maintenance notice slides it down to y 480.
     static void MaintenanceBanner(GameObject canvas)
     {
         MaintenanceNotice notice = Add<MaintenanceNotice>(canvas);
         notice.transform.localPosition = new Vector3(0, 650, 0);
+        ((RectTransform)notice.transform).sizeDelta = new Vector2(Screen.width, 300);
         Button close = Add<Button>(notice.gameObject, "Close");
         close.onClick.AddListener(notice.CloseButton);
     }

@@ -111,9 +111,19 @@ public class Session
         foreach (Transform child in t) Describe(child, w);
     }
 
-    // Slid a whole screen away (a popup's content after SlideToTop/Bottom/Left/Right), as the slides leave it.
+    // Slid a whole screen away (a popup's content after SlideToTop/Bottom/Left/Right), as the slides leave it; or a panel
+    // of the canvas waiting wholly beyond its edge (the maintenance banner above the top, the Sawa panel below the bottom).
     // (Not a sprite of the game's world, such as a card in a hand, which sits in scene units rather than canvas pixels.)
-    static bool OffScreen(Transform t) => t.GetComponent<SpriteRenderer>() == null && (Math.Abs(t.localPosition.x) >= Screen.width - 1 || Math.Abs(t.localPosition.y) >= Screen.height - 1);
+    static bool OffScreen(Transform t)
+    {
+        if (t.GetComponent<SpriteRenderer>() != null) return false;
+        Vector3 p = t.localPosition;
+        if (Math.Abs(p.x) >= Screen.width - 1 || Math.Abs(p.y) >= Screen.height - 1) return true;
+        if (t.parent == null || t.parent.parent != null || !(t is RectTransform panel)) return false;
+        Rect r = panel.rect;
+        float w = Screen.width / 2f, h = Screen.height / 2f;
+        return p.x + r.xMax <= -w || p.x + r.xMin >= w || p.y + r.yMax <= -h || p.y + r.yMin >= h;
+    }
 
     static string Show(string text) => "\"" + text.Replace("\n", " ").Replace("\r", "") + "\"";
 

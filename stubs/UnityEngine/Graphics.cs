@@ -187,9 +187,7 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public int fingerId;
         public Vector2 position;
-        public Vector2 deltaPosition;
         public TouchPhase phase;
     }
 
@@ -206,20 +204,21 @@ namespace UnityEngine
         public static Touch[] touches => touch.HasValue ? new[] { touch.Value } : new Touch[0];
         public static bool GetMouseButtonDown(int button) => button == 0 && down;
         public static bool GetMouseButton(int button) => button == 0 && down;
-        public static bool GetMouseButtonUp(int button) => false;
 
         /// <summary>The host's tap: during the next frame the mouse button is down over this object.</summary>
         public static void Tap(GameObject target) => nextTap = target;
         internal static GameObject Target => tapTarget;
         internal static void Clear() { tapTarget = nextTap = null; down = false; swipe.Clear(); touch = null; }
 
-        /// <summary>The host's swipe: a finger goes down mid-screen and moves dx across, one touch phase a frame.</summary>
+        /// <summary>The host's swipe: a finger goes down mid-screen and moves dx across over several frames, as a finger does.</summary>
         public static void Swipe(float dx)
         {
-            Vector2 start = new Vector2(Screen.width / 2f, Screen.height / 2f), end = start + new Vector2(dx, 0);
+            const int moves = 6;
+            Vector2 start = new Vector2(Screen.width / 2f, Screen.height / 2f);
             swipe.Enqueue(new Touch { phase = TouchPhase.Began, position = start });
-            swipe.Enqueue(new Touch { phase = TouchPhase.Moved, position = end, deltaPosition = end - start });
-            swipe.Enqueue(new Touch { phase = TouchPhase.Ended, position = end });
+            for (int i = 1; i <= moves; i++)
+                swipe.Enqueue(new Touch { phase = TouchPhase.Moved, position = start + new Vector2(dx * i / moves, 0) });
+            swipe.Enqueue(new Touch { phase = TouchPhase.Ended, position = start + new Vector2(dx, 0) });
             if (!Engine.Pending.Contains(swiping)) Engine.Pending.Add(swiping);
         }
 

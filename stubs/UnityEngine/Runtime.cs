@@ -13,7 +13,6 @@ namespace UnityEngine
         static float levelStart;
         public static float time { get; private set; }
         public static float deltaTime { get; private set; } = Engine.FrameTime;
-        public static float fixedDeltaTime => Engine.FrameTime;
         public static int frameCount { get; private set; }
         public static float timeSinceLevelLoad => time - levelStart;
         public static float realtimeSinceStartup => time;

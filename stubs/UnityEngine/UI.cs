@@ -163,7 +163,6 @@ namespace UnityEngine.UI
     public class LayoutElement : UIBehaviour
     {
         public float preferredHeight { get; set; } = -1;
-        public float preferredWidth { get; set; } = -1;
     }
 
     public class LayoutGroup : UIBehaviour { }

@@ -2,7 +2,6 @@
 // the origin it names there (the stand-in server on this machine); the frame loop waits for requests in flight.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading.Tasks;
@@ -45,7 +44,6 @@ namespace UnityEngine
         public string url { get; }
         public bool isDone => task.IsCompleted;
         public override bool keepWaiting => !isDone;
-        public Dictionary<string, string> responseHeaders { get; } = new Dictionary<string, string>();
 
         public WWW(string url) : this(url, (WWWForm)null) { }
         public WWW(string url, WWWForm form)
@@ -72,7 +70,6 @@ namespace UnityEngine
             {
                 using HttpResponseMessage response = await request().ConfigureAwait(false);
                 body = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-                foreach (var h in response.Headers.Concat(response.Content.Headers)) responseHeaders[h.Key.ToUpperInvariant()] = string.Join(",", h.Value);
                 if (!response.IsSuccessStatusCode) errorText = (int)response.StatusCode + " " + response.ReasonPhrase;
             }
             catch (Exception e) { errorText = e is TaskCanceledException ? "Request timeout" : "Cannot connect to destination host"; }

@@ -36,10 +36,14 @@ public class ServicesTests
         using Run run = Run.AtLogin();
         run.Scene("02 Login");
         run.Shows("Tutorial page 1 of 5");
+        run.Hides("Tutorial page 2 of 5");
         run.Game.Swipe("right");
         run.Shows("Pagination/Dot2: on");
+        run.Shows("Tutorial page 2 of 5");
+        run.Hides("Tutorial page 1 of 5");
         run.Game.Swipe("left");
         run.Shows("Pagination/Dot1: on");
+        run.Shows("Tutorial page 1 of 5");
         run.Game.Click("Canvas/TutorialOnboarding/content/Done");
         run.Hides("Tutorial page");
         Assert.Equal(1, PlayerPrefs.GetInt("_SawOnboarding"));
@@ -58,9 +62,12 @@ public class ServicesTests
         Again(run);
         run.Shows("title: \"Welcome\"");
         run.Shows("body: \"Create your own room with your friends.\"");
-        run.Game.Click("Canvas/OnboardingManagerUGUI/content/nextIcon");
+        run.Game.Swipe("right");
         run.Game.Wait(3);
         run.Shows("paginationObject/Dot(Clone)#2: on");
+        run.Game.Swipe("left");
+        run.Game.Wait(3);
+        run.Shows("paginationObject/Dot(Clone): on");
         run.Game.Click("Canvas/OnboardingManagerUGUI/content/exitIcon");
         run.Game.Wait(6);
         run.Hides("Welcome to Kammelna Baloot!");

@@ -40,6 +40,17 @@ public class SettingsTests
     }
 
     [Fact]
+    public void CancelSubscriptionOpensItsScreenAndBackReturns()
+    {
+        if (Fresh.Run(this)) return;
+        using Run run = AtSettings("sara", "secret2");
+        run.Game.Click("Canvas/KSettings/CancelSubscription");
+        run.Scene("14 Cancel Subscription");
+        run.Game.Click("Canvas/Back");
+        run.Scene("11 Settings");
+    }
+
+    [Fact]
     public void PickingAnOwnedCardBackActivatesItAndTheTableUsesIt()
     {
         if (Fresh.Run(this)) return;

@@ -163,6 +163,24 @@ public class StoreTests
     }
 
     [Fact]
+    public void AppStoreSubscriptionFailsUnpaidAndAPaidOneIsValidatedAndShown()
+    {
+        if (Fresh.Run(this)) return;
+        using Run run = AtStore();
+        run.Game.Click("Canvas/Store/StoreMainScreen/Subscribe");
+        run.Game.Click("Canvas/AppStore/Week");
+        Assert.False(Got(run, "web mobile_payment_validate2"));
+        StandInBilling.PayNextPurchase = true;
+        run.Game.Click("Canvas/AppStore/Year");
+        run.Game.Wait(40);
+        Assert.True(Got(run, "web mobile_payment_validate2"));
+        Assert.True(Got(run, "sfs xt rs"));
+        Assert.Equal(new[] { IAPController.SUBSCRIPTION_360_ID }, StandInBilling.Confirmed);
+        run.Game.Click("Canvas/Back");
+        run.Shows("Canvas/Menu/subscriptionStatus: \"Subscriber\"");
+    }
+
+    [Fact]
     public void WrongSmsCodeShowsItsError()
     {
         if (Fresh.Run(this)) return;
@@ -186,6 +204,23 @@ public class StoreTests
         Engine.Output = output;
         run.Game.Send("{\"_cmd\":\"rs\",\"st\":\"subscribed\",\"wsd\":7}");
         Assert.DoesNotContain("Exception", output.ToString());
+    }
+
+    [Fact]
+    public void SponsorCardBackGoesOnlyToNonSubscribersWithoutAnActiveCardBack()
+    {
+        if (Fresh.Run(this)) return;
+        using Run run = Run.AtMenu();
+        const string sponsor = "sfs set_user_variables {\"c\":104}";
+        for (int roll = 0; roll < 20 && !run.Server.Received.Contains(sponsor); roll++)
+            new Inventory().TryToAssignAdItem();
+        Assert.Contains(sponsor, run.Server.Received);
+        run.Game.Call("Menu.OnButtonStoreClick");
+        run.Game.Send("{\"_cmd\":\"rs\",\"st\":\"subscribed\",\"wsd\":7}");
+        int given = run.Server.Received.Count(r => r == sponsor);
+        for (int roll = 0; roll < 20; roll++)
+            new Inventory().TryToAssignAdItem();
+        Assert.Equal(given, run.Server.Received.Count(r => r == sponsor));
     }
 
     [Fact]

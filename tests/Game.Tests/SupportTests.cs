@@ -123,10 +123,10 @@ public class SupportTests
         Assert.Equal(480, banner.localPosition.y);
         run.Game.Wait(60);
         run.Hides("minutes 1\"");
-        run.Game.Wait(60);
-        run.Shows("noticeTextMeshPro: \"Going down now\"");
-        run.Game.Wait(4);
+        run.Game.Wait(64);
+        Assert.Equal("Going down now", Run.Find<MaintenanceNotice>().noticeTextMeshPro.text);
         Assert.Equal(650, banner.localPosition.y);
+        run.Hides("Going down now");
     }
 
     [Fact]
@@ -140,6 +140,7 @@ public class SupportTests
         run.Shows("minutes 4 hours 2\"");
         run.Game.Click("Canvas/MaintenanceNotice/Close");
         Assert.Equal(650, Run.Find<MaintenanceNotice>().transform.localPosition.y);
+        run.Hides("Maintenance scheduled");
     }
 
     [Fact]
