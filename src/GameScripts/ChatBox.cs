@@ -1,4 +1,3 @@
-// The room's chat: keeps the public messages said in the room, for the player report (users_info, chat_message).
 using System.Collections.Generic;
 using SmartFoxClientAPI;
 using SmartFoxClientAPI.Data;

@@ -1,4 +1,3 @@
-// The game's sounds, named by the server's "snd" strings (the clip names SoundManager loads).
 using System;
 
 public enum Sound

@@ -46,3 +46,6 @@ namespace SmartFoxClientAPI
 		}
 	}
 }
+
+// The client's request classes, which the game imports and uses none of (an empty internal class makes the namespace exist).
+namespace SmartFoxClientAPI.Requests { internal static class Imported { } }

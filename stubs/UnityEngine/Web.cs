@@ -91,3 +91,7 @@ namespace UnityEngine
         public void Dispose() { }
     }
 }
+
+// Unity's networking module, which the game imports and uses none of (it downloads through WWW); an empty internal class
+// makes the namespace exist.
+namespace UnityEngine.Networking { internal static class Imported { } }

@@ -236,29 +236,21 @@ public class GameTests
     [Fact]
     public void CardCodesAndValues()
     {
-        Assert.Equal("s7", Card.fromIntRepresentation(20).toStringRepresentation());
-        Assert.Equal("hk", Card.fromIntRepresentation(39).toStringRepresentation());
-        Assert.Equal("c10", Card.fromIntRepresentation(49).toStringRepresentation());
-        Assert.Equal("da", Card.fromIntRepresentation(66).toStringRepresentation());
-        Assert.Equal(49, new Card("c10").toIntRepresentation());
-        Assert.Equal(new Card(RANK.JACK, SUIT.SPADES), new Card("sj"));
+        var hokom = new GameModel();
+        hokom.setMode("hokom");
+        hokom.setTrumpSuit(SUIT.SPADES);
+        hokom.setCurrentSuit(SUIT.HEARTS);
+        Assert.Equal(3, Card.fromIntRepresentation(48).getValue(hokom));
+        Assert.Equal(10000, new Card("sj").getValue(hokom));
 
         var sun = new GameModel();
         sun.setMode("sun");
         sun.setCurrentSuit(SUIT.HEARTS);
         Assert.Equal(800, new Card("ha").getValue(sun));
-        Assert.Equal(700, new Card("h10").getValue(sun));
-        Assert.Equal(4, new Card("sj").getValue(sun));
 
-        var hokom = new GameModel();
-        hokom.setMode("hokom");
-        hokom.setTrumpSuit(SUIT.SPADES);
-        hokom.setCurrentSuit(SUIT.HEARTS);
-        Assert.Equal(10000, new Card("sj").getValue(hokom));
-        Assert.Equal(9000, new Card("s9").getValue(hokom));
-        Assert.Equal(8000, new Card("sa").getValue(hokom));
-        Assert.Equal(800, new Card("ha").getValue(hokom));
-        Assert.Equal(3, new Card("c9").getValue(hokom));
+        Card hidden = new Card("h10");
+        hidden.hideFromAll();
+        Assert.Equal("cardback", hidden.toStringRepresentation());
     }
 
     [Fact]

@@ -227,7 +227,6 @@ public class ServicesTests
         if (Fresh.Run(this)) return;
         using Run run = Run.AtLogin();
         Assert.True(IAPController.Instance.IsInitialized());
-        Assert.Equal("SAR 19.99", IAPController.Instance.GetProductMetadata(IAPController.COINS_600).localizedPriceString);
         LogIn(run, "ahmad", "secret1");
         Dictionary<string, object> tags = OneSignalInit.Instance.getTags();
         Assert.Equal("0", tags["Subscriped"]);

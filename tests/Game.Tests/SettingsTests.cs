@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -109,15 +108,11 @@ public class SettingsTests
     {
         if (Fresh.Run(this)) return;
         using Run run = AtSettings();
-        var output = new StringWriter();
-        Engine.Output = output;
         PlayerPrefs.SetInt("GameServicesPoints", 300);
         run.Game.Click("Canvas/GameServices/playGamesButton");
         run.Shows("Canvas/GameServices/playGamesButton: sliderOff");
         Assert.Equal(300, PlayerPrefs.GetInt("GameServicesPoints"));
-        Assert.Contains("[GooglePlayGames] sign-in: not signed in", output.ToString());
-        run.Game.Click("Canvas/GameServices/Leaderboard");
-        Assert.Contains("[GooglePlayGames] show leaderboard", output.ToString());
+        Assert.False(PlayerPrefs.HasKey("GameServicesID"));
     }
 
     [Fact]

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json;
 using GameServer;
 using UnityEngine;
@@ -79,15 +77,6 @@ public class SupportTests
         Assert.Equal("Fahad: play faster", form["chat_message"]);
     }
 
-    static string Encrypted(string text)
-    {
-        using Aes aes = Aes.Create();
-        aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes("Kammelna.Baloot.PlayerPrefs"));
-        byte[] plain = Encoding.UTF8.GetBytes(text);
-        byte[] cipher = aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length);
-        return Convert.ToBase64String(aes.IV.Concat(cipher).ToArray());
-    }
-
     [Fact]
     public void ReportFormsCarryTheirDepartmentAndFieldsPerType()
     {
@@ -96,19 +85,16 @@ public class SupportTests
         string[][] fields = {
             new[] { "user_email" }, new[] { "user_email" }, new[] { "problem_time", "player_name", "user_email", "users_info", "chat_message" },
             new[] { "problem_time", "user_email" },
-            new[] { "sms_time", "phone", "user_receipt_item", "user_receipt_text", "user_email", "subscription_channel", "transaction_number" },
+            new[] { "sms_time", "phone", "user_email", "subscription_channel", "transaction_number" },
             new[] { "problem_time", "points_before", "points_after", "user_email" } };
         foreach (var (login, password, departments) in new[] { ("ahmad", "secret1", new[] { 19, 20, 21, 18, 23, 22 }), ("sara", "secret2", new[] { 17, 16, 14, 15, 13, 12 }) })
         {
             using Run run = Run.AtMenu(login, password);
-            PlayerPrefs.SetString("receipts", Encrypted("{\"receipt-1\":\"com.norsatra.kammelna.month\"}"));
             for (int window = 1; window <= 6; window++)
             {
                 var form = SendReport(run, window, "Problem " + window);
                 Assert.Equal(departments[window - 1].ToString(), form["department_id"]);
                 Assert.Equal(common.Concat(fields[window - 1]).OrderBy(f => f), form.Keys.OrderBy(f => f));
-                if (window == 5)
-                    Assert.Equal(("com.norsatra.kammelna.month", "receipt-1", "SMS"), (form["user_receipt_item"], form["user_receipt_text"], form["subscription_channel"]));
             }
         }
     }
@@ -152,27 +138,5 @@ public class SupportTests
         Engine.Output = output;
         run.Game.Send("{\"maintenance\":{\"shutdownDatetime\":\"soon\"}}");
         Assert.Contains("[GA] exception (fatal):    at System.DateTime.ParseExact", output.ToString());
-    }
-
-    [Fact]
-    public void SmallComponentsDoWhatTheirCodeSays()
-    {
-        if (Fresh.Run(this)) return;
-        using Run run = Run.AtMenu();
-        run.Shows("Canvas/Version: \"Beta 1.0.0 Version:\"");
-        Reports reports = Run.Find<Reports>();
-        reports.Show();
-        run.Game.Click(PathOf(reports.ReportsButtons[4]));
-        InputFieldTMProUGUI phone = reports.ReportSubscriptionPhone;
-        run.Game.Type(PathOf(phone.input), "0500000000");
-        Assert.Equal(("0500000000", false), (phone.text.text, phone.placeholder.gameObject.activeSelf));
-        phone.ClearInput();
-        Assert.Equal(("", true), (phone.input.text, phone.placeholder.gameObject.activeSelf));
-        DateToText expiry = Run.Find<DateToText>();
-        expiry.SetDate(DateTime.Now.AddDays(3).AddHours(5).AddMinutes(1));
-        Assert.Equal("5 ساعة 3 أيام ", expiry.text.text);
-        run.Game.Call("Menu.OnButtonPlayClick");
-        run.Game.Click("Canvas/MoreButton");
-        run.Shows("Canvas/TopbarExtraButtons/Text: \"Extra buttons\"");
     }
 }

@@ -1,4 +1,3 @@
-// What a CheatingBox shows: a player's hand or an eaten trick.
 public enum BoxType
 {
     PlayerHand,

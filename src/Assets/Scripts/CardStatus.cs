@@ -1,4 +1,3 @@
-// The states of a GameCard in its player's hand.
 public enum CardStatus
 {
     InHand,

@@ -1,4 +1,3 @@
-// The popup that shows the remote config's down message while the game's servers are down.
 using TMPro;
 
 public class DownPopup : PopupUI {

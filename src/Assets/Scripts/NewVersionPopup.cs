@@ -1,4 +1,3 @@
-// The popup that tells the user a new version of the game is available (the remote config's version differs).
 using TMPro;
 
 public class NewVersionPopup : PopupUI {

@@ -1,4 +1,3 @@
-// What a referral earns ("reward_type" of the login's referrals); Value is the language constant ReferralSeccessPopup shows.
 using System;
 
 public enum REFERRAL_REWARD_TYPE

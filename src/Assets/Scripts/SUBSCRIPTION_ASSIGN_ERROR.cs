@@ -1,4 +1,3 @@
-// The "error_code" of the jsubscribe answer (an SMS subscription code), and the language constant shown for each.
 public enum SUBSCRIPTION_ASSIGN_ERROR
 {
     NONE,

@@ -23,10 +23,6 @@ public static class CATEGORY_TYPEMethods
                 return 1;
             case CATEGORY_TYPE.ROOMS:
                 return 3;
-            case CATEGORY_TYPE.ACES:
-                return 4;
-            case CATEGORY_TYPE.TROPHIES:
-                return 5;
             case CATEGORY_TYPE.GIFTS:
                 return 6;
             default:
@@ -42,10 +38,6 @@ public static class CATEGORY_TYPEMethods
                 return CATEGORY_TYPE.CARDS;
             case 3:
                 return CATEGORY_TYPE.ROOMS;
-            case 4:
-                return CATEGORY_TYPE.ACES;
-            case 5:
-                return CATEGORY_TYPE.TROPHIES;
             case 6:
                 return CATEGORY_TYPE.GIFTS;
             default:

@@ -1,4 +1,3 @@
-// One item of a store category (an element of a category's "items" in the get_inventory answer).
 using System;
 using LitJson;
 

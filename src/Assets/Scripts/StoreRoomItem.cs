@@ -1,4 +1,3 @@
-// A room theme in the store: StoreCardItem's counterpart for the "Rooms" category.
 using UnityEngine;
 using TMPro;
 using UnityEngine.UI;

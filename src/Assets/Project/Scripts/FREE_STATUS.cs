@@ -1,4 +1,3 @@
-// A seat's state: taken, free, or a newcomer waiting for the teammate's approval (server field "p{i}f").
 using System;
 
 public enum FREE_STATUS

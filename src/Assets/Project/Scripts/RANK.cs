@@ -1,4 +1,3 @@
-// The card ranks, in RANKMethods' order.
 public enum RANK
 {
 	SEVEN,

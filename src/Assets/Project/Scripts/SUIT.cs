@@ -1,4 +1,3 @@
-// The card suits, in SUITMethods' order, with NONE for "no suit".
 public enum SUIT
 {
 	SPADES,

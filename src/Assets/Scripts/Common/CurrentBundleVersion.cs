@@ -1,4 +1,3 @@
-// The version of this build (the remote config's version is compared with it).
 public static class CurrentBundleVersion
 {
     public static readonly string version = "1.0.0";

@@ -1,4 +1,3 @@
-// Game-wide constants.
 public static class KConstants
 {
     public const int NUM_OF_PLAYERS = 4;

@@ -1,4 +1,3 @@
-// One item the user owns (an element of "owned_items" in the get_inventory answer).
 using System;
 using LitJson;
 

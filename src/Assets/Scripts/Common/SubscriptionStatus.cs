@@ -1,4 +1,3 @@
-// The account's subscription state (server field "st": trial, expired, subscribed).
 public enum SubscriptionStatus
 {
     Trial,

@@ -1,4 +1,3 @@
-// The account's kind of subscription (server field "subt"; NONE when not subscribed).
 public enum SubscriptionType
 {
     NONE,

@@ -1,4 +1,3 @@
-// The end-of-game popup: who won, each seated player's rank and points (the score variable ÷ 100), the server's tips; keeps the figures Rater reads.
 using LitJson;
 using SmartFoxClientAPI.Data;
 using TMPro;

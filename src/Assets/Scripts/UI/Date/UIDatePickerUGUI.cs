@@ -1,4 +1,3 @@
-// The date picker of the report windows: UITimePickerUGUI's counterpart, on UIPickerDays' month and day pickers.
 using System;
 using System.Globalization;
 using TMPro;
@@ -34,12 +33,7 @@ public class UIDatePickerUGUI : MonoBehaviour
         int month = pickerDays.monthsPicker.currentSelectionIndex + 1;
         int day = Math.Min(pickerDays.daysPicker.currentSelectionIndex + 1, DateTime.DaysInMonth(DateTime.Now.Year, month));
 
-        // A reported problem is in the past: a day later than today is last year's
-        DateTime picked = new DateTime(DateTime.Now.Year, month, day);
-        if (picked > DateTime.Now)
-            picked = picked.AddYears(-1);
-
-        date = picked.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+        date = new DateTime(DateTime.Now.Year, month, day).ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
 
         field.text = date;
     }

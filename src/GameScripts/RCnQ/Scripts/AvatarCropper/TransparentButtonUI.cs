@@ -1,22 +1,21 @@
-// Fades a button: sets the alpha of its images and texts (1 shows it enabled, about 0.5 disabled).
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
 public class TransparentButtonUI : MonoBehaviour {
 
-    public float transparency {
-        set {
-            foreach (Image image in GetComponentsInChildren<Image>(true)) {
-                Color color = image.color;
-                color.a = value;
-                image.color = color;
-            }
-            foreach (TextMeshProUGUI text in GetComponentsInChildren<TextMeshProUGUI>(true)) {
-                Color color = text.color;
-                color.a = value;
-                text.color = color;
-            }
-        }
-    }
+	public float transparency {
+		set {
+			foreach (Image image in GetComponentsInChildren<Image>(true)) {
+				Color color = image.color;
+				color.a = value;
+				image.color = color;
+			}
+			foreach (TextMeshProUGUI text in GetComponentsInChildren<TextMeshProUGUI>(true)) {
+				Color color = text.color;
+				color.a = value;
+				text.color = color;
+			}
+		}
+	}
 }

@@ -1,4 +1,3 @@
-// The "error_code" of the buy_real_item and mobile_payment_validate2 answers, and the language constant shown for each.
 public enum MOBILE_PAYMENT_ERROR
 {
     NO_ERROR,

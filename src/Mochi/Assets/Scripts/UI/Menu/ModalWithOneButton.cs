@@ -1,4 +1,3 @@
-// A message box with a title, a body and one button that closes it.
 using TMPro;
 using UnityEngine.UI;
 

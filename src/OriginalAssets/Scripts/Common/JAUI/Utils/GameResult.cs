@@ -1,4 +1,3 @@
-// How the user's last game ended (PlayerPrefs "_LastGameCondition", written by EndGamePopup, read by Rater).
 public enum GameResult
 {
 	Lose,

@@ -1,4 +1,3 @@
-// The PlayerPrefs "_RatingStatus" values that Rater, StoreRatingPopup and RateUSConfirmationPopup share.
 public enum RatingStatus
 {
 	NoReview,
