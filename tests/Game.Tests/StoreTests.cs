@@ -17,6 +17,15 @@ public class StoreTests
         return run;
     }
 
+    // Logged in as ahmad, the subscription screen opened from the store.
+    static Run AtSubscription()
+    {
+        Run run = AtStore();
+        run.Game.Click("Canvas/Store/StoreMainScreen/Subscribe");
+        run.Scene("12 Subscription");
+        return run;
+    }
+
     static bool Got(Run run, string start, string part = "") => run.Server.Received.Any(r => r.StartsWith(start) && r.Contains(part));
 
     static int Aces(Run run) => run.Server.Accounts.First(a => a.Login == "ahmad").Aces;
@@ -150,9 +159,7 @@ public class StoreTests
     public void SmsCodeSubscribesAndMenuShowsSubscriber()
     {
         if (Fresh.Run(this)) return;
-        using Run run = AtStore();
-        run.Game.Click("Canvas/Store/StoreMainScreen/Subscribe");
-        run.Scene("12 Subscription");
+        using Run run = AtSubscription();
         run.Game.Type("Canvas/SubscriptionSMS/SubscribeCode", "123456");
         run.Game.Click("Canvas/SubscriptionSMS/SubscribeButton");
         Assert.True(Got(run, "web jsubscribe", "\"code\":\"123456\""));
@@ -166,8 +173,7 @@ public class StoreTests
     public void AppStoreSubscriptionFailsUnpaidAndAPaidOneIsValidatedAndShown()
     {
         if (Fresh.Run(this)) return;
-        using Run run = AtStore();
-        run.Game.Click("Canvas/Store/StoreMainScreen/Subscribe");
+        using Run run = AtSubscription();
         run.Game.Click("Canvas/AppStore/Week");
         Assert.False(Got(run, "web mobile_payment_validate2"));
         StandInBilling.PayNextPurchase = true;
@@ -184,8 +190,7 @@ public class StoreTests
     public void WrongSmsCodeShowsItsError()
     {
         if (Fresh.Run(this)) return;
-        using Run run = AtStore();
-        run.Game.Click("Canvas/Store/StoreMainScreen/Subscribe");
+        using Run run = AtSubscription();
         run.Game.Type("Canvas/SubscriptionSMS/SubscribeCode", "111");
         run.Game.Click("Canvas/SubscriptionSMS/SubscribeButton");
         run.Shows("ErrorLabel: \"Invalid subscription code\"");
@@ -197,8 +202,7 @@ public class StoreTests
     public void LeavingTheSmsScreenTakesItsServerHandlersAlong()
     {
         if (Fresh.Run(this)) return;
-        using Run run = AtStore();
-        run.Game.Click("Canvas/Store/StoreMainScreen/Subscribe");
+        using Run run = AtSubscription();
         run.Game.Click("Canvas/Back");
         var output = new System.IO.StringWriter();
         Engine.Output = output;
