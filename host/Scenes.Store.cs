@@ -1,5 +1,6 @@
-// 13 Store: the user's aces and subscription, the main screen with its tabs (card backs, room themes, aces packs), each
-// tab's grid filled from an item prefab, and the store's popups (loading blocker, rooms info, error, not enough aces).
+// 13 Store: the user's aces and subscription, the main screen with its tabs (card backs, room themes, aces packs) and the
+// app store's subscriptions, each tab's grid filled from an item prefab, and the store's popups (loading blocker, rooms
+// info, error, not enough aces).
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
@@ -41,6 +42,10 @@ public static partial class Scenes
         StoreButton(store.StoreMainScreen, "Rooms", store.RoomsButton);
         StoreButton(store.StoreMainScreen, "Aces", store.CoinsButton);
         StoreButton(store.StoreMainScreen, "Subscribe", store.SubscriptionButton);
+        // The app store's subscriptions: each button hands its product id to IAPController, as the inspector wires it.
+        StoreButton(store.StoreMainScreen, "Week", () => IAPController.Instance.BuyProductID(IAPController.SUBSCRIPTION_7_ID));
+        StoreButton(store.StoreMainScreen, "Month", () => IAPController.Instance.BuyProductID(IAPController.SUBSCRIPTION_30_ID));
+        StoreButton(store.StoreMainScreen, "Year", () => IAPController.Instance.BuyProductID(IAPController.SUBSCRIPTION_360_ID));
         store.GoldenCardsGrid.transform.SetParent(store.GoldenCardsScreen.transform, false);
         store.CardsGrid.transform.SetParent(store.CardsScreen.transform, false);
         store.RoomsGrid.transform.SetParent(store.RoomsScreen.transform, false);

@@ -1,4 +1,4 @@
-// 12 Subscription: the SMS code form, its success popup and the app store's subscriptions; 14 Cancel Subscription: what the settings' cancel button leads to.
+// 12 Subscription: the SMS code form and its success popup; 14 Cancel Subscription: what the settings' cancel button leads to.
 using UnityEngine;
 
 public static partial class Scenes
@@ -16,11 +16,6 @@ public static partial class Scenes
         SuccessPopup success = StorePopup<SuccessPopup>(canvas);
         success.Title.text = "Subscription";
         StoreButton(success.content.gameObject, "Close", success.Close);
-        // The app store's subscriptions: each button hands its product id to IAPController, as the inspector wires it.
-        GameObject appStore = Child(canvas, "AppStore");
-        StoreButton(appStore, "Week", () => IAPController.Instance.BuyProductID(IAPController.SUBSCRIPTION_7_ID));
-        StoreButton(appStore, "Month", () => IAPController.Instance.BuyProductID(IAPController.SUBSCRIPTION_30_ID));
-        StoreButton(appStore, "Year", () => IAPController.Instance.BuyProductID(IAPController.SUBSCRIPTION_360_ID));
         StoreButton(canvas, "Back", () => ScreenManager.Instance.LoadMenu());
     }
 

@@ -8,7 +8,7 @@ using System.Text.Json.Serialization;
 
 namespace GameServer
 {
-	// server.json: the remote config (baloot.xml), the SmartFox servers hosted, the SMS subscription codes.
+	// server.json: the remote config (baloot.xml), the SmartFox servers hosted, the SMS subscription codes and the app store's subscriptions.
 	public class Settings
 	{
 		public string Version = "1.0.0";
@@ -20,6 +20,8 @@ namespace GameServer
 		public List<ServerInfo> Servers = new List<ServerInfo>();
 		// Code -> days that jsubscribe adds.
 		public Dictionary<string, int> SubscriptionCodes = new Dictionary<string, int>();
+		// App-store subscription product id -> days that mobile_payment_validate2 adds.
+		public Dictionary<string, int> SubscriptionProducts = new Dictionary<string, int>();
 	}
 
 	public class Maintenance

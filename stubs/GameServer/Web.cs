@@ -320,16 +320,17 @@ namespace GameServer
 			return answer;
 		}
 
-		// A receipt only counts when the billing stand-in issued it for a paid purchase, and only once.
+		// A receipt only counts when the billing stand-in issued it for a paid purchase, and only once; a subscription adds its product's days.
 		private Dictionary<string, object> BuyRealItem(Account account, string receipt, string productId)
 		{
-			if (!StandInBilling.WasIssued(receipt))
+			string paidFor = StandInBilling.ProductOf(receipt);
+			if (paidFor == null)
 				return Failed("The purchase could not be verified", "error_code", 1);
 			if (!processedReceipts.Add(receipt))
 				return Failed("This purchase was already processed", "error_code", 2);
 			if (productId == null)
 			{
-				account.DailyDays += 30;
+				account.DailyDays += server.Settings.SubscriptionProducts[paidFor];
 				account.SubscriptionStatus = "subscribed";
 				return Done("error_code", 0);
 			}

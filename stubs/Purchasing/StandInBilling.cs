@@ -1,4 +1,4 @@
-// Stand-in for the phone's store behind Unity IAP: products get their prices from a small table, purchases answer unpaid unless a test sets PayNextPurchase, and paid ones carry a receipt that WasIssued recognises.
+// Stand-in for the phone's store behind Unity IAP: products get their prices from a small table, purchases answer unpaid unless a test sets PayNextPurchase, and paid ones carry a receipt whose product ProductOf tells.
 using System;
 using System.Collections.Generic;
 using System.Text.Json;
@@ -24,14 +24,18 @@ namespace UnityEngine.Purchasing
             { "com.norsatra.kammelna.year", 249.99m },
         };
 
-        private static readonly HashSet<string> issued = new HashSet<string>();
+        // Receipt, payload and transaction id -> the product paid for.
+        private static readonly Dictionary<string, string> issued = new Dictionary<string, string>();
         private static int transactions;
 
-        // True for a receipt, its payload or its transaction id, when this stand-in issued it for a paid purchase.
-        public static bool WasIssued(string receiptOrPayloadOrTransactionId)
+        // The product a receipt, its payload or its transaction id was paid for, when this stand-in issued it; else null.
+        public static string ProductOf(string receiptOrPayloadOrTransactionId)
         {
+            string id = null;
             lock (issued)
-                return receiptOrPayloadOrTransactionId != null && issued.Contains(receiptOrPayloadOrTransactionId);
+                if (receiptOrPayloadOrTransactionId != null)
+                    issued.TryGetValue(receiptOrPayloadOrTransactionId, out id);
+            return id;
         }
 
         internal static void Initialize(IStoreListener listener, List<ProductDefinition> definitions)
@@ -61,9 +65,9 @@ namespace UnityEngine.Purchasing
             });
             lock (issued)
             {
-                issued.Add(transactionId);
-                issued.Add(payload);
-                issued.Add(receipt);
+                issued.Add(transactionId, id);
+                issued.Add(payload, id);
+                issued.Add(receipt, id);
             }
             product.transactionID = transactionId;
             product.receipt = receipt;

@@ -170,20 +170,25 @@ public class StoreTests
     }
 
     [Fact]
-    public void AppStoreSubscriptionFailsUnpaidAndAPaidOneIsValidatedAndShown()
+    public void AppStoreSubscriptionFailsUnpaidAndAPaidOneAddsItsDaysAndIsShown()
     {
         if (Fresh.Run(this)) return;
-        using Run run = AtSubscription();
-        run.Game.Click("Canvas/AppStore/Week");
+        using Run run = AtStore();
+        var output = new System.IO.StringWriter();
+        Engine.Output = output;
+        int days = run.Server.Accounts.First(a => a.Login == "ahmad").DailyDays;
+        run.Game.Click("Canvas/Store/StoreMainScreen/Week");
+        run.Shows("ErrorPopup/content/errorBody: \"PaymentDeclined\"");
         Assert.False(Got(run, "web mobile_payment_validate2"));
         StandInBilling.PayNextPurchase = true;
-        run.Game.Click("Canvas/AppStore/Year");
+        run.Game.Click("Canvas/Store/StoreMainScreen/Year");
         run.Game.Wait(40);
         Assert.True(Got(run, "web mobile_payment_validate2"));
         Assert.True(Got(run, "sfs xt rs"));
+        run.Shows("Canvas/Store/subscriptionStatus: \"Subscriber\"");
+        Assert.Equal(days + 360, run.Server.Accounts.First(a => a.Login == "ahmad").DailyDays);
         Assert.Equal(new[] { IAPController.SUBSCRIPTION_360_ID }, StandInBilling.Confirmed);
-        run.Game.Click("Canvas/Back");
-        run.Shows("Canvas/Menu/subscriptionStatus: \"Subscriber\"");
+        Assert.DoesNotContain("Exception", output.ToString());
     }
 
     [Fact]
