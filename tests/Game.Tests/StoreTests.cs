@@ -176,7 +176,8 @@ public class StoreTests
         using Run run = AtStore();
         var output = new System.IO.StringWriter();
         Engine.Output = output;
-        int days = run.Server.Accounts.First(a => a.Login == "ahmad").DailyDays;
+        var ahmad = run.Server.Accounts.First(a => a.Login == "ahmad");
+        int days = ahmad.DailyDays;
         run.Game.Click("Canvas/Store/StoreMainScreen/Week");
         run.Shows("ErrorPopup/content/errorBody: \"PaymentDeclined\"");
         Assert.False(Got(run, "web mobile_payment_validate2"));
@@ -186,7 +187,7 @@ public class StoreTests
         Assert.True(Got(run, "web mobile_payment_validate2"));
         Assert.True(Got(run, "sfs xt rs"));
         run.Shows("Canvas/Store/subscriptionStatus: \"Subscriber\"");
-        Assert.Equal(days + 360, run.Server.Accounts.First(a => a.Login == "ahmad").DailyDays);
+        Assert.Equal(days + 360, ahmad.DailyDays);
         Assert.Equal(new[] { IAPController.SUBSCRIPTION_360_ID }, StandInBilling.Confirmed);
         Assert.DoesNotContain("Exception", output.ToString());
     }
