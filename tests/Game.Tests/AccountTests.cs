@@ -109,6 +109,17 @@ public class AccountTests
     }
 
     [Fact]
+    public void NewPasswordWithTheServerGoneShowsTheErrorAndLetsTheUserTryAgain()
+    {
+        if (Fresh.Run(this)) return;
+        using var run = AtNewPassword();
+        run.Server.Stop();
+        NewPassword(run, "abcdefg", "abcdefg");
+        run.Shows(Form + "changePassword/ErrorContainer/ErrorLabel");
+        run.Shows("button " + Form + "changePassword/ChangePasswordButton");
+    }
+
+    [Fact]
     public void NewPasswordChecksTheFieldsBeforeSending()
     {
         if (Fresh.Run(this)) return;

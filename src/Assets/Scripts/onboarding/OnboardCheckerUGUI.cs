@@ -141,6 +141,7 @@ public class OnboardCheckerUGUI : MonoBehaviour
         string requestUrl = Config.GetCurrentSFS().webUrl + "/?module=onboarding&type=json";
         WWW www = new WWW(requestUrl);
         yield return www;
+        if (www.error != null) yield break;
 
         JsonData onBoardingJson = JsonMapper.ToObject(www.text);
         HaveRequestedOnboarding = true;

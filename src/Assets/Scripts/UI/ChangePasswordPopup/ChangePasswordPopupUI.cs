@@ -129,7 +129,6 @@ public class ChangePasswordPopupUI : MonoBehaviour
                     PlayerPrefs.SetString("Password", NewPasswordInput.text);
                     LoadingIndicator.SetActive(false);
                     Content.SetActive(true);
-                    Close();
                 }
                 catch (PlayerPrefsException)
                 {

@@ -176,6 +176,12 @@ public class Login : MonoBehaviour {
 				        HideLoading();
 				        Toast.Instance.Show(msg, true);
 			        }
+					else
+					{
+						errorContainer.SetActive(true);
+						LocalizeTextMeshProUGUI.SetTranslatedTextConstant(errorLabel, JSONUtil.Get(json_object, "err", string.Empty));
+						HideLoading();
+					}
 					break;
 				case "logOK":
 					bool loginWas = true;
@@ -265,6 +271,7 @@ public class Login : MonoBehaviour {
     void ProcessLoginClick()
     {
         CheckDownMessage(true);
+        if (Config.isDown()) { return; }
 
         UserInfo.Password = passwordInput.text;
 

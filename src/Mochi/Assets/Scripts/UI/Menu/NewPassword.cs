@@ -84,6 +84,7 @@ public class NewPassword : MonoBehaviour
 
         if (www.error != null)
         {
+            ResetForm();
             ShowError(www.error);
         }
         else
@@ -92,6 +93,7 @@ public class NewPassword : MonoBehaviour
 
             if (rootNode == null || rootNode["error"] == null)
             {
+                ResetForm();
                 ShowError("Unexpected response: " + www.text);
             }
             else if (!string.IsNullOrEmpty(rootNode["error_message"]))
@@ -125,7 +127,7 @@ public class NewPassword : MonoBehaviour
 
     void DoLogin()
     {
-        KUtil.TrackEvent("ForgotPAssword", "LoginClicked", string.Empty, 0);
+        KUtil.TrackEvent("ForgotPassword", "LoginClicked", string.Empty, 0);
 
         ScreenManager.Instance.LoadConnecting();
     }

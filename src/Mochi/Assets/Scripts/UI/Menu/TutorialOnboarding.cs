@@ -87,7 +87,7 @@ public class TutorialOnboarding : MonoBehaviour {
 			paginationSnap = false;
 		}
 
-		if(Input.touchCount > 0){
+		if(content.activeSelf && Input.touchCount > 0){
             Touch touch = Input.touches[0];
             switch (touch.phase)
             {
@@ -179,7 +179,7 @@ public class TutorialOnboarding : MonoBehaviour {
         }
 
         screenDisplayedNum++;
-        LogScreenToAnalytics(screenNum);
+        LogScreenToAnalytics(nextScreen);
     }
 
     void ShowPrev(int screenNum) {
