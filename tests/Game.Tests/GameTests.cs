@@ -85,6 +85,9 @@ public class GameTests
         run.Shows("button Canvas/BiddingButtons/buttonHokom\n");
         run.Shows("button Canvas/BiddingButtons/buttonPass\n");
         run.Hides("Canvas/BiddingButtons/buttonAshkal");
+        // State 3 while still a bidder keeps the buttons.
+        run.Game.Send(D("{\"b\":[2],\"mover\":0,\"p2state\":3,\"p2cs\":[33,40,22,24,49]}"));
+        run.Shows("button Canvas/BiddingButtons/buttonSun\n");
         run.Game.Call("BiddingButtons.onButtonClick Canvas/BiddingButtons/buttonSun");
         Sent(run, "bid", "{\"sun\":true}");
 

@@ -564,20 +564,6 @@ public class BiddingButtons : MonoBehaviour
 						this.hideState(this.state);
 						this.showState(this.state, true);
 					}
-					if (this.isBidder && !bi){
-						this.hideState (state);
-						this.showState (state, true);
-					}else
-					{
-						this.hideState(this.state);
-						this.state = newState;
-						this.substate = 0;
-						if(this.state != 3)
-						{
-							this.showState(this.state);
-
-						}
-					}
 				}
 				isBidder = bi;
 			}
