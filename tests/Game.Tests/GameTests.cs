@@ -180,6 +180,8 @@ public class GameTests
         run.Shows(board + "Team1Score: \"70\"");
         run.Shows(board + "Team2Project1Score: \"4\"");
         run.Shows(board + "Team2Score: \"51\"");
+        // The floor mark of team "w" (2, the user's) stands on the user's side.
+        Assert.Equal((true, false), (RoundBoardPopup.Instance.Team1Floor.gameObject.activeSelf, RoundBoardPopup.Instance.Team2Floor.gameObject.activeSelf));
         run.Game.Click(board + "OKButton");
         run.Game.Wait(6);
         run.Hides(board);

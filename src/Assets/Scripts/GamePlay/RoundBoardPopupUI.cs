@@ -168,7 +168,7 @@ public class RoundBoardPopupUI : PopupUI {
             eatings[destTeam].text = JSONUtil.Get(responseData, "e" + team, 0).ToString();
             points[destTeam].text = JSONUtil.Get(responseData, "p" + team, 0).ToString();
 
-            if (JSONUtil.Get(responseData, "w", 0) == destTeam + 1) {
+            if (JSONUtil.Get(responseData, "w", 0) == team) {
                 floors[destTeam].gameObject.SetActive(true);
             }
             else {
