@@ -109,6 +109,11 @@ public class TableTests
         run.Shows("Eating1/cardsSprites1/Check: CheatingCheckActive");
         Click(run, c.CheatingClose);
         Assert.NotNull(Last(run, "sfs xt catch_close"));
+
+        // A decided board may name the allowed card alone.
+        Send(run, "{\"gp\":1}");
+        Send(run, Board.Replace("\"cc\":2,", "\"cc\":2,\"ac\":\"s7\","));
+        run.Shows("Player1/cardsSprites0/Check: CheatingCheckActive");
     }
 
     [Fact]

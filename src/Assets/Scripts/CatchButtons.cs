@@ -263,13 +263,17 @@ public class CatchButtons : MonoBehaviour
         {
             for (int i = 0; i < 8; i++)
             {
-                eatings[i].ShowBubble(new Card(wc), "wrong");
-                eatings[i].ShowBubble(new Card(ac), "allowed");
+                if (wc != null)
+                    eatings[i].ShowBubble(new Card(wc), "wrong");
+                if (ac != null)
+                    eatings[i].ShowBubble(new Card(ac), "allowed");
             }
             for (int i = 0; i < 4; i++)
             {
-                players[i].ShowBubble(new Card(wc), "wrong");
-                players[i].ShowBubble(new Card(ac), "allowed");
+                if (wc != null)
+                    players[i].ShowBubble(new Card(wc), "wrong");
+                if (ac != null)
+                    players[i].ShowBubble(new Card(ac), "allowed");
             }
             CheatingSubmit.gameObject.SetActive(false);
             CheatingClose.gameObject.SetActive(!gameModel.isSpectator());
