@@ -129,6 +129,20 @@ public class MenuTests
     }
 
     [Fact]
+    public void RoomsListShowsAFullRoomAfterAFreeOneTheUserMayJoinInEitherOrder()
+    {
+        if (Fresh.Run(this)) return;
+        foreach (bool fullFirst in new[] { true, false })
+        {
+            ZoneRoom full = Room(31, 4, rank: 1), free = Room(32, 3, rank: 1);
+            using var run = Run.AtMenu(prepare: s => s.Rooms = fullFirst ? new() { full, free } : new() { free, full });
+            run.Game.Call("Menu.OnButtonRoomsClick");
+            string shown = run.Look();
+            Assert.True(shown.IndexOf(Card("Room 32")) < shown.IndexOf(Card("Room 31")), "full room listed first: " + fullFirst);
+        }
+    }
+
+    [Fact]
     public void WatchAFullRoom()
     {
         if (Fresh.Run(this)) return;

@@ -31,9 +31,9 @@ public class RoomListComparer : IComparer<RoomData>
         {
             if (room2.GetRankLimitForCurrentUser() != 0)
             {
-                return -1;
+                return 1;
             }
-            return 1;
+            return -1;
         }
 
         if (room1.GetRankLimitForCurrentUser() > room2.GetRankLimitForCurrentUser())
