@@ -42,7 +42,7 @@ public class RoomsListPopup : PopupUI
         base.Awake();
         RoomsCards = new List<RoomCard>();
         CreateCards();
-        endingIndex = minCountToRecycle;
+        endingIndex = minCountToRecycle - 1;
     }
 
     void Start()
