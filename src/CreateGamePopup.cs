@@ -72,7 +72,7 @@ public class CreateGamePopup : PopupUI
 
     public IEnumerator CreateGame()
     {
-        if (!JoinManager.Instance.CanJoinGames)
+        while (!JoinManager.Instance.CanJoinGames)
             yield return null;
 
         string roomName = NameInput.text;

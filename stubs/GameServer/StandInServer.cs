@@ -25,6 +25,8 @@ namespace GameServer
 
 		// Simulated seconds between joining a game room and the first table state (the table scene loads meanwhile).
 		public float TableStateDelay = 0.5f;
+		// Simulated seconds before the lobby's rooms_info answer arrives.
+		public float RoomsInfoDelay = 0f;
 
 		// The one lock over all of the state (the web part answers on its own thread).
 		internal readonly object Sync = new object();

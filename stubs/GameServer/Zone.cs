@@ -391,7 +391,7 @@ namespace GameServer
 							Dictionary<string, object> rooms = new Dictionary<string, object>();
 							foreach (ZoneRoom room in server.Rooms)
 								rooms[room.Name] = RoomInfo(room);
-							Answer(session, Obj("_cmd", "rooms_info", "roomInfoObj", rooms));
+							session.Client.ReceiveExtension(StandInServer.Json(Obj("_cmd", "rooms_info", "roomInfoObj", rooms)), "json", server.RoomsInfoDelay);
 							break;
 						case "set_seat":
 							SetSeat(user, server.Rooms.FirstOrDefault(r => r.Id == roomId), Int(p, "seat", 0), Str(p, "roompwd"));

@@ -186,6 +186,20 @@ public class MenuTests
     }
 
     [Fact]
+    public void ARoomCreatedBeforeTheRoomsArriveIsCreatedOnceTheyDo()
+    {
+        if (Fresh.Run(this)) return;
+        using var run = Run.AtMenu("sara", "secret2", s => s.RoomsInfoDelay = 30);
+        run.Game.Call("Menu.OnCreateRoomClick");
+        run.Game.Type(Create + "content/NameInput", "My Room");
+        run.Game.Click(Create + "content/CreateButton");
+        Assert.DoesNotContain(run.Server.Received, r => r.StartsWith("sfs create_room "));
+        run.Game.Wait(30);
+        Assert.Contains(run.Server.Received, r => r.StartsWith("sfs create_room {\"name\":\"My Room\""));
+        run.Scene("05 Game");
+    }
+
+    [Fact]
     public void CreateRoomIsOnlyForSubscribersWhoseButtonLeadsToSubscription()
     {
         if (Fresh.Run(this)) return;
