@@ -105,6 +105,9 @@ public class KGame : MonoBehaviour
         {
             EatingCount1[i].transform.localScale = Vector3.zero;
             EatingCount1[i].GetComponent<SpriteRenderer>().sprite = Card.GetCardSprite(backDesign);
+            EatingCount2[i].GetComponent<SpriteRenderer>().sprite = Card.GetCardSprite(backDesign);
+            EatingCount3[i].GetComponent<SpriteRenderer>().sprite = Card.GetCardSprite(backDesign);
+            EatingCount4[i].GetComponent<SpriteRenderer>().sprite = Card.GetCardSprite(backDesign);
         }
         for (int i = 0; i < 8; i++)
         {
