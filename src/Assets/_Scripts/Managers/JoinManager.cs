@@ -123,6 +123,7 @@ public class JoinManager : MonoBehaviour
 		canJoinGames = true;
 		if (tryToJoinBeforeOnJoinRoomIsDone)
 		{
+			tryToJoinBeforeOnJoinRoomIsDone = false;
 			QuickPlay();
 		}
 		else
@@ -260,7 +261,7 @@ public class JoinManager : MonoBehaviour
 		PlayerPrefs.DeleteKey("last_password");
 		KUtil.TrackEvent("Menu", "PlayNowClicked", String.Empty, 0);
 
-		bool structureIsReady = tryToJoinBeforeOnJoinRoomIsDone || canJoinGames;
+		bool structureIsReady = canJoinGames;
 		if (!structureIsReady)// important becuase room structures will get cleared by receiving request after canceling
 		{
 			tryToJoinBeforeOnJoinRoomIsDone = true;
@@ -343,6 +344,7 @@ public class JoinManager : MonoBehaviour
 		});
 		if (candidateRoomInfos.Count == 0)
 		{
+			isSeatingForPlayNow = false;
 			CreateRoom(GetQuickPlayRoomName(), string.Empty);
 		}
 		else
@@ -622,8 +624,8 @@ public class JoinManager : MonoBehaviour
 					if (isSeatingForPlayNow)
 					{
 						Debug.Log("Search for another room");
-						QuickPlay();
 						playNowFailedRoomIds.Add(playNowJoiningRoomId);
+						QuickPlay();
 					}
 					else
 					{
