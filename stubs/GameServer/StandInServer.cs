@@ -20,6 +20,9 @@ namespace GameServer
 		// The onboarding module's answer; "{web}" stands for WebOrigin.
 		public string Onboarding;
 
+		// Web modules that answer a server error (500, a page that is not JSON), as when the web server breaks down.
+		public readonly List<string> Failing = new List<string>();
+
 		// Every request and command it got, in order (also printed).
 		public readonly List<string> Received = new List<string>();
 

@@ -99,6 +99,11 @@ namespace GameServer
 			else if (!string.IsNullOrEmpty(module))
 			{
 				server.Record("web " + module + " " + StandInServer.Json(form.Printable()));
+				if (server.Failing.Contains(module))
+				{
+					Reply(context, 500, "text/html; charset=utf-8", Encoding.UTF8.GetBytes("<html><body>Internal Server Error</body></html>"));
+					return;
+				}
 				string answer;
 				lock (server.Sync)
 					answer = module == "onboarding" ? server.Onboarding.Replace("{web}", Origin) : StandInServer.Json(Module(module, form));

@@ -163,6 +163,21 @@ public class ServicesTests
     }
 
     [Fact]
+    public void RefereesReportThatFailsOnTheServerIsKeptForTheNextLogin()
+    {
+        if (Fresh.Run(this)) return;
+        Branch.OpenLink(Link("linkType=ReferralWithReward&UserAReferralId=R1006&ReferringUserAName=Friend"));
+        using Run run = Run.AtLogin(s => s.Failing.Add("report_referrer"));
+        StringWriter output = Printed();
+        LogIn(run, "ahmad", "secret1");
+        Assert.DoesNotContain("[GA] exception", output.ToString());
+        Assert.Equal("500 Internal Server Error", PlayerPrefs.GetString("ReferralResponseNotCompleted"));
+        Again(run);
+        Assert.Contains("web report_referrer {\"email\":\"ahmad@example.com\",\"password\":\"secret1\",\"referral_id\":\"R1006\"}", run.Server.Received);
+        Assert.False(PlayerPrefs.HasKey("ReferralResponseNotCompleted"));
+    }
+
+    [Fact]
     public void InvitationLinkLeadsThroughLoginIntoTheFriendsRoom()
     {
         if (Fresh.Run(this)) return;

@@ -220,10 +220,10 @@ public class BranchHandler: Singleton<BranchHandler>
 		yield return www;
 		UnityEngine.Debug.Log("___# WWW ReferralId confirmation response: "+ www.text);
 
-		JsonData jsonObject  = LitJson.JsonMapper.ToObject(www.text );
 		//check if there is no www error
 		if(www.error == null)
 		{
+			JsonData jsonObject  = LitJson.JsonMapper.ToObject(www.text );
 			//Check connection to our server , and if the referal id is valid or already existing in the database
 			if(jsonObject["error_message"].ToString() == string.Empty)
 			{
