@@ -485,6 +485,8 @@ public class Reports: MonoBehaviour
         if (www.error != null)
         {
             errorWindowPopup.PopQuickError(www.error);
+            loadingIndicator.SetActive(false);
+            SendButtons[currentReport.GetReportType() - 1].gameObject.SetActive(true);
         }
         else
         {

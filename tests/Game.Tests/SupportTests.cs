@@ -59,6 +59,11 @@ public class SupportTests
         run.Shows("Canvas/ErrorPopup/content/errorBody: \"Please describe the problem.\"");
         run.Shows("button Canvas/Reports/ReportOther/content/SendButtons0");
         run.Hides("Sending...");
+        run.Server.Failing.Add("report_bug");
+        SendReport(run, 1, "Cards froze");
+        run.Shows("Canvas/ErrorPopup/content/errorBody: \"500 Internal Server Error\"");
+        run.Shows("button Canvas/Reports/ReportOther/content/SendButtons0");
+        run.Hides("Sending...");
     }
 
     [Fact]
