@@ -143,7 +143,7 @@ namespace LitJson
 			}
 		}
 
-		// Element values: a string element comes out as the string itself, so `foreach (string s in data)` works.
+		// Element values, each a JsonData (a string element too), as LitJson's.
 		IEnumerator IEnumerable.GetEnumerator()
 		{
 			IEnumerable<JsonData> items;
@@ -154,12 +154,7 @@ namespace LitJson
 			else
 				throw new InvalidOperationException("Instance of JsonData is not a collection");
 			foreach (JsonData item in items)
-			{
-				if (item != null && item.type == JsonType.String)
-					yield return (string)item.value;
-				else
-					yield return item;
-			}
+				yield return item;
 		}
 
 		internal IEnumerable<KeyValuePair<string, JsonData>> Members

@@ -135,6 +135,19 @@ public class SupportTests
     }
 
     [Fact]
+    public void MaintenanceDaysAheadCountInTheHoursAndPlatformsAreRead()
+    {
+        if (Fresh.Run(this)) return;
+        using Run run = Run.AtMenu();
+        string at = KUtil.Now.AddDays(1).AddSeconds(30).ToString("yyyy-MM-dd HH:mm:ss");
+        run.Game.Send("{\"maintenance\":{\"downTimeString\":\"1 hour\",\"shutdownDatetime\":\"" + at + "\",\"shutdownMessage\":\"Bye\",\"platforms\":[\"android\",\"ios\"]}}");
+        run.Shows("\"Maintenance scheduled for 1 hour after  second");
+        run.Shows(" hour 24\"");
+        run.Game.Wait(30);
+        run.Shows(" hour 23\"");
+    }
+
+    [Fact]
     public void ExceptionsGoToAnalytics()
     {
         if (Fresh.Run(this)) return;

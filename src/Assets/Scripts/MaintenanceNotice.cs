@@ -38,7 +38,7 @@ public class MaintenanceNotice : MonoBehaviour
     void ShowNotice()
     {
         if (isClosedManually
-            && !(timeSpan.Hours == 0 && timeSpan.Minutes < 2))
+            && !((int)timeSpan.TotalHours == 0 && timeSpan.Minutes < 2))
             HideNotice();
         else
         {
@@ -65,10 +65,10 @@ public class MaintenanceNotice : MonoBehaviour
             timeSpan = TimeSpan.Zero;
         }
 
-        if (timeSpan.Hours < 10)
-            timerHoursString = " " + "hours".Localize() + " " + timeSpan.Hours;
-        else if (timeSpan.Hours > 9)
-            timerHoursString = " " + "hour".Localize() + " " + timeSpan.Hours;
+        if ((int)timeSpan.TotalHours < 10)
+            timerHoursString = " " + "hours".Localize() + " " + (int)timeSpan.TotalHours;
+        else if ((int)timeSpan.TotalHours > 9)
+            timerHoursString = " " + "hour".Localize() + " " + (int)timeSpan.TotalHours;
 
         if (timeSpan.Minutes < 10)
             timerMinutesString = " " + "minutes".Localize() + " " + timeSpan.Minutes;
@@ -80,11 +80,11 @@ public class MaintenanceNotice : MonoBehaviour
         else if (timeSpan.Seconds > 9)
             timerSecondsString = " " + "second".Localize() + " " + timeSpan.Seconds;
 
-        if (timeSpan.Hours == 0)
+        if ((int)timeSpan.TotalHours == 0)
             timerHoursString = string.Empty;
-        if (timeSpan.Hours == 0 && timeSpan.Minutes == 0)
+        if ((int)timeSpan.TotalHours == 0 && timeSpan.Minutes == 0)
             timerMinutesString = string.Empty;
-        if (timeSpan.Hours == 0 && timeSpan.Minutes == 0 && timeSpan.Seconds == 0)
+        if ((int)timeSpan.TotalHours == 0 && timeSpan.Minutes == 0 && timeSpan.Seconds == 0)
         {
             noticeTextMeshPro.text = maintenance.shutdownMessage.FixRTL();
             CancelInvoke("SetText");
@@ -167,9 +167,9 @@ public class MaintenanceNotice : MonoBehaviour
 
             if (maintenancData.Keys.Contains("platforms"))
             {
-                foreach (string platform in maintenancData["platforms"])
+                foreach (JsonData platform in maintenancData["platforms"])
                 {
-                    maintenance.platforms.Add(platform);
+                    maintenance.platforms.Add(platform.ToString());
                 }
             }
 
