@@ -22,6 +22,7 @@ public class OneSignalInit : MonoBehaviour {
 	void Awake () {
 		if (Instance != null) {
 			Destroy (gameObject);
+			return;
 		}
 		Instance = this;
 		TagsReceived = false;
