@@ -103,6 +103,7 @@ public class UITimePickerUGUI : MonoBehaviour
     private void OnClose()
     {
         SetDate();
+        CallOnSelect();
         Hide();
     }
 }
