@@ -27,6 +27,10 @@ public class LocalizeText : MonoBehaviour
 		{
 			text.text = ArabicFixer.Fix(textConstant,false, true);
 		}
+		else
+		{
+			text.text = textConstant;
+		}
 	}
 
 	public static void SetTranslatedTextConstant(Text text)
