@@ -101,7 +101,7 @@ public static class RemoteConfigLoader {
         maintenanceInfo.shutdownMessage = shutdownMessage.InnerText;
       }
       maintenanceInfo.servers.Clear();
-      XmlNodeList packageNameNodes = maintenanceNode.SelectNodes("//servers/server");
+      XmlNodeList packageNameNodes = maintenanceNode.SelectNodes("servers/server");
       foreach (XmlElement packageNameNode in packageNameNodes) {
         maintenanceInfo.servers.Add(packageNameNode.InnerText);
       }
