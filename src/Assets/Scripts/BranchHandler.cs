@@ -307,7 +307,8 @@ public class BranchHandler: Singleton<BranchHandler>
 	private static IEnumerator WaitForReferralHistoryListUpdate(WWW www)
 	{
 		yield return www;
-		PlayerPrefs.SetString ("referralHistory", www.text);
+		if(www.error == null)
+			PlayerPrefs.SetString ("referralHistory", www.text);
 		UnityEngine.Debug.Log ("___# Referral history: "+ www.text);
 	}
 
