@@ -136,6 +136,7 @@ public class ProgressManager : Singleton<ProgressManager> {
 			}
 			else {
 				Debug.LogError("Score updating failed");
+				saveLocalScore(points,false);
 			}
 		});
 	}
