@@ -99,8 +99,8 @@ public class ServerFetcher : MonoBehaviour
             }
             else
             {
-                isTrying = false;
                 CheckVersion();
+                isTrying = false;
             }
         }));
     }
