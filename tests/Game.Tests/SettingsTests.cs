@@ -190,4 +190,19 @@ public class SettingsTests
         Assert.Contains("web GET /avatars/1/0/0/1/1001.jpg", run.Server.Received);
         Assert.NotNull(Run.Find<Menu>().Avatar.sprite);
     }
+
+    [Fact]
+    public void AfterANewAvatarSettingsShowTheNewOneNotTheOneCachedBefore()
+    {
+        if (Fresh.Run(this)) return;
+        using Run run = Run.AtMenu("sara", "secret2");
+        Sprite old = Run.Find<Menu>().Avatar.sprite;
+        run.Game.Click("Canvas/Menu/Avatar");
+        run.Game.Click("Canvas/AvatarManager/collectionObject/resetButton");
+        run.Game.Click("Canvas/RemoveAvatarConfirmationPopup/content/YesButton");
+        Sprite uploaded = Run.Find<Menu>().Avatar.sprite;
+        Assert.NotSame(old, uploaded);
+        run.Game.Call("Menu.OnButtonSettingsClick");
+        Assert.Same(uploaded, Run.Find<KSettings>().Avatar.sprite);
+    }
 }

@@ -227,10 +227,7 @@ public class ImageCacher : Singleton<ImageCacher>
             imageUrlwww.texture.EncodeToPNG();
             sprite = Sprite.Create(imageUrlwww.texture, new Rect(0, 0, imageUrlwww.texture.width, imageUrlwww.texture.height), new Vector2(0.5f, 0.5f));
 
-            if (!savedAvatars.ContainsKey(avatarID))
-            {
-                savedAvatars.Add(avatarID, sprite);
-            }
+            savedAvatars[avatarID] = sprite;
         }
         else
         {
