@@ -79,7 +79,10 @@ public class ImageCacher : Singleton<ImageCacher>
             WWW imageUrlwww = new WWW(paths[1]);
 
             yield return imageUrlwww;
-            File.WriteAllBytes(paths[0], imageUrlwww.bytes);
+            if (imageUrlwww.error == null)
+            {
+                File.WriteAllBytes(paths[0], imageUrlwww.bytes);
+            }
 
             if (CardBackCachedWithPath != null)
             {
