@@ -84,6 +84,20 @@ public class StoreTests
     }
 
     [Fact]
+    public void ARefusedPurchaseGivesTheBuyButtonBack()
+    {
+        if (Fresh.Run(this)) return;
+        using Run run = AtStore();
+        run.Server.FindAccount("ahmad").Aces = 100;
+        run.Game.Click("Canvas/Store/StoreMainScreen/Cards");
+        run.Game.Click(Cards + "#2/buyButton");
+        run.Shows("ErrorPopup/content/errorBody: \"not_enough_aces\"");
+        run.Game.Click("Canvas/ErrorPopup/content/confirmationButton");
+        run.Shows(Cards + "#2/buyButton");
+        run.Hides(Cards + "#2/loadingIndicator");
+    }
+
+    [Fact]
     public void TooFewAcesShowsPopupWhoseConfirmOpensAcesTab()
     {
         if (Fresh.Run(this)) return;

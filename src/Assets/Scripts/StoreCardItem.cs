@@ -111,6 +111,7 @@ public class StoreCardItem : MonoBehaviour {
             else
             {
                 buyButton.interactable = true;
+                RefreshStatus();
                 HandleError(response.Error);
             }
         });
@@ -133,6 +134,7 @@ public class StoreCardItem : MonoBehaviour {
             else
             {
                 activateButton.gameObject.SetActive(true);
+                loadingIndicator.SetActive(false);
                 HandleError(response.Error);
             }
         });
