@@ -72,7 +72,7 @@ public class NotEnoughAcesMessagePopupUGUI : PopupUI {
 
         
         errorTitle.SetTranslatedTextConstant("not_enough_aces");
-        errorBody.SetTranslatedTextConstant(errorMessage);
+        errorBody.SetTranslatedTextConstant(errorBody.text);
 
         SlideFromBottom();
     }
