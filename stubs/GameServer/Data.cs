@@ -143,6 +143,8 @@ namespace GameServer
 		public string Rank = "beginner";
 		public int Points;
 		public bool HasAvatar;
+		// The Facebook id of a player whose picture comes from Facebook.
+		public string Facebook;
 		public bool Ai;
 	}
 

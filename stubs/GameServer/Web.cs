@@ -1,4 +1,4 @@
-// Stand-in for the game's web server: an HttpListener on 127.0.0.1 serving the remote config (baloot.xml), the /?module=... JSON modules the scripts call, and a blank picture for every image path.
+// Stand-in for the game's web server: an HttpListener on 127.0.0.1 serving the remote config (baloot.xml), the /?module=... JSON modules the scripts call, and a blank picture for every image path (Facebook's /ID/picture too).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -109,7 +109,7 @@ namespace GameServer
 					answer = module == "onboarding" ? server.Onboarding.Replace("{web}", Origin) : StandInServer.Json(Module(module, form));
 				Reply(context, 200, "application/json; charset=utf-8", Encoding.UTF8.GetBytes(answer));
 			}
-			else if (new[] { ".png", ".jpg", ".jpeg" }.Contains(Path.GetExtension(path).ToLowerInvariant()))
+			else if (new[] { ".png", ".jpg", ".jpeg" }.Contains(Path.GetExtension(path).ToLowerInvariant()) || path.EndsWith("/picture"))
 			{
 				server.Record("web GET " + path);
 				Reply(context, 200, "image/png", blankPicture);

@@ -577,6 +577,11 @@ namespace GameServer
 			user.Vars["isMod"] = 0;
 			if (seat.HasAvatar)
 				user.Vars["ha"] = 1;
+			if (seat.Facebook != null)
+			{
+				user.Vars["fbP"] = 1;
+				user.Vars["fb"] = seat.Facebook;
+			}
 			return user;
 		}
 
