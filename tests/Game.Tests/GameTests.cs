@@ -73,6 +73,18 @@ public class GameTests
     }
 
     [Fact]
+    public void PlayersWithOnlyAFacebookPictureEachShowTheirOwn()
+    {
+        if (Fresh.Run(this)) return;
+        using var run = Run.AtTable(s => { var seats = s.Rooms.First(r => r.Id == 11).Seats; seats[0].Facebook = "7001"; seats[2].Facebook = "7002"; });
+        run.Game.Send(D("{}"));
+        run.Game.Click("Canvas/Topbar/ExitButton");
+        run.Game.Call("Menu.OnButtonPlayClick");
+        run.Game.Send(D("{}"));
+        Assert.NotSame(KGame.Instance.players[1].userbox.avatar.sprite, KGame.Instance.players[3].userbox.avatar.sprite);
+    }
+
+    [Fact]
     public void BiddingShowsTheButtonsOfTheStateAndSendsTheChoice()
     {
         if (Fresh.Run(this)) return;

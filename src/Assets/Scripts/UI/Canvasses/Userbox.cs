@@ -226,7 +226,7 @@ public class Userbox : MonoBehaviour {
 			} else if (fbUID != null) {
 				avatarUrl = "http://graph.facebook.com/" + fbUID + "/picture?type=square&height=100";
 			}
-            Singleton<ImageCacher>.Instance.LoadImage("avatart" + avatarId, avatarUrl, (Sprite s) =>
+            Singleton<ImageCacher>.Instance.LoadImage("avatart" + (avatarId ?? "fb" + fbUID), avatarUrl, (Sprite s) =>
 				{
 					if (this.gameObject == null) {
 						return;
