@@ -182,7 +182,7 @@ public class AvatarCropperUI : PopupUI
 				{
 					string avatarPath = ((object)jsonResponse["avatar_path"]).ToString();
 
-					if(avatarPath.IndexOf("?") < avatarPath.Length)
+					if(avatarPath.IndexOf("?") != -1)
 					{
 						avatarPath = avatarPath.Substring(1, avatarPath.Length-2);
 						Singleton<AvatarHolder>.Instance.TimeStamp = avatarPath.Substring(avatarPath.IndexOf("?"));
