@@ -192,6 +192,19 @@ public class SettingsTests
     }
 
     [Fact]
+    public void AFailedWebcamAvatarUploadGivesTheSaveButtonBack()
+    {
+        if (Fresh.Run(this)) return;
+        using Run run = Run.AtMenu();
+        run.Server.FindAccount("ahmad").Password = "changed";
+        run.Game.Call("AvatarCropperUI.WebcamShot");
+        Assert.Contains(run.Server.Received, r => r.StartsWith("web jsave_avatar"));
+        AvatarCropperUI cropper = Run.Find<AvatarCropperUI>();
+        Assert.False(cropper.loadingIndicator.activeSelf);
+        Assert.True(cropper.saveButton.enabled);
+    }
+
+    [Fact]
     public void AfterANewAvatarSettingsShowTheNewOneNotTheOneCachedBefore()
     {
         if (Fresh.Run(this)) return;

@@ -202,6 +202,10 @@ public class AvatarCropperUI : PopupUI
 
 	private void ShowError(string errorMessage)
 	{
+		loadingIndicator.SetActive(false);
+		saveButton.GetComponent<TransparentButtonUI>().transparency = 1f;
+		saveButton.GetComponent<Button>().enabled = true;
+
 		if(errorMessage == string.Empty) return;
 
 		KUtil.TrackEvent("Avatar", errorMessage, string.Empty, 0);
