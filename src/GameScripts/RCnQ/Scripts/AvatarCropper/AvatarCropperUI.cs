@@ -165,7 +165,7 @@ public class AvatarCropperUI : PopupUI
 		else
 		{
 			JSONNode jsonResponse = JSON.Parse(www.text);
-			Debug.Log("___# jsonResponse for Submit Avatar = " + jsonResponse.ToString());
+			Debug.Log("___# jsonResponse for Submit Avatar = " + (jsonResponse == null ? "null" : jsonResponse.ToString()));
 
 			if (jsonResponse == null || jsonResponse["error"] == null) 
 			{

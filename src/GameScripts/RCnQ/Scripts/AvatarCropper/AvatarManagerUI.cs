@@ -120,7 +120,7 @@ public class AvatarManagerUI : MonoBehaviour
 		else
 		{
 			JSONNode jsonResponse = JSON.Parse(www.text);
-			Debug.Log("___# jsonResponse for Submit Avatar = " + jsonResponse.ToString());
+			Debug.Log("___# jsonResponse for Submit Avatar = " + (jsonResponse == null ? "null" : jsonResponse.ToString()));
 
 			if (jsonResponse == null || jsonResponse["error"] == null) 
 			{
