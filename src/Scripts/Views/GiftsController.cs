@@ -61,7 +61,7 @@ public class GiftsController : MonoBehaviour {
 			int price = item.VirtualPrice;
 
 			Singleton<ImageCacher>.Instance.LoadItemImage(item.Id, ImageCacher.ImageType.StoreImage, delegate(Sprite sprite) {
-				if (this.gameObject == null) {
+				if (this == null || go == null) {
 					return;
 				}
 

@@ -84,7 +84,7 @@ public class GiftsShowcase : MonoBehaviour {
 		Vector2 giftSize = Slots[0].GetComponent<RectTransform>().sizeDelta;
 		Singleton<ImageCacher>.Instance.LoadItemImage(giftId, ImageCacher.ImageType.StoreImage, delegate(Sprite giftSprite) {
 			// Player has left the room
-			if (gameObject == null) {
+			if (this == null) {
 				return;
 			}
 			var newGift = Instantiate(GiftPrefab);
