@@ -92,7 +92,7 @@ public class Userbox : MonoBehaviour {
 				int cardBackId = Convert.ToInt32 (cardBackIdObject.ToString ());
 				Singleton<ImageCacher>.Instance.LoadItemImage (cardBackId, ImageCacher.ImageType.InGameImage,
 					(Sprite s) => {
-						if (this.gameObject == null)
+						if (this == null)
 							return;
 						if (s == null)
 							return;
@@ -228,7 +228,7 @@ public class Userbox : MonoBehaviour {
 			}
             Singleton<ImageCacher>.Instance.LoadImage("avatart" + (avatarId ?? "fb" + fbUID), avatarUrl, (Sprite s) =>
 				{
-					if (this.gameObject == null) {
+					if (this == null) {
 						return;
 					}
 					avatar.sprite = s;
