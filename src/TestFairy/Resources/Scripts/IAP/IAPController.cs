@@ -32,6 +32,7 @@ public class IAPController : MonoBehaviour, IStoreListener
         if (Instance != null)
         {
             Destroy(this.gameObject);
+            return;
         }
 
         // Initiate a store controller for the very first iteration
