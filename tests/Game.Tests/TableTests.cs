@@ -185,6 +185,24 @@ public class TableTests
     }
 
     [Fact]
+    public void GiftsThatExpireTogetherGoOneAfterAnother()
+    {
+        if (Fresh.Run(this)) return;
+        using var run = Run.AtTable(s => s.Store.Categories.First(c => c.Type == 6).Items.First(i => i.Id == 401).Duration = 1);
+        Send(run, "{}");
+        var output = new StringWriter();
+        Engine.Output = output;
+        for (int i = 0; i < 3; i++)
+            run.Game.Send("{\"_cmd\":\"gift\",\"item_id\":401,\"sender\":-1,\"recipients\":[]}");
+        run.Shows("image  Left/giftsShowcase/Gift 3");
+        System.Threading.Thread.Sleep(1500);
+        run.Game.Wait(8);
+        Assert.Contains("Has Expired", output.ToString());
+        Assert.DoesNotContain("Error in your logic", output.ToString());
+        run.Hides("Left/giftsShowcase/");
+    }
+
+    [Fact]
     public void GiftsCostingMoreAcesThanOwnedCannotBeSent()
     {
         if (Fresh.Run(this)) return;

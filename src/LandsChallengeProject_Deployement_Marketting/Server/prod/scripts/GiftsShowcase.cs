@@ -55,6 +55,7 @@ public class GiftsShowcase : MonoBehaviour {
 					}
 					if(gift != null) {
 						GiftExpired(gift, index);
+						break;
 					}else {
 						Debug.LogWarning("This shoudln't happen!!");
 					}
