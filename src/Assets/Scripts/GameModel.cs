@@ -8,7 +8,7 @@ public class GameModel {
 	private int opponentTeamID;
 	private string mode;
 	private string extraMode;
-	private bool hokomСlose;
+	private bool hokomClose;
 	private bool gameCheating;
 	private bool gameFriendly;
 	private bool sawaAllowed;
@@ -89,18 +89,18 @@ public class GameModel {
 		return extraMode;
 	}
 	
-	public void setHokomClose(bool hokomСlose)
+	public void setHokomClose(bool hokomClose)
 	{
-		if (this.hokomСlose == hokomСlose)
+		if (this.hokomClose == hokomClose)
 		{
 			return;
 		}
-		this.hokomСlose = hokomСlose;
+		this.hokomClose = hokomClose;
 	}
 	
 	public bool isHokomClose()
 	{
-		return hokomСlose;
+		return hokomClose;
 	}
 	
 	public void setGameCheating(bool gameCheating)
