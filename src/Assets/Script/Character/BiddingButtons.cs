@@ -61,81 +61,81 @@ public class BiddingButtons : MonoBehaviour
 	void Awake()
 	{
 		Instance = this;
-		((Button)buttonConfirmHokom).onClick.AddListener(
+		buttonConfirmHokom.onClick.AddListener(
 			() => {
-				onButtonClick((Button)buttonConfirmHokom);
+				onButtonClick(buttonConfirmHokom);
 			});
-		((Button)buttonHokomOpen).onClick.AddListener(
+		buttonHokomOpen.onClick.AddListener(
 			() => {
-				onButtonClick((Button)buttonHokomOpen);
+				onButtonClick(buttonHokomOpen);
 			});
-		((Button)buttonAshkal).onClick.AddListener(
+		buttonAshkal.onClick.AddListener(
 			() => {
-				onButtonClick((Button)buttonAshkal);
+				onButtonClick(buttonAshkal);
 			});
-		((Button)buttonDouble).onClick.AddListener(
+		buttonDouble.onClick.AddListener(
 			() =>{
-				onButtonClick((Button)buttonDouble);
+				onButtonClick(buttonDouble);
 			});
-		((Button)buttonHokom).onClick.AddListener(
+		buttonHokom.onClick.AddListener(
 			() =>{
-				onButtonClick((Button)buttonHokom);
+				onButtonClick(buttonHokom);
 			});
-		((Button)buttonHokomClose).onClick.AddListener(
+		buttonHokomClose.onClick.AddListener(
 			() =>{
-				onButtonClick((Button)buttonHokomClose);
+				onButtonClick(buttonHokomClose);
 			});
-		((Button)buttonHokom2).onClick.AddListener(
+		buttonHokom2.onClick.AddListener(
 			() => {
-				onButtonClick((Button)buttonHokom2);
+				onButtonClick(buttonHokom2);
 			});
-		((Button)buttonFour).onClick.AddListener(
+		buttonFour.onClick.AddListener(
 			() => {
-				onButtonClick((Button)buttonFour);
+				onButtonClick(buttonFour);
 			});
-		((Button)buttonHokomClubs).onClick.AddListener(
+		buttonHokomClubs.onClick.AddListener(
 			() => {
-				onButtonClick((Button)buttonHokomClubs);
+				onButtonClick(buttonHokomClubs);
 			});
-		((Button)buttonHokomDiamonds).onClick.AddListener(
+		buttonHokomDiamonds.onClick.AddListener(
 			() => {
-				onButtonClick((Button)buttonHokomDiamonds);
+				onButtonClick(buttonHokomDiamonds);
 			});
-		((Button)buttonHokomSpades).onClick.AddListener(
+		buttonHokomSpades.onClick.AddListener(
 			() => {
-				onButtonClick((Button)buttonHokomSpades);
+				onButtonClick(buttonHokomSpades);
 			});
-		((Button)buttonHokomHearts).onClick.AddListener(
+		buttonHokomHearts.onClick.AddListener(
 			() => {
-				onButtonClick((Button)buttonHokomHearts);
+				onButtonClick(buttonHokomHearts);
 			});
-		((Button)buttonWala).onClick.AddListener(
+		buttonWala.onClick.AddListener(
 			() => {
-				onButtonClick((Button)buttonWala);
+				onButtonClick(buttonWala);
 			});
-		((Button)buttonToSun).onClick.AddListener(
+		buttonToSun.onClick.AddListener(
 			() => {
-				onButtonClick((Button)buttonToSun);
+				onButtonClick(buttonToSun);
 			});
-		((Button)buttonBeforeToSun).onClick.AddListener(
+		buttonBeforeToSun.onClick.AddListener(
 			() => {
-				onButtonClick((Button)buttonBeforeToSun);
+				onButtonClick(buttonBeforeToSun);
 			});
-		((Button)buttonSun).onClick.AddListener(
+		buttonSun.onClick.AddListener(
 			() => {
-				onButtonClick((Button)buttonSun);
+				onButtonClick(buttonSun);
 			});
-		((Button)buttonTriple).onClick.AddListener(
+		buttonTriple.onClick.AddListener(
 			() => {
-				onButtonClick((Button)buttonTriple);
+				onButtonClick(buttonTriple);
 			});
-		((Button)buttonQahwa).onClick.AddListener(
+		buttonQahwa.onClick.AddListener(
 			() => {
-				onButtonClick((Button)buttonQahwa);
+				onButtonClick(buttonQahwa);
 			});
-		((Button)buttonPass).onClick.AddListener(
+		buttonPass.onClick.AddListener(
 			() => {
-				onButtonClick((Button)buttonPass);
+				onButtonClick(buttonPass);
 			});
 		biddingBarRect = biddingBar.GetComponent<RectTransform>();
 	}
@@ -174,7 +174,7 @@ public class BiddingButtons : MonoBehaviour
 
 	private void hideContainer ()
 	{
-		base.gameObject.transform.localPosition = new Vector3(base.gameObject.transform.localPosition.x, -143f, base.gameObject.transform.localPosition.z);
+		gameObject.transform.localPosition = new Vector3(gameObject.transform.localPosition.x, -143f, gameObject.transform.localPosition.z);
         this.isShown = false;
 		this.hideState (this.state);
 		this.state = 0;
@@ -512,9 +512,9 @@ public class BiddingButtons : MonoBehaviour
 		}
 
 		if (disabledState) {
-			base.transform.DOLocalMoveY(-145, 0.5f, true).SetEase(Ease.InQuart);
+			transform.DOLocalMoveY(-145, 0.5f, true).SetEase(Ease.InQuart);
 		} else {
-			base.transform.DOLocalMoveY(-43, 0.5f, true).SetEase(Ease.OutQuart);
+			transform.DOLocalMoveY(-43, 0.5f, true).SetEase(Ease.OutQuart);
 		}
 	}
 
