@@ -270,7 +270,7 @@ public class BranchHandler: Singleton<BranchHandler>
 			{
 				if(Convert.ToBoolean(response["referrals"][i]["is_new"].ToString ())){
 					activeTest += 1;
-					activeTestType = REFERRAL_REWARD_TYPEMethods.Value ((int)Convert.ToInt16(response["referrals"][i]["reward_type"].ToString()));
+					activeTestType = REFERRAL_REWARD_TYPEMethods.Value (Convert.ToInt16(response["referrals"][i]["reward_type"].ToString()));
 					activeTestAmount += Convert.ToInt32(response["referrals"][i]["amount"].ToString ());
 				}
 			}

@@ -82,7 +82,7 @@ public class Card
 
     public static Card fromIntRepresentation(int intRepresentation)
     {
-        return new Card(RANKMethods.fromIntRepresentation((intRepresentation - 20) % 13), SUITMethods.fromIntRepresentation(Mathf.FloorToInt((float)((intRepresentation - 20) / 13))));
+        return new Card(RANKMethods.fromIntRepresentation((intRepresentation - 20) % 13), SUITMethods.fromIntRepresentation(Mathf.FloorToInt((intRepresentation - 20) / 13)));
     }
 
     public int toIntRepresentation()

@@ -17,9 +17,7 @@ public class CarrierProvider{
 		}
 		else if(Application.platform == RuntimePlatform.IPhonePlayer){
 			 
-			string mnc = "";
-
-			return mnc;
+			return "";
 
 		}else
 		{

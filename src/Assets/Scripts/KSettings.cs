@@ -44,7 +44,7 @@ public class KSettings : MonoBehaviour
         designPicker.LerpToItemWithIndex(currentDesign);
         for (int i = 0; i < designsList.Count; i++)
         {
-            if ((designsList[i]).GetComponent<SettingsCardHandler>().getCardId() == currentDesign)
+            if (designsList[i].GetComponent<SettingsCardHandler>().getCardId() == currentDesign)
             {
                 designsList[i].GetComponent<SettingsCardHandler>().setHighlighted(true);
                 designsList[i].GetComponent<SettingsCardHandler>().setChosen(true);
@@ -73,11 +73,10 @@ public class KSettings : MonoBehaviour
             newCard.GetComponent<SettingsCardHandler>().setChosen(ownedItem.IsDefault);
             newCard.GetComponent<SettingsCardHandler>().setCardId(i);
 
-            GameObject waitingForSprite = newCard;
-            waitingForSprite.GetComponent<SettingsCardHandler>().loadingIndicator.SetActive(true);
+            newCard.GetComponent<SettingsCardHandler>().loadingIndicator.SetActive(true);
             Singleton<ImageCacher>.Instance.LoadItemImage(ownedItem.ItemId, ImageCacher.ImageType.InGameImage, (Sprite sprite) =>
             {
-                AddSprite(waitingForSprite, sprite);
+                AddSprite(newCard, sprite);
             });
 
             designsList.Add(newCard);

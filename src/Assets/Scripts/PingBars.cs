@@ -78,8 +78,7 @@ public class PingBars : MonoBehaviour {
         if (roundTripPings >= 10)
             roundTripPings = 9;
 
-        float newRoundTripAverageTime = (roundTripPings * roundTripAverageTime + elapsed) / (roundTripPings + 1);
-        roundTripAverageTime = newRoundTripAverageTime;
+        roundTripAverageTime = (roundTripPings * roundTripAverageTime + elapsed) / (roundTripPings + 1);
         roundTripPings++;
 
         int barsCount;

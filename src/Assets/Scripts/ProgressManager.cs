@@ -158,8 +158,7 @@ public class ProgressManager : Singleton<ProgressManager> {
 	}
 	private string loadLocalID ()
 	{
-		string id = PlayerPrefs.GetString ("GameServicesID",string.Empty);
-		return id;
+		return PlayerPrefs.GetString ("GameServicesID",string.Empty);
 	}
 	private void saveLocalID (string id)
 	{
@@ -167,8 +166,7 @@ public class ProgressManager : Singleton<ProgressManager> {
 	}
 	private int loadLocalScore ()
 	{
-		int score = PlayerPrefs.GetInt ("GameServicesPoints",-1);
-		return score;
+		return PlayerPrefs.GetInt ("GameServicesPoints",-1);
 	}
 	public void showLeaderboard()
 	{

@@ -50,7 +50,7 @@ public class ServerFetcher : MonoBehaviour
         foreach (KeyValuePair<string, JSONNode> server in serversObject)
         {
             var key = server.Key;
-            var jsonNode = (JSONNode)server.Value;
+            var jsonNode = server.Value;
 
             SFSConfig serverConfig = new SFSConfig();
             serverConfig.id = key;

@@ -428,9 +428,9 @@ public class Player : MonoBehaviour {
 				CardAnimation.sprite = cardUIItem.sprite.sprite;
 				CardAnimation.gameObject.SetActive(true);
 
-				CardAnimation.gameObject.gameObject.transform.DOMove(new Vector3(-7.608902f, -104.2473f,-10.0f),0.25f).SetEase(Ease.InOutQuint);
-				CardAnimation.gameObject.gameObject.transform.DORotate(new Vector3(0.0f,0.0f,-10.0f),0.25f).SetEase(Ease.InOutQuint);
-				CardAnimation.gameObject.gameObject.transform.DOScale(new Vector3(75,75,1),0.25f).SetEase(Ease.InOutQuint);
+				CardAnimation.gameObject.transform.DOMove(new Vector3(-7.608902f, -104.2473f,-10.0f),0.25f).SetEase(Ease.InOutQuint);
+				CardAnimation.gameObject.transform.DORotate(new Vector3(0.0f,0.0f,-10.0f),0.25f).SetEase(Ease.InOutQuint);
+				CardAnimation.gameObject.transform.DOScale(new Vector3(75,75,1),0.25f).SetEase(Ease.InOutQuint);
 				
 				
 				int index = Random.Range(0, 14);

@@ -236,8 +236,7 @@ public class JoinManager : MonoBehaviour
 
 	public RoomData GetRoom(int index)
 	{
-		RoomData roomdata = RoomsList.Values.ToList() [index];
-		return roomdata;
+		return RoomsList.Values.ToList() [index];
 	}
 
 	#endregion
