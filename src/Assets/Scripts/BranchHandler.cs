@@ -260,31 +260,31 @@ public class BranchHandler: Singleton<BranchHandler>
 	{
 		Debug.Log ("___# ReferralSuccessfulMessage: "+ response.ToJson ());
 
-		int activeTest = 0;
-		string activeTestType = string.Empty;
-		int activeTestAmount = 0;
+		int newReferralsCount = 0;
+		string newReferralsRewardType = string.Empty;
+		int newReferralsRewardAmount = 0;
 
 		if(response["referrals"] != null)
 		{
 			for(int i = 0 ; i < response["referrals"].Count; i++)
 			{
 				if(Convert.ToBoolean(response["referrals"][i]["is_new"].ToString ())){
-					activeTest += 1;
-					activeTestType = REFERRAL_REWARD_TYPEMethods.Value (Convert.ToInt16(response["referrals"][i]["reward_type"].ToString()));
-					activeTestAmount += Convert.ToInt32(response["referrals"][i]["amount"].ToString ());
+					newReferralsCount += 1;
+					newReferralsRewardType = REFERRAL_REWARD_TYPEMethods.Value (Convert.ToInt16(response["referrals"][i]["reward_type"].ToString()));
+					newReferralsRewardAmount += Convert.ToInt32(response["referrals"][i]["amount"].ToString ());
 				}
 			}
 
-			if(activeTest > 0)
+			if(newReferralsCount > 0)
 			{
-				if(activeTestType == REFERRAL_REWARD_TYPEMethods.Value (REFERRAL_REWARD_TYPE.SUBSCRIPTION))
+				if(newReferralsRewardType == REFERRAL_REWARD_TYPEMethods.Value (REFERRAL_REWARD_TYPE.SUBSCRIPTION))
 				{
-					activeTestAmount = (activeTestAmount / (60 * 60 * 24));
+					newReferralsRewardAmount = (newReferralsRewardAmount / (60 * 60 * 24));
 				}
 
-				PlayerPrefs.SetInt("NewReferralsCount",activeTest);
-				PlayerPrefs.SetString("NewReferralsRewardType",activeTestType);
-				PlayerPrefs.SetInt("NewReferralsRewardAmount",activeTestAmount);
+				PlayerPrefs.SetInt("NewReferralsCount",newReferralsCount);
+				PlayerPrefs.SetString("NewReferralsRewardType",newReferralsRewardType);
+				PlayerPrefs.SetInt("NewReferralsRewardAmount",newReferralsRewardAmount);
 			}
 		}
 	}

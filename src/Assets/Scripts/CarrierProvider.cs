@@ -10,10 +10,10 @@ public class CarrierProvider{
 			Debug.Log("Platform Android");
 			AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 
-			AndroidJavaClass jc1 = new AndroidJavaClass("com.ixdanix.carrierprovider.CarrierProvider");
+			AndroidJavaClass carrierProvider = new AndroidJavaClass("com.ixdanix.carrierprovider.CarrierProvider");
 			AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
 
-			return jc1.CallStatic<string>("getCarrierName",activity);
+			return carrierProvider.CallStatic<string>("getCarrierName",activity);
 		}
 		else if(Application.platform == RuntimePlatform.IPhonePlayer){
 			 

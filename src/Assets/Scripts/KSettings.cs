@@ -86,10 +86,10 @@ public class KSettings : MonoBehaviour
             }
         }
 
-        GameObject firstCard = Instantiate(storeCard, new Vector3(designParent.GetComponent<RectTransform>().localPosition.x + 200 * designsList.Count, designParent.GetComponent<RectTransform>().localPosition.y, -50), Quaternion.identity);
-        firstCard.GetComponent<RectTransform>().SetParent(designParent.GetComponent<RectTransform>(), false);
-        firstCard.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
-        firstCard.name = "Store Card";
+        GameObject newStoreCard = Instantiate(storeCard, new Vector3(designParent.GetComponent<RectTransform>().localPosition.x + 200 * designsList.Count, designParent.GetComponent<RectTransform>().localPosition.y, -50), Quaternion.identity);
+        newStoreCard.GetComponent<RectTransform>().SetParent(designParent.GetComponent<RectTransform>(), false);
+        newStoreCard.GetComponent<RectTransform>().localScale = new Vector3(1, 1, 1);
+        newStoreCard.name = "Store Card";
 
         designPicker.setItemsList(designsList);
     }

@@ -120,11 +120,11 @@ public class ServerFetcher : MonoBehaviour
             IOrderedEnumerable<SFSConfig> list = from i in Config.servers
                                                  orderby i.users
                                                  select i;
-            var tmp = Enumerable.ToList(list);
-            string id = tmp[0].id;
+            var serversByUsers = list.ToList();
+            string id = serversByUsers[0].id;
             Config.SetCurrentServerId(id);
             Toast.Instance.Show("Your last server is full.  We've selected a different one for you.", false);
-            Debug.Log("Least crowded server (" + id + ") Users: " + tmp[0].GetUsers());
+            Debug.Log("Least crowded server (" + id + ") Users: " + serversByUsers[0].GetUsers());
         }
         if (onServerListFetched != null)
         {
