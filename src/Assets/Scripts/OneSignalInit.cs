@@ -56,7 +56,7 @@ public class OneSignalInit : MonoBehaviour {
 			OneSignal.SendTag (iOS_VERSION, SystemInfo.operatingSystem.Replace ("iPhone OS ", ""));
 		}
 		if (!ServerFetcher.isLive) {
-			OneSignal.SendTag (Tester, "1");
+			OneSignal.SendTag (Tester, TRUE);
 		}
 
 		OneSignal.GetTags (new OneSignal.TagsReceived (ReceiveListenr));

@@ -95,7 +95,7 @@ public class SubscriptionSMS : MonoBehaviour
                 {
                     KUtil.TrackEvent("SubscriptionSMS", "Successful");
                     KUtil.TrackItem(string.Empty, "KammelnaSMS", "KammelnaSMS", "Subscriptions", 9, 1, "SAR");
-                    OneSignal.SendTag("SMSSubscribed", OneSignalInit.TRUE);
+                    OneSignal.SendTag(OneSignalInit.SMS_SUBSCRIBED, OneSignalInit.TRUE);
 
                     SmartFox.Instance.client.SendXtMessage(Config.GetCurrentSFS().xtZoneName, "rs", null, "json");
                 }
