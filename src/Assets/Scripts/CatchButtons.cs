@@ -253,7 +253,7 @@ public class CatchButtons : MonoBehaviour
             eatings[i].Show(gameModel, pcCards, cc);
         }
 
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < KConstants.NUM_OF_PLAYERS; i++)
         {
             players[i].Show(gameModel, chCards, cc);
         }
@@ -268,7 +268,7 @@ public class CatchButtons : MonoBehaviour
                 if (ac != null)
                     eatings[i].ShowBubble(new Card(ac), "allowed");
             }
-            for (int i = 0; i < 4; i++)
+            for (int i = 0; i < KConstants.NUM_OF_PLAYERS; i++)
             {
                 if (wc != null)
                     players[i].ShowBubble(new Card(wc), "wrong");

@@ -152,7 +152,7 @@ public class GameModel {
 		}
 		if (!forceCardVisible && !game.IsEatingAnimationActive())
 		{
-			for (int i = 1; i <= 4; i++)
+			for (int i = 1; i <= KConstants.NUM_OF_PLAYERS; i++)
 			{
 				if (game.getPlayerByIndex(i).getCard() != null)
 				{

@@ -572,7 +572,7 @@ public class Player : MonoBehaviour {
 			
 			// check if four cards are played
 			bool fourPlayed = true;
-			for (int i=1;i<=4;i++)
+			for (int i=1;i<=KConstants.NUM_OF_PLAYERS;i++)
 			{
 				if (!game.getPlayerByIndex(i).CardSprite.gameObject.activeSelf)
 				{

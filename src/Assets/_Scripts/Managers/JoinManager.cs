@@ -185,7 +185,7 @@ public class JoinManager : MonoBehaviour
 		{
 			rank = (int) (double) room.GetVariable("rServer");
 		}
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < KConstants.NUM_OF_PLAYERS; i++)
 		{
 			int humanRank = roomData.playerRanks[i];
 			if (humanRank != 0)
@@ -280,7 +280,7 @@ public class JoinManager : MonoBehaviour
 					int freeSeatCount = 0;
 					int humanSeatCount = 0;
 					List<int> emptySeatIndexes = new List<int>();
-					for (int i = 0; i < 4; i++)
+					for (int i = 0; i < KConstants.NUM_OF_PLAYERS; i++)
 					{
 						if (roomData.playerFreeSeats[i])
 						{
@@ -307,7 +307,7 @@ public class JoinManager : MonoBehaviour
 					}
 					if (humanSeatCount == 0)
 					{
-						humanSeatCount = 4;
+						humanSeatCount = KConstants.NUM_OF_PLAYERS;
 					}
 					if (freeSeatCount != 0)
 					{
@@ -455,7 +455,7 @@ public class JoinManager : MonoBehaviour
 		int playerCount = 0;
 		List<string> seatsConfigArray = new List<string>(8);
 		List<string> seatsReplacableConfigArray = new List<string>(4);
-		for (int i = 0; i < 4; i++)
+		for (int i = 0; i < KConstants.NUM_OF_PLAYERS; i++)
 		{
 			if (seatsUsersConfig[i])
 			{
@@ -506,7 +506,7 @@ public class JoinManager : MonoBehaviour
 
 		ArrayList variables = new ArrayList();
 		variables.Add(new RoomVariable("pcs", string.Join(",", seatsConfigArray.ToArray())));
-		variables.Add(new RoomVariable("AIPlayers", 4 - playerCount));
+		variables.Add(new RoomVariable("AIPlayers", KConstants.NUM_OF_PLAYERS - playerCount));
 		variables.Add(new RoomVariable("v", CurrentBundleVersion.version));
 		variables.Add(new RoomVariable("Timer",aiTimeConst));
 		variables.Add(new RoomVariable("p", type));
