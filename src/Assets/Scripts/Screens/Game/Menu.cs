@@ -18,7 +18,7 @@ public class Menu : MonoBehaviour
 	public TextMeshProUGUI subscriptionStatus;
     
     bool reloadLogin;
-    int сonnectionLostCounter;
+    int connectionLostCounter;
 
     bool userIdWasSetOnLoad;
     bool joinedLobby;
