@@ -128,7 +128,7 @@ public class RoomsListPopup : PopupUI
         if (Recycling)
             return;
 
-        GameObject newRoomCard = (GameObject)Instantiate(roomCardPrefab);
+        GameObject newRoomCard = Instantiate(roomCardPrefab);
         var card = newRoomCard.GetComponent<RoomCard>();
         card.Populate(roomData, this);
         RoomsCards.Add(card);
@@ -156,7 +156,7 @@ public class RoomsListPopup : PopupUI
         }
     }
 
-    public void OnRoomDeleted(global::SmartFoxClientAPI.Data.Room room)
+    public void OnRoomDeleted(Room room)
     {
         if (Recycling)
             return;

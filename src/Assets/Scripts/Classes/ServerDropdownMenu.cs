@@ -21,7 +21,7 @@ public class ServerDropdownMenu : MonoBehaviour
         ChangingServer = false;
 		foreach (SFSConfig server in Config.servers)
 		{
-			GameObject listItem = GameObject.Instantiate(MenuItemPrefab) as GameObject;
+			GameObject listItem = GameObject.Instantiate(MenuItemPrefab);
 
 			System.Action<GameObject> callback = delegate(GameObject sender)
 			{

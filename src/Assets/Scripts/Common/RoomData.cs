@@ -72,7 +72,7 @@ public class RoomData
         playerNames = new List<string>();
         for (var i = 0; i < pna.Count; i++)
         {
-            playerNames.Add((string)pna[i].ToString());
+            playerNames.Add(pna[i].ToString());
         }
 
         object team1ScoreObject = room.GetVariable("Team1Score");

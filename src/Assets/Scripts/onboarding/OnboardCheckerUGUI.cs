@@ -306,14 +306,12 @@ public class OnboardCheckerUGUI : MonoBehaviour
             }
             else if (DateSince_LastSceenAd_1 != string.Empty && DateSince_LastSceenAd_2 != string.Empty)
             {
-                string Date2 = (string)DateSince_LastSceenAd_1;
-                System.DateTime oldest = System.DateTime.Parse(Date2);
+                System.DateTime oldest = System.DateTime.Parse(DateSince_LastSceenAd_1);
 
                 double TotalHoursPassed = present.Subtract(oldest).TotalHours;
                 if (TotalHoursPassed > 24)
                 {
-                    string Date1 = (string)DateSince_LastSceenAd_2;
-                    DateSince_LastSceenAd_1 = Date1;
+                    DateSince_LastSceenAd_1 = DateSince_LastSceenAd_2;
                     DateSince_LastSceenAd_2 = PresentDateTime;
 
                     onboardingManagerUGUI.LoadAds(Adsdata);

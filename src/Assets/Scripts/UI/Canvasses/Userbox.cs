@@ -188,7 +188,7 @@ public class Userbox : MonoBehaviour {
     {
         for (int i = 0; i < player.gameCardsSprite.Length; i++)
         {
-            float delayAugment = (float)i * 0.05f;
+            float delayAugment = i * 0.05f;
             Transform trans = player.gameCardsSprite[i].transform;
 
             trans.GetComponent<SpriteRenderer>().flipX = false;
