@@ -354,7 +354,7 @@ public class OnboardCheckerUGUI : MonoBehaviour
         {
             //make sure the image is cached 
 
-        }, storeLocally =storeLocally);
+        }, storeLocally: storeLocally);
         return false;
     }
 }
