@@ -115,8 +115,8 @@ public class RoomsListPopup : PopupUI
 
     void CreateCards()
     {
-        var firstFive = JoinManager.Instance.RoomsList.Values.ToList().Take(minCountToRecycle);
-        foreach (var item in firstFive)
+        var firstRooms = JoinManager.Instance.RoomsList.Values.ToList().Take(minCountToRecycle);
+        foreach (var item in firstRooms)
         {
             InstantiateCardObject(item);
         }

@@ -75,20 +75,20 @@ public class RoomData
             playerNames.Add(pna[i].ToString());
         }
 
-        object team1ScoreObject = room.GetVariable("Team1Score");
-        if (team1ScoreObject != null)
+        object scoreObject = room.GetVariable("Team1Score");
+        if (scoreObject != null)
         {
-            this.team1Score = (int)(double)team1ScoreObject;
+            this.team1Score = (int)(double)scoreObject;
         }
         else
         {
             team1Score = 0;
         }
         
-        team1ScoreObject = room.GetVariable("Team2Score");
-        if (team1ScoreObject != null)
+        scoreObject = room.GetVariable("Team2Score");
+        if (scoreObject != null)
         {
-            this.team2Score = (int)(double)team1ScoreObject;
+            this.team2Score = (int)(double)scoreObject;
         }
         else
         {

@@ -101,9 +101,9 @@ public static class RemoteConfigLoader {
         maintenanceInfo.shutdownMessage = shutdownMessage.InnerText;
       }
       maintenanceInfo.servers.Clear();
-      XmlNodeList packageNameNodes = maintenanceNode.SelectNodes("servers/server");
-      foreach (XmlElement packageNameNode in packageNameNodes) {
-        maintenanceInfo.servers.Add(packageNameNode.InnerText);
+      XmlNodeList serverNodes = maintenanceNode.SelectNodes("servers/server");
+      foreach (XmlElement serverNode in serverNodes) {
+        maintenanceInfo.servers.Add(serverNode.InnerText);
       }
     }
 

@@ -212,10 +212,10 @@ public class SawaButtons : MonoBehaviour {
             catchReason = "Cheating Wrong Wrong Sawa";
         CheatingType.text = KUtil.Localize(catchReason);
         CatcherName.text = JSONUtil.Get(c, "ccn", string.Empty);
-        List<List<int>> cardCodesXX = JSONUtil.GetArrayOfArrays(c, "ch", new List<List<int>>());
+        List<List<int>> cardCodes = JSONUtil.GetArrayOfArrays(c, "ch", new List<List<int>>());
         List<List<Card>> cards = new List<List<Card>>();
-        for (int i = 0; i < cardCodesXX.Count; ++i)
-            cards.Add(KUtil.decodeCards(cardCodesXX[i]));
+        for (int i = 0; i < cardCodes.Count; ++i)
+            cards.Add(KUtil.decodeCards(cardCodes[i]));
 
         for (int i = 0; i < 4; ++i) {
             players[i].Show(gameModel, cards, senderID);
