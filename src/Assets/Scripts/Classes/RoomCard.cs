@@ -218,7 +218,7 @@ public class RoomCard : MonoBehaviour
     {
         int seatIndex = -1;
 
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < KConstants.NUM_OF_PLAYERS; i++)
         {
             bool seatFree = roomData.playerFreeSeats[i];
             if (i % 2 == teamIndex && seatFree)

@@ -133,7 +133,7 @@ public class RoomData
     {
         int count = 0;
 
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < KConstants.NUM_OF_PLAYERS; i++)
         {
             if (playerFreeSeats[i])
             {
@@ -160,7 +160,7 @@ public class RoomData
 
 	public bool IsTeamHasFreeSeat (int teamIndex)
     {
-        for (int i = 0; i < 4; i++)
+        for (int i = 0; i < KConstants.NUM_OF_PLAYERS; i++)
         {
             if (i % 2 == teamIndex && playerFreeSeats[i])
             {

@@ -217,7 +217,7 @@ public class SawaButtons : MonoBehaviour {
         for (int i = 0; i < cardCodes.Count; ++i)
             cards.Add(KUtil.decodeCards(cardCodes[i]));
 
-        for (int i = 0; i < 4; ++i) {
+        for (int i = 0; i < KConstants.NUM_OF_PLAYERS; ++i) {
             players[i].Show(gameModel, cards, senderID);
         }
         int countdown = JSONUtil.Get(c, "ts", 0);

@@ -463,7 +463,7 @@ public class Userbox : MonoBehaviour {
 			showKickButton = true;
 			if (!player.gameModel.IsTriple () && !player.gameModel.IsFour () && !player.gameModel.IsQahwa ()) {
 				showForceForfeitButton = true;
-				for(int i = 1; i <= 4; i++)
+				for(int i = 1; i <= KConstants.NUM_OF_PLAYERS; i++)
 				{
 					Player p = KGame.Instance.getPlayerByIndex (i);
 					if (p == null) continue;
