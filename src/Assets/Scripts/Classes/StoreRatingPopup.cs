@@ -16,7 +16,7 @@ public class StoreRatingPopup : PopupUI
 
     private void OnYesClicked()
     {
-        PlayerPrefs.SetInt("_RatingStatus", 1);
+        PlayerPrefs.SetInt("_RatingStatus", (int)RatingStatus.Accepted);
 
         Application.OpenURL("market://details?id=com.norsatra.kammelna");
 
@@ -25,7 +25,7 @@ public class StoreRatingPopup : PopupUI
 
     private void OnAskMeLaterClicked()
     {
-        PlayerPrefs.SetInt("_RatingStatus", 3);
+        PlayerPrefs.SetInt("_RatingStatus", (int)RatingStatus.AskedAfter4Times);
         PlayerPrefs.SetString("DateSince_RatingReminder", DateTime.Now.Date.ToString("G"));
 
         Close();
