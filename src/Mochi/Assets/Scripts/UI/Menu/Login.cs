@@ -41,7 +41,7 @@ public class Login : MonoBehaviour {
 
 	bool reloadLogin = false;
 
-	int сonnectionLostCounter = 0;
+	int connectionLostCounter = 0;
 	
 	// Use this for initialization
 	void Start () {
@@ -247,7 +247,7 @@ public class Login : MonoBehaviour {
 	void OnConnectionLost() {
 		if (reloadLogin)
 		{
-			if (++сonnectionLostCounter == 2)
+			if (++connectionLostCounter == 2)
 			{
                 UnregisterSFSSceneCallbacks();
 
@@ -284,10 +284,10 @@ public class Login : MonoBehaviour {
         {
             // Exception is thrown when PlayerPrefs storage is full. No need to log.
         }
-        string lastString = "s";
-        if (Application.platform == RuntimePlatform.Android) { lastString = "h"; }
-        else if (Application.platform == RuntimePlatform.IPhonePlayer) { lastString = "a"; }
-        doLogin(lastString + loginInput.text, passwordInput.text);
+        string platformPrefix = "s";
+        if (Application.platform == RuntimePlatform.Android) { platformPrefix = "h"; }
+        else if (Application.platform == RuntimePlatform.IPhonePlayer) { platformPrefix = "a"; }
+        doLogin(platformPrefix + loginInput.text, passwordInput.text);
     }
 
 
