@@ -137,7 +137,7 @@ public class AvatarCropperUI : PopupUI
 
 		Color[] c = sourceTex.GetPixels( posx, posy, width, height );
 
-		destTex = new Texture2D( (int)width , (int)height );
+		destTex = new Texture2D( width , height );
 		destTex.SetPixels(c);
 		destTex.Apply();
 
@@ -180,7 +180,7 @@ public class AvatarCropperUI : PopupUI
 
 				if(jsonResponse["avatar_path"] != null && jsonResponse["avatar_path"] != string.Empty)
 				{
-					string avatarPath = ((object)jsonResponse["avatar_path"]).ToString();
+					string avatarPath = jsonResponse["avatar_path"].ToString();
 
 					if(avatarPath.IndexOf("?") != -1)
 					{

@@ -138,7 +138,7 @@ public class AvatarManagerUI : MonoBehaviour
 
 				if(jsonResponse["avatar_path"] != null && jsonResponse["avatar_path"] != string.Empty)
 				{
-					string avatarPath = ((object)jsonResponse["avatar_path"]).ToString();
+					string avatarPath = jsonResponse["avatar_path"].ToString();
 
 					if(avatarPath.IndexOf("?") != -1)
 					{
@@ -173,10 +173,10 @@ public class AvatarManagerUI : MonoBehaviour
 
 		photoPlaceHolder.GetComponent<Image>().sprite = sprite;
 
-		byte[] pngData = avatarTexturePlaceHolder.EncodeToJPG(85);
+		byte[] jpgData = avatarTexturePlaceHolder.EncodeToJPG(85);
 		Debug.Log(avatarTexturePlaceHolder.name);
 
-		StartCoroutine(WaitAndSubmitAvatar(pngData));
+		StartCoroutine(WaitAndSubmitAvatar(jpgData));
 	}
 
 	private void ToggleButtons()
