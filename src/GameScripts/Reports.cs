@@ -151,7 +151,6 @@ public class Reports: MonoBehaviour
         ReportPointsEmail.text.gameObject.SetActive(true);
         ReportPlayerEmail.text.gameObject.SetActive(true);
 
-        TMPro.TextMeshProUGUI textMeshPro = ReportPlayerEmail.text;
         String userEmail = KUtil.GetUserEmail();
 
         ReportPointsEmail.text.text = userEmail;
@@ -159,7 +158,7 @@ public class Reports: MonoBehaviour
         ReportGameEmail.text.text = userEmail;
         ReportSuggestionsEmail.text.text = userEmail;
         ReportOtherEmail.text.text = userEmail;
-        textMeshPro.text = userEmail;
+        ReportPlayerEmail.text.text = userEmail;
 
         reportBadPhoto.onClick.AddListener(delegate() {
             reportPlayerHomeSection.SetActive(false);
@@ -222,12 +221,10 @@ public class Reports: MonoBehaviour
         public void Show()
         {
             Debug.Log("IMPORTANT: This is the reportType value: " + this.reportType);
-            if (reportType == 0)
+            if (reportType == CATEGORIES)
             {
                 Debug.Log("IMPORTANT: This is Categories");
-                UnityEngine.RectTransform rt_PA = popup.content.GetComponent<RectTransform>();
-
-                rt_PA.RectSlideFromRight(0.5f);
+                popup.content.GetComponent<RectTransform>().RectSlideFromRight(0.5f);
             }
             else
             {
@@ -239,11 +236,9 @@ public class Reports: MonoBehaviour
 
         public void Hide()
         {
-            if (reportType == 0)
+            if (reportType == CATEGORIES)
             {
-                UnityEngine.RectTransform rt_PA = popup.content.GetComponent<RectTransform>();
-
-                rt_PA.RectSlideToRight(0.5f);
+                popup.content.GetComponent<RectTransform>().RectSlideToRight(0.5f);
             }
             else
             {
@@ -420,19 +415,19 @@ public class Reports: MonoBehaviour
     {
         switch (reportType)
         {
-            case 0:
+            case CATEGORIES:
                 return "Categories";
-            case 1:
+            case OTHER:
                 return "Other";
-            case 2:
+            case SUGGESTIONS:
                 return "Suggestions";
-            case 3:
+            case PLAYER:
                 return "Player";
-            case 4:
+            case GAME:
                 return "Game";
-            case 5:
+            case SUBSCRIPTION:
                 return "Subscription";
-            case 6:
+            case POINTS:
                 return "Points";
             default:
                 return string.Empty;
