@@ -52,7 +52,7 @@ public class GiftsController : MonoBehaviour {
 			.Where(i => i.IsAdvertisement == false).ToList();
 
 		foreach (StoreItem item in items) {
-			GameObject go = Instantiate(GiftUIElementPrefab) as GameObject;
+			GameObject go = Instantiate(GiftUIElementPrefab);
 
 			GiftUIElement element = go.GetComponent<GiftUIElement>();
 

@@ -80,7 +80,7 @@ public class ShareGame : MonoBehaviour {
 
 					KUtil.TrackEvent("Room", "ClickedShare", string.Empty, 0);
 
-					Prime31.EtceteraAndroid.shareWithNativeShareIntent(messageWithUrl, string.Empty, "اختر التطبيق", (string)null);
+					Prime31.EtceteraAndroid.shareWithNativeShareIntent(messageWithUrl, string.Empty, "اختر التطبيق", null);
 				}
 			});
 			
@@ -88,7 +88,7 @@ public class ShareGame : MonoBehaviour {
 			enableShareButton();
 			KUtil.TrackEvent("Room", "ClickedShare", string.Empty, 0);
 			
-			Prime31.EtceteraAndroid.shareWithNativeShareIntent(messageWithUrl, string.Empty, "اختر التطبيق", (string)null);
+			Prime31.EtceteraAndroid.shareWithNativeShareIntent(messageWithUrl, string.Empty, "اختر التطبيق", null);
 		}
 	} // /PrepareBranchLink
 	

@@ -602,9 +602,7 @@ public class KGame : MonoBehaviour
                         }
 
                         tempPlayer.setCards(remaining_cards, -1);
-                        List<string> projects = null;
-
-                        List<string> playerProjects = JSONUtil.GetArray(responseData, "p" + i + "ps", projects);
+                        List<string> playerProjects = JSONUtil.GetArray<string>(responseData, "p" + i + "ps", null);
 
                         if (bf.Count() > 0 && JSONUtil.Get(responseData, "p" + i + "d", false))
                         {
@@ -792,9 +790,7 @@ public class KGame : MonoBehaviour
 
     private string getPlayerName(string id)
     {
-        string result;
-        result = "AI " + (Convert.ToInt32(id.Substring(2)) + 1);
-        return result;
+        return "AI " + (Convert.ToInt32(id.Substring(2)) + 1);
     }
 
     public Player getPlayerByIndex(int index)
