@@ -901,14 +901,14 @@ public class KGame : MonoBehaviour
         this.teamScores[1].text = team2Score.ToString();
     }
 
-    private void TweenEatingCount(GameObject[] array)
+    private void TweenEatingCount(GameObject[] eatingCount)
     {
         for (int i = 0; i < 8; i++)
         {
-            if (array[i].transform.localScale == Vector3.zero && startCardCounting)
+            if (eatingCount[i].transform.localScale == Vector3.zero && startCardCounting)
             {
 
-                array[i].transform.DOScale(new Vector3(16, 16, 1), 0.5f).SetEase(Ease.OutElastic);
+                eatingCount[i].transform.DOScale(new Vector3(16, 16, 1), 0.5f).SetEase(Ease.OutElastic);
                 break;
             }
         }

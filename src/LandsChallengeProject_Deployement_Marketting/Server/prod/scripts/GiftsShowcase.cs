@@ -38,11 +38,11 @@ public class GiftsShowcase : MonoBehaviour {
 
 
 		if(!animating) {
-			var dictScoresSortData = expirationTimes.ToDictionary(
+			var expirationTimesCopy = expirationTimes.ToDictionary(
 				s => s.Key,                  // key
 				s => s.Value     // value
 			);
-			foreach(var pair in dictScoresSortData) {
+			foreach(var pair in expirationTimesCopy) {
 				if(pair.Value < DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond) {
 					GameObject gift = null;
 					int index = -1;
