@@ -26,7 +26,7 @@ public class KGame : MonoBehaviour
     public GameObject[] EatingCount2;
     public GameObject[] EatingCount3;
     public GameObject[] EatingCount4;
-    Player[] playersRotated = new Player[4];
+    Player[] playersRotated = new Player[KConstants.NUM_OF_PLAYERS];
     private Vector3 originalPlayingCardsPosition;
     Vector3[] originalEatingCardsTransformsPositions = new Vector3[4];
     Vector3[] originalEatingCardsTransformsRotations = new Vector3[4];
@@ -365,7 +365,7 @@ public class KGame : MonoBehaviour
     {
         if (type == "json")
         {
-            if (this.isRoomStillLoading && this.players.Count() == 4)
+            if (this.isRoomStillLoading && this.players.Count() == KConstants.NUM_OF_PLAYERS)
                 this.SetIsRoomLoading(false);
 
             JsonData responseData = (JsonData)data;
@@ -536,7 +536,7 @@ public class KGame : MonoBehaviour
                     var isEating = this.animateEating(responseData);
 
                     int cardsPlayedInRound = 0;
-                    for (int i = 1; i <= 4; i++)
+                    for (int i = 1; i <= KConstants.NUM_OF_PLAYERS; i++)
                     {
                         if (JSONUtil.Get(responseData, "p" + i + "c", 0) != 0)
                         {
@@ -544,7 +544,7 @@ public class KGame : MonoBehaviour
                         }
                     }
 
-                    for (int i = 1; i <= 4; i++)
+                    for (int i = 1; i <= KConstants.NUM_OF_PLAYERS; i++)
                     {
                         tempPlayer = this.getPlayerByIndex(i);
 
@@ -984,7 +984,7 @@ public class KGame : MonoBehaviour
                 playersCards.Add(card);
             }
         }
-        if (playersCards.Count() != 4)
+        if (playersCards.Count() != KConstants.NUM_OF_PLAYERS)
             return false;
 
         List<Card> playersCardsSorted = new List<Card>(playersCards);
