@@ -20,7 +20,7 @@ public class RateUSConfirmationPopup : PopupUI {
 	}
 
 	void OnNoClicked(){
-		PlayerPrefs.SetInt ("_RatingStatus", 2);
+		PlayerPrefs.SetInt ("_RatingStatus", (int)RatingStatus.AskedAfter2Times);
 		PlayerPrefs.SetString ("DateSince_RatingReminder", System.DateTime.Now.Date.ToString());
 		SlideToBottom ();
 	}
